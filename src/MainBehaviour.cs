@@ -103,7 +103,7 @@ public class MainBehaviour : MonoBehaviour
 	/// </summary>
 	/// <param name="screenType">追加する画面のタイプ</param>
 	/// <param name="scroll_type">画面切り替え時の演出タイプ</param>
-	public static void AddScreen(ScreenBase.ScreenType screenType, GUIScreen.ScrollType scroll_type)
+	public static void AddScreen(ScreenBase.ScreenType screenType, GUIScreen.ScrollType scroll_type = GUIScreen.ScrollType.None)
 	{
 		ScreenBase screen = MainBehaviour._ScreenDB[screenType];
 		screen.Show(scroll_type);

@@ -31,6 +31,11 @@ namespace OBTANEX.DGUI
 			Top		 = 0x01 << 7,
 			Middle	 = 0x01 << 8,
 			Bottom	 = 0x01 << 9,
+			Large	 = 0x01 << 10,
+			LEFT	 = Left,
+			TOP		 = Top,
+			VCenter	 = Middle,
+			MiddleCenter = Middle | Center,
 		}
 
 		public enum HideType
@@ -58,6 +63,9 @@ namespace OBTANEX.DGUI
 			/// OKボタン
 			/// </summary>
 			OK	= 0x01 << 2,
+			YesNo	= Yes | No,
+			OKCancel	= YesNo,
+			OkCancel	= YesNo,
 		};
 		#endregion
 
@@ -139,7 +147,7 @@ namespace OBTANEX.DGUI
 		
 		#region Constructor
 		// コンストラクタ
-		public MessageBox(ImageObjController img_controller, Rect? mask_rect)
+		public MessageBox(ImageObjController img_controller, Rect? mask_rect = null)
 		{
 			// フォントの設定
 			_MsgFont = DataManager.GetFont(SpriteFont.Type.Multi_M);
@@ -287,7 +295,7 @@ namespace OBTANEX.DGUI
 		/// <summary>
 		/// The default of -1 means no button; Closed then gets (Buttons)-1, and Click is skipped.
 		/// </summary>
-		public void Hide(HideType hide_type, int button=-1)
+		public void Hide(HideType hide_type = HideType.Alpha, int button=-1)
 		{
 			MainBehaviour.Singleton.StartCoroutine( _Hide(button, hide_type) );
 		}
@@ -385,7 +393,7 @@ namespace OBTANEX.DGUI
 
 
 		// 会話を出現させます
-		public void Show(int id, string msg, Buttons button, TextAlign txt_align, bool is_click_hide=true, bool is_mask=true)
+		public void Show(int id, string msg, Buttons button, TextAlign txt_align = TextAlign.Center | TextAlign.Middle, bool is_click_hide=true, bool is_mask=true)
 		{
 			ID				= id;
 			IsShow			= true;

@@ -271,7 +271,7 @@ namespace OBTANEX.DGUI
 		/// current is shown as given and is not clamped until the first step; min is assumed not to
 		/// exceed max.
 		/// </summary>
-		public void Show(string title, int current, int min, int max, int step, float rate = 0, string rate_str=null)
+		public void Show(string title, int current, int min, int max, int step = 1, float rate = 0, string rate_str=null)
 		{
 			_TitleTxt.SetText(title);
 			

@@ -31,7 +31,7 @@ namespace OBTANEX.DGraphics
         Color _COLOR_DOWN_STAIRS = new Color(1f, 1f, 1f, 1f);
 
         GameManager __GM;
-        Maze.MazeElement _Maze;
+        Explore.Maze.MazeElement _Maze;
         bool _IsVisible;
         private MapController _MapController;
 
@@ -42,7 +42,7 @@ namespace OBTANEX.DGraphics
 
         public GameManager _GM { set { __GM = value; } get { return __GM; } }
 				
-        public void Init( GameManager gameManager, Maze.MazeElement maze, MapController map_controller)
+        public void Init( GameManager gameManager, Explore.Maze.MazeElement maze, MapController map_controller)
         {
             _GM = gameManager;
             _Maze = maze;

@@ -444,7 +444,7 @@ namespace OBTANEX.Data {
                     item.stackNum = count;
                     // Equipping happens before AddItem, so the item is already marked equipped
                     // when it enters the inventory.
-                    if (equip && item.eq_type != Item.EquipType.none) {
+                    if (equip && item.eq_type != AG04Lib.Equip.none) {
                         PlayerData.Player.changeEquip( item, item.eq_type);
                     }
                     PlayerData.AddItem( item);
@@ -774,7 +774,7 @@ namespace OBTANEX.Data {
         /// <param name="slot"></param>
         /// <param name="data"></param>
         /// <param name="wait_time"></param>
-        public static void Save( SaveSlot slot, string data, float wait_time) {
+        public static void Save( SaveSlot slot, string data, float wait_time = 1.0f) {
             // Returns before the file is written. Watch SaveProgress reach SaveProgressTotal (5)
             // to know the save finished.
             MainBehaviour.Singleton.StartCoroutine( _Save( slot, data, wait_time));

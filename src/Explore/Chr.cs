@@ -693,7 +693,7 @@ public class Chr : DisplayObject
 			{
 				foreach( ItemEnchant e in weapon.enchant )
 				{
-					if( e.type == ItemEnchant.Type.attr )
+					if( e.type == ItemEnchant.Type.atk_attr )
 					{
 						at = e.val_attr;
 						break;

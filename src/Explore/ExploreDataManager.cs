@@ -1579,15 +1579,15 @@ namespace OBTANEX.Explore
 				if (dsp == player) { continue; }//player
 				if (dsp is Chr)
 				{
-					wks += (dsp as Chr).getSnapshotString();//normal object
+					wks += (dsp as Chr).getSnapshotString(false, 1);//normal object
 				}
 				else if (dsp is Trap)
 				{
-					wks += (dsp as Trap).getSnapshotString();//trap object
+					wks += (dsp as Trap).getSnapshotString(1);//trap object
 				}
 				else if (dsp is Item)
 				{
-					wks += (dsp as Item).getSnapshotString();//item object
+					wks += (dsp as Item).getSnapshotString(true, 1);//item object
 				}
 			}
 			res += wks + "\t</unit>\n";

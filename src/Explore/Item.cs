@@ -193,7 +193,7 @@ namespace OBTANEX.Explore
 		// ItemクラスをItemインスタンスとして複製
 		// cloneEnchantはenchantも含めるかどうか
 		public Item clone(
-			bool resetStack,
+			bool resetStack = false,
 			bool cloneEnchant = false
 		){
 			Item it = new Item(this.type.ToString(), this.id);

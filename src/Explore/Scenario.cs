@@ -130,11 +130,11 @@ namespace OBTANEX.Explore
 			foreach (DisplayObject dispObj in chrDB.Values) {
 				if (dispObj == null) {
 				} else if (dispObj is Chr) {
-					(dispObj as Chr).clean(isForced:true);
+					(dispObj as Chr).clean(clearDBInstance:true);
 				} else if (dispObj is Trap) {
-					(dispObj as Trap).clean(isForced:true);
+					(dispObj as Trap).clean(clearDBInstance:true);
 				} else if (dispObj is Item) {
-					(dispObj as Item).clean(isForced:true);
+					(dispObj as Item).clean(clearDBInstance:true);
 				}
 			}
 			
@@ -337,7 +337,7 @@ namespace OBTANEX.Explore
 				}
 				if (chrDB.ContainsKey(chr.cid)) {
 					Chr oldChr = chrDB[chr.cid] as Chr;
-					oldChr.clean(isForced:true);
+					oldChr.clean(clearDBInstance:true);
 					chrDB.Remove(chr.cid);
 				}
 				chrDB.Add(chr.cid, chr);

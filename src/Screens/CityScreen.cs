@@ -348,7 +348,7 @@ namespace OBTANEX.Screens
                 if (tsc.Check(t))
                 {
                     // シナリオの選択を解除しとく
-                    DataManager.Scenario.SetSelected(null);
+                    DataManager.Scenario.SetSelected((Scenario)null);
 
                     ((ScripterScreen)MainBehaviour.GetScreen(ScreenBase.ScreenType.ScripterScreen)).Script.Goto = Scripter.GotoTypes.NewGameAfter;
                     ((ScripterScreen)MainBehaviour.GetScreen(ScreenBase.ScreenType.ScripterScreen)).StartBlockName = t;

@@ -100,14 +100,14 @@ namespace OBTANEX.Screens
                 for (int i = 0; i < this.SelectItem.enchant.Count; i++)
                 {
                     Explore.ItemEnchant ie = this.SelectItem.enchant[i];
-                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == global::OBTANEX.Explore.ItemEnchant.Type.add_attack)
+                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
                     {
                         ImageObj io = new ImageObj(0, new Rect(x, 70, size, size), Data.DataManager.GetAttrIcon(ie.val_attr), null, 1000);
                         io.IsMouseEnabled = (false);
                         this._AttrIconList.Add(io);
                         x += size + 1;
 
-                        if (ie.type == global::OBTANEX.Explore.ItemEnchant.Type.add_attack)
+                        if (ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
                         {
                             placeAtkAttrFlag = true;
                         }

@@ -164,7 +164,7 @@ namespace OBTANEX.Screens {
 		}//Show()
 
 		/// <summary>隠す</summary>
-		public override void Hide( ScrollType scroll_type ) {
+		public override void Hide( ScrollType scroll_type = ScrollType.None ) {
 			base.Hide( scroll_type );
 
 			this._ImageObjController.Hide();

@@ -172,7 +172,7 @@ namespace OBTANEX.Screens {
 					List<Explore.Item> lost_item = new List<Explore.Item>();
 					for (int i = 0; i < Data.DataManager.PlayerData.Items.Count; i++) {
 						Explore.Item item = Data.DataManager.PlayerData.Items[i];
-						if (item.eq_type == Explore.Item.EqType.None) continue;
+						if (item.eq_type == Lib.AG04Lib.Equip.none) continue;
 						if (item.isEquiped) continue;
 						if (Lib.DRandom.Range(0, 100) > 50) {
 							lost_item.Add(item);

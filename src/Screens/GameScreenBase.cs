@@ -153,7 +153,7 @@ namespace OBTANEX.Screens{
             this._ImageObjController.Show();
         }
         
-        public override void Hide(GUIScreen.ScrollType dir) {
+        public override void Hide(GUIScreen.ScrollType dir = GUIScreen.ScrollType.None) {
             base.Hide(dir);
             this._ImageObjController.Hide();
         }

@@ -196,7 +196,7 @@ namespace OBTANEX.Screens{
             _GoldTxt.SetText( MsgLib.get("menu/gold") + "\r" + gold );
             _ExpTxt.SetText( MsgLib.get("menu/exp") + "\r" + AG04Lib.getExpStr(hero.lv,hero.exp) );
 
-            Scenario sce = DataManager.Scenario;
+            ScenarioController sce = DataManager.Scenario;
             _SceLvTxt.SetText(MsgLib.get("home/scelv") + "\r" + sce.Lv);
             _SceExpTxt.SetText(
                 MsgLib.get("home/sceexp") + "\r" +

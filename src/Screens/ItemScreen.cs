@@ -94,7 +94,7 @@ namespace OBTANEX.Screens{
                 // Names are cut to 200 pixels before the " x N" count, so the count is never cut
                 // off.
                 string name = fnt.TrimString( item.getName() , 200 );
-                if(item.eq_type == ItemTypes.Usable){
+                if(item.eq_type == AG04Lib.Equip.none){
                     //消耗品の場合
                     name += " x " + item.stackNum;
                 }

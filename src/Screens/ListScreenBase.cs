@@ -82,7 +82,7 @@ namespace OBTANEX.Screens
 		/// Rebuilds the list from scratch; an empty list shows a "none" message and hides the
 		/// slider.
 		/// </summary>
-		public void SetList(List<string> list, string bt_up, string bt_down, int padding_left = 0){
+		public void SetList(List<string> list, string bt_up = "list_bt_up", string bt_down = "list_bt_down", int padding_left = 0){
 			for(int i=0;i<_UIObjs.Count; ++i){
 				UIObj obj = _UIObjs[i];
 				if(obj is ImageObj){

@@ -91,7 +91,7 @@ namespace OBTANEX.Screens
             LoaderInfo = loaderInfo;
         }
 
-        public override void Show(ScrollType scroll_type)
+        public override void Show(GUIScreen.ScrollType scroll_type)
         {
             base.Show(scroll_type);
             _Timer = 0;
@@ -120,7 +120,7 @@ namespace OBTANEX.Screens
             _TipsTxt.SetText(tips_str);
         }
 
-        public override void Hide(ScrollType scroll_type)
+        public override void Hide(GUIScreen.ScrollType scroll_type)
         {
             base.Hide(scroll_type);
 
@@ -151,7 +151,7 @@ namespace OBTANEX.Screens
 
                 if (_MaskTimer > MASK_TIME)
                 {
-                    Hide(ScrollType.Right);
+                    Hide(GUIScreen.ScrollType.Right);
                 }
                 
                 return;

@@ -120,7 +120,7 @@ new string[] {MsgLib.get("menu/item"),MsgLib.get("menu/equip"),MsgLib.get("menu/
                     {
                         //巻き戻し処理
                         DataManager.PlayerData.RestoreBackUpData();
-                        DataManager.Save(DataManager.SaveSlot.Slot1, DataManager.GetSaveData(null, DataManager.PlayerData.Player.getSnapshotString()));
+                        DataManager.Save(DataManager.SaveSlot.Slot1, DataManager.GetSaveData(null, DataManager.PlayerData.Player.getSnapshotString(true, 0)));
 
                         ((SaveScreen)MainBehaviour.GetScreen(ScreenType.SaveScreen)).Init(SaveScreen.Types.Save);
                         ((SaveScreen)MainBehaviour.GetScreen(ScreenType.SaveScreen)).SaveToScreen = ScreenType.CityScreen;
@@ -134,7 +134,7 @@ new string[] {MsgLib.get("menu/item"),MsgLib.get("menu/equip"),MsgLib.get("menu/
                     {
                         // Quit saves both the game manager snapshot and the player snapshot, so
                         // the run can be resumed. The save screen then leads to the title.
-                        DataManager.Save(DataManager.SaveSlot.Slot1, DataManager.GetSaveData(GameScreen.Singleton.GameManager.getSnapShotString(), GameScreen.Singleton.GameManager.dm.player.getSnapshotString()));
+                        DataManager.Save(DataManager.SaveSlot.Slot1, DataManager.GetSaveData(GameScreen.Singleton.GameManager.getSnapShotString(), GameScreen.Singleton.GameManager.dm.player.getSnapshotString(true, 0)));
 
                         ((SaveScreen)MainBehaviour.GetScreen(ScreenType.SaveScreen)).Init(SaveScreen.Types.Save);
                         ((SaveScreen)MainBehaviour.GetScreen(ScreenType.SaveScreen)).SaveToScreen = ScreenType.TitleScreen;

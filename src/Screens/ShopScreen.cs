@@ -30,7 +30,7 @@ namespace OBTANEX.Screens {
 					// 店タイトル
 			var     font = DataManager.GetFont( DFont.SpriteFont.Type.Multi_M );
 			TextObj title = new TextObj( new Rect( 390, 50, 150, font.LineHeight ),
-					 MsgLib.get( "menu/shop" ), font );
+					 MsgLib.get( "menu/shop" ), font, Color.white );
 			_ImageObjController.Add( title );
 		}
 		

@@ -43,7 +43,7 @@ namespace OBTANEX.Screens {
 			var spr_font_m = DataManager.GetFont( SpriteFont.Type.Multi_M );
 					// 説明
 			_LeftLabel = _ImageObjController.Add( new TextObj( new Rect( 20, 360, 300, spr_font_m.LineHeight*3 ),
-					 spr_font_m ) ) as TextObj;
+					 spr_font_m, Color.white ) ) as TextObj;
 					// 倉庫へ移動ボタン
 			_GoStoreBt = new ImageObj( -2, new Rect( 10, 184, 328, 122 ), 
 					DataManager.GetTexture( "bt_up" ), DataManager.GetTexture( "bt_down" ) );
@@ -53,7 +53,7 @@ namespace OBTANEX.Screens {
 			_ImageObjController.Add( _GoStoreBt );
 					// ラベル
 			_GoStoreBt.Label = _ImageObjController.Add( new TextObj( new Rect( 40, 230, 300, spr_font_m.LineHeight ),
-					 MsgLib.get( "store_item/go_store_item" ), spr_font_m ) ) as TextObj;
+					 MsgLib.get( "store_item/go_store_item" ), spr_font_m, Color.white ) ) as TextObj;
 					// 個数変更ステッパー
 			_NumStep = new NumericStepper( _ImageObjController );
 			_NumStep.Closed += _NumStep_Closed;

@@ -113,7 +113,7 @@ namespace OBTANEX.Screens
 			{
 			// Holding the back button (-1) returns to the store menu, the same as clicking it.
 			case -1:
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
 				Hide(ScrollType.Right);
 			break;
 			}
@@ -122,14 +122,14 @@ namespace OBTANEX.Screens
 		{
 			base._item_bt_Click(sender);
 			
-			OBTANEX.ScreenBase screen;
-			OBTANEX.ScreenBase.ScreenType type;
+			OBTANEX.Screens.ScreenBase screen;
+			OBTANEX.Screens.ScreenBase.ScreenType type;
 			
 			int id = sender.ID;
 			switch(id)
 			{
 			case -1:
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
 				Hide(ScrollType.Right);
 			break;
 			default:
@@ -137,13 +137,13 @@ namespace OBTANEX.Screens
 				// builds its list for the chosen category when shown.
 				if(Type == Types.Deposit)
 				{
-					type = OBTANEX.ScreenBase.ScreenType.StoreItemListScreen;
+					type = OBTANEX.Screens.ScreenBase.ScreenType.StoreItemListScreen;
 					screen = MainBehaviour.GetScreen(type);
 					(screen as StoreItemListScreen).EquipType = _Equips[sender.ID];
 				}
 				else
 				{
-					type = OBTANEX.ScreenBase.ScreenType.StoreItemVaultScreen;
+					type = OBTANEX.Screens.ScreenBase.ScreenType.StoreItemVaultScreen;
 					screen = MainBehaviour.GetScreen(type);
 					(screen as StoreItemVaultScreen).EquipType = _Equips[sender.ID];
 				}

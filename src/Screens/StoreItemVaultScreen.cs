@@ -186,7 +186,7 @@ namespace OBTANEX.Screens
 			// Holding back goes straight to the store menu, while a click (-1 below) goes back to
 			// the category picker.
 			case -1:
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreScreen,GUIScreen.ScrollType.None);
 				Hide(ScrollType.Right);
 			break;
 			}
@@ -198,17 +198,17 @@ namespace OBTANEX.Screens
 			switch(sender.ID)
 			{
 			case -1:
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreItemScreen,GUIScreen.ScrollType.None);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemScreen,GUIScreen.ScrollType.None);
 				Hide(ScrollType.Right);
 			break;
 			// Switches to depositing the same category: the picker's Type is set to Deposit so
 			// going back from the deposit list shows the deposit wording.
 			case -2:
-				(MainBehaviour.GetScreen(OBTANEX.ScreenBase.ScreenType.StoreItemScreen) as StoreItemScreen).Type = StoreItemScreen.Types.Deposit;
+				(MainBehaviour.GetScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemScreen) as StoreItemScreen).Type = StoreItemScreen.Types.Deposit;
 
-				StoreItemListScreen scr = MainBehaviour.GetScreen(OBTANEX.ScreenBase.ScreenType.StoreItemListScreen) as StoreItemListScreen;
+				StoreItemListScreen scr = MainBehaviour.GetScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemListScreen) as StoreItemListScreen;
 				scr.EquipType = EquipType;
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreItemListScreen,GUIScreen.ScrollType.Left);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemListScreen,GUIScreen.ScrollType.Left);
 				Hide(ScrollType.None);
 			break;
 			default:

@@ -27,7 +27,7 @@ namespace OBTANEX.Screens
 			switch(sender.ID)
 			{
 			case -1:
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.HomeScreen,GUIScreen.ScrollType.None);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.HomeScreen,GUIScreen.ScrollType.None);
 				Hide(ScrollType.Right);
 			break;
 			
@@ -35,7 +35,7 @@ namespace OBTANEX.Screens
 			case 1:
 				// The shared picker is reused, so its Type must be set before AddScreen; Show
 				// reads it to choose the title and help text.
-				StoreItemScreen scr = MainBehaviour.GetScreen(OBTANEX.ScreenBase.ScreenType.StoreItemScreen) as StoreItemScreen;
+				StoreItemScreen scr = MainBehaviour.GetScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemScreen) as StoreItemScreen;
 				if(sender.ID == 0)
 				{
 					scr.Type = StoreItemScreen.Types.Deposit;
@@ -44,7 +44,7 @@ namespace OBTANEX.Screens
 				{
 					scr.Type = StoreItemScreen.Types.Eject;
 				}
-				MainBehaviour.AddScreen(OBTANEX.ScreenBase.ScreenType.StoreItemScreen,GUIScreen.ScrollType.Left);
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.StoreItemScreen,GUIScreen.ScrollType.Left);
 				Hide(ScrollType.None);
 			break;
 			}

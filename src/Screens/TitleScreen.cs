@@ -562,7 +562,7 @@ namespace OBTANEX.Screens
                         }
 
                         DataManager.Conf.Save();
-                        Hide(ScrollType.Fast);
+                        Hide(GUIScreen.ScrollType.Fast);
                         MainBehaviour.UnRegisterScreen(ScreenType.TitleScreen);
                         _IsFade = false;
                     }

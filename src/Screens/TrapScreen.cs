@@ -156,7 +156,7 @@ namespace OBTANEX.Screens
             // -- 親ノードを作る場所
             this._Parent = new GameObject("trap");
             // -- グリッドプレハブを作る場所
-            this._Grid = Instantiate(Resources.Load("res/model/plane")) as GameObject;
+            this._Grid = UnityEngine.Object.Instantiate(Resources.Load("res/model/plane")) as GameObject;
             this._Grid.name = "trap_grid_parent";
             this._Grid.renderer.material.shader = Shader.Find("Transparent/Constant");
             this._Grid.renderer.material.mainTexture = Resources.Load("res/trap_ui/grid") as Texture;
@@ -419,7 +419,7 @@ namespace OBTANEX.Screens
         {
             base.UnRegisterScreen();
             // -- 3Dオブジェクトの破棄
-            Destroy(this._Parent);
+            UnityEngine.Object.Destroy(this._Parent);
             this._Parent = null;
             // -- トラップ一覧を破棄
             for(int i = 0; i < this._Traps.Count; i++)

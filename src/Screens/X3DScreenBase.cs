@@ -65,13 +65,13 @@ using OBTANEX.Data;
 			// previous delay.
 			switch(scroll_type)
 			{
-			case ScrollType.Fast:
+			case GUIScreen.ScrollType.Fast:
 				_WaitTimeMax=MASK_TIME;
 				break;
-			case ScrollType.None:
+			case GUIScreen.ScrollType.None:
 				_WaitTimeMax=SCROLL_TIME;
 				break;
-			case ScrollType.NoWait:
+			case GUIScreen.ScrollType.NoWait:
 				_WaitTimeMax=0;
 				break;
 			}
@@ -103,7 +103,7 @@ using OBTANEX.Data;
 		public override void Hide(GUIScreen.ScrollType scroll_type)
 		{
 			// Fast hides remove the screen at once with no curtain.
-			if(scroll_type == ScrollType.Fast){
+			if(scroll_type == GUIScreen.ScrollType.Fast){
 				IsRemove=true;
 
 				// スタートスクリーンは処理を飛ばす

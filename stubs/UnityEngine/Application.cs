@@ -29,6 +29,16 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string unityVersion { get { return "3.5.7f6"; } }
 		public static void Quit() { Host.QuitRequested = true; }
+
+		/// <summary>Japanese when the environment's LANG starts with "ja", else English.</summary>
+		public static SystemLanguage systemLanguage
+		{
+			get
+			{
+				string lang = Environment.GetEnvironmentVariable("LANG") ?? string.Empty;
+				return lang.StartsWith("ja") ? SystemLanguage.Japanese : SystemLanguage.English;
+			}
+		}
 	}
 
 	public static class Debug

@@ -178,6 +178,9 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get { return _MousePosition; } }
 		public static bool GetKey(KeyCode key) { return _Keys.Contains(key); }
+		public static bool GetMouseButton(int button) { return button == 0 && _Held; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && _Down; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && _Up; }
 
 		/// <summary>Down and up hold for the one frame in which the button changed.</summary>
 		internal static void _BeginFrame()

@@ -189,6 +189,9 @@ namespace UnityEngine
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static int Abs(int i) { return Math.Abs(i); }
+		public static float Abs(float f) { return Math.Abs(f); }
+		public static float Min(float a, float b) { return Math.Min(a, b); }
+		public static float Max(float a, float b) { return Math.Max(a, b); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		/// <summary>Halves go to the even number, as in the engine.</summary>
 		public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }

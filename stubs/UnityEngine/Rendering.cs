@@ -168,6 +168,8 @@ namespace UnityEngine
 	public struct Ray
 	{
 		internal Vector3 _Origin, _Direction;
+		public Vector3 origin { get { return _Origin; } }
+		public Vector3 direction { get { return _Direction; } }
 	}
 
 	public struct RaycastHit

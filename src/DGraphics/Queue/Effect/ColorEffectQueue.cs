@@ -14,7 +14,7 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 			DisplayObject dobj,
 			EfxQueue efx_queue, float time,
 			float delay,
-			Color color, Nullable<Color> default_color)
+			Color color, Nullable<Color> default_color = null)
 			:base(dobj, efx_queue, time)
 		{
 			this.Delay = delay;
