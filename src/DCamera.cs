@@ -5,9 +5,10 @@ using OBTANEX.Explore;
 namespace OBTANEX
 {
 	/// <summary>
-	/// The camera rig: RootObject stands at the point looked at, turned by Rotation (x pitch, where
-	/// negative looks down, y yaw, in degrees), and Main looks at it from Zoom units away. Anim
-	/// moves the rig to a pose over some seconds; Update drives it every frame.
+	/// The camera rig: RootObject stands at the point looked at, turned by Rotation (x pitch, y yaw,
+	/// in degrees), and Main stands Zoom units along the root's forward and looks back at it, so a
+	/// negative pitch looks down. Anim moves the rig to a pose over some seconds; Update drives it
+	/// every frame.
 	/// </summary>
 	public static class DCamera
 	{
@@ -140,9 +141,9 @@ namespace OBTANEX
 				_Pitch = Mathf.Min(PITCH_MAX, Mathf.Max(PITCH_MIN, _Pitch));
 				_Zoom = Mathf.Min(ZOOM_MAX, Mathf.Max(ZOOM_MIN, _Zoom));
 			}
-			RootObject.transform.rotation = Quaternion.AngleAxis(_Yaw, Vector3.up) * Quaternion.AngleAxis(-_Pitch, Vector3.right);
-			Main.transform.localPosition = new Vector3(0, 0, -_Zoom);
-			Main.transform.localRotation = Quaternion.identity;
+			RootObject.transform.rotation = Quaternion.AngleAxis(_Yaw, Vector3.up) * Quaternion.AngleAxis(_Pitch, Vector3.right);
+			Main.transform.localPosition = new Vector3(0, 0, _Zoom);
+			Main.transform.localRotation = Quaternion.AngleAxis(180, Vector3.up);
 		}
 	}
 }

@@ -186,6 +186,7 @@ public class Chr : DisplayObject
 		Chr ret = new Chr();
 
 		ret.cid = this.cid;
+		ret.pos = this.pos;
 
 		ret.lv		= this.lv;
 		ret.hp		= this.hp;

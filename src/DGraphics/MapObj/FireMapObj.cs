@@ -106,7 +106,7 @@ namespace OBTANEX.DGraphics.MapObj
             base.Dispose();
             // Destroys the separate root and everything under it; the base root is only dropped by
             // base.Dispose.
-            Object.Destroy(_PlaneParent.transform.parent);
+            Object.Destroy(_PlaneParent.transform.parent.gameObject);
             _PlaneParent = null;
             _Plane = null;
         }
