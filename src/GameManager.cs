@@ -35,7 +35,6 @@ public class GameManager : MonoBehaviour
 	private GameScreen _GS;
 	private State _State = State.Stop;
 	private Phase _Phase;
-	private bool _IsWaiting;
 	private AG04Lib.Dir _HoldDir = AG04Lib.Dir.None;
 	private List<ActionTask> _Tasks = new List<ActionTask>();
 	private List<EfxQueue> _Pending = new List<EfxQueue>();
@@ -45,7 +44,8 @@ public class GameManager : MonoBehaviour
 	// The unit whose turn it is: the *(…, false) calls of ChrAIController act for it.
 	private DisplayObject _Actor;
 
-	public bool isWaiting { get { return _IsWaiting; } }
+	/// <summary>Not busy with a turn: waiting for input, a dialog's answer or to be resumed.</summary>
+	public bool isWaiting { get { return _State != State.Run || _DialogID >= 0; } }
 
 	/// <summary>Sets the longest wait for the screen's effects in ms; -1 restores the default.</summary>
 	public static void setQueueWaitTime(int t)
@@ -134,7 +134,7 @@ public class GameManager : MonoBehaviour
 	/// <summary>Picks up the items underfoot; the turn passes either way.</summary>
 	public bool pickUpItem()
 	{
-		if (!_IsWaiting)
+		if (_State != State.Input)
 		{
 			return false;
 		}
@@ -183,7 +183,6 @@ public class GameManager : MonoBehaviour
 	public void changeFloor()
 	{
 		_State = State.ChangeFloor;
-		_IsWaiting = false;
 		_HoldDir = AG04Lib.Dir.None;
 		load_progress_count = 0;
 	}
@@ -291,12 +290,11 @@ public class GameManager : MonoBehaviour
 		if (dm.player.hasStatus("sleep") || dm.player.hasStatus("pal"))
 		{
 			// The player cannot act: the turn passes.
-			_IsWaiting = true;
+			_State = State.Input;
 			setPlayerWait();
 			return;
 		}
 		_State = State.Input;
-		_IsWaiting = true;
 		isAvailableInput = true;
 		_GS.GMCall.ChangeAvailableInput(true);
 		EfxQueue q = new EfxQueue(EfxQueue.Types.StartInput);
@@ -325,11 +323,10 @@ public class GameManager : MonoBehaviour
 		ActionTask task = new ActionTask();
 		if (byPlayer)
 		{
-			if (!_IsWaiting)
+			if (_State != State.Input)
 			{
 				return;
 			}
-			_IsWaiting = false;
 			isAvailableInput = false;
 			_GS.GMCall.ChangeAvailableInput(false);
 			_State = State.Run;
@@ -409,7 +406,6 @@ public class GameManager : MonoBehaviour
 		if (satisfied || !dm.player.isAlive || timeOver)
 		{
 			_State = State.Finish;
-			_IsWaiting = false;
 			_GS.GMCall.ScenarioComplete();
 			return;
 		}
