@@ -19,11 +19,18 @@ public class SoundController : MonoBehaviour
 	private static Dictionary<string, AudioClip> _Clips = new Dictionary<string, AudioClip>();
 	private static List<SoundItem> _Sounds = new List<SoundItem>();
 	private static GameObject _Owner;
+	private static AudioSource _EffSource;
 
-	/// <summary>Loads the clips of the sound table.</summary>
+	/// <summary>Loads the clips of the sound table; called at each start of the game's data.</summary>
 	public void Init()
 	{
+		if (_Owner != this.gameObject)
+		{
+			// A new player object: what played on the old one is gone.
+			_Sounds.Clear();
+		}
 		_Owner = this.gameObject;
+		_EffSource = _Owner.AddComponent<AudioSource>();
 		_Clips.Clear();
 		Hash table = Hash.loadHashResource("res/data/sound");
 		foreach (string key in table.Keys)
@@ -32,9 +39,12 @@ public class SoundController : MonoBehaviour
 		}
 	}
 
+	/// <summary>Plays the effect once over what plays already; it cannot fade.</summary>
 	public static void EffPlay(string key, float delay = 0, float fade = 0)
 	{
-		_Play(key, SoundItem.Types.Eff, delay, fade);
+		AudioClip clip = _Clip(key);
+		if (clip == null) return;
+		MainBehaviour.Singleton.StartCoroutine(_PlayOnce(clip, delay));
 	}
 
 	/// <summary>Plays the BGM in a loop; any other BGM fades out meanwhile.</summary>
@@ -42,10 +52,10 @@ public class SoundController : MonoBehaviour
 	{
 		foreach (SoundItem item in _Sounds.ToArray())
 		{
-			if (item.Type == SoundItem.Types.BGM && item.Key != key) BGMStop(item.Key, 0, fade);
+			if (item.Key != key) BGMStop(item.Key, 0, fade);
 		}
 		if (IsPlaying(key)) return;
-		_Play(key, SoundItem.Types.BGM, delay, fade);
+		_Play(key, delay, fade);
 	}
 
 	/// <summary>Fades the BGM out over fade seconds after delay, then stops it.</summary>
@@ -53,7 +63,7 @@ public class SoundController : MonoBehaviour
 	{
 		foreach (SoundItem item in _Sounds.ToArray())
 		{
-			if (item.Type != SoundItem.Types.BGM || item.Key != key) continue;
+			if (item.Key != key) continue;
 			_Sounds.Remove(item);
 			MainBehaviour.Singleton.StartCoroutine(_FadeOut(item, delay, fade));
 		}
@@ -61,52 +71,59 @@ public class SoundController : MonoBehaviour
 
 	public static bool IsPlaying(string key)
 	{
-		return _Sounds.Exists(item => item.Key == key && item.Type == SoundItem.Types.BGM);
+		return _Sounds.Exists(item => item.Key == key);
 	}
 
-	/// <summary>Sets the volumes of what plays to the current settings.</summary>
+	/// <summary>Sets the volume of the BGM that plays to the current setting.</summary>
 	public static void Refresh()
 	{
 		foreach (SoundItem item in _Sounds)
 		{
-			item.Source.volume = _Volume(item.Type);
+			item.Source.volume = BGMVolume.Value;
 		}
 	}
 
-	private static float _Volume(SoundItem.Types type)
-	{
-		return type == SoundItem.Types.BGM ? BGMVolume.Value : EffVolume.Value;
-	}
-
-	private static void _Play(string key, SoundItem.Types type, float delay, float fade)
+	private static AudioClip _Clip(string key)
 	{
 		AudioClip clip;
 		if (_Owner == null || !_Clips.TryGetValue(key, out clip) || clip == null)
 		{
 			Debug.LogWarning("sound not found: " + key);
-			return;
+			return null;
 		}
+		return clip;
+	}
+
+	private static void _Play(string key, float delay, float fade)
+	{
+		AudioClip clip = _Clip(key);
+		if (clip == null) return;
 		SoundItem item = new SoundItem();
 		item.Key = key;
-		item.Type = type;
 		item.Source = _Owner.AddComponent<AudioSource>();
 		item.Source.clip = clip;
-		item.Source.loop = type == SoundItem.Types.BGM;
-		if (type == SoundItem.Types.BGM) _Sounds.Add(item);
+		item.Source.loop = true;
+		_Sounds.Add(item);
 		MainBehaviour.Singleton.StartCoroutine(_FadeIn(item, delay, fade));
+	}
+
+	private static IEnumerator _PlayOnce(AudioClip clip, float delay)
+	{
+		if (delay > 0) yield return new WaitForSeconds(delay);
+		_EffSource.PlayOneShot(clip, EffVolume.Value);
 	}
 
 	private static IEnumerator _FadeIn(SoundItem item, float delay, float fade)
 	{
-		item.Source.volume = fade > 0 ? 0 : _Volume(item.Type);
+		item.Source.volume = fade > 0 ? 0 : BGMVolume.Value;
 		if (delay > 0) yield return new WaitForSeconds(delay);
 		item.Source.Play();
 		for (float t = FADE_STEP; t < fade; t += FADE_STEP)
 		{
 			yield return new WaitForSeconds(FADE_STEP);
-			item.Source.volume = _Volume(item.Type) * t / fade;
+			item.Source.volume = BGMVolume.Value * t / fade;
 		}
-		item.Source.volume = _Volume(item.Type);
+		item.Source.volume = BGMVolume.Value;
 	}
 
 	private static IEnumerator _FadeOut(SoundItem item, float delay, float fade)

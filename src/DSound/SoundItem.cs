@@ -3,7 +3,7 @@ using UnityEngine;
 namespace OBTANEX.DSound
 {
 	/// <summary>
-	/// 再生中のサウンド: a clip on its own source, with the fade that changes its volume.
+	/// 再生中のBGM: its key and the source it plays on. Types tells BGM from effects in requests.
 	/// </summary>
 	public class SoundItem
 	{
@@ -14,7 +14,6 @@ namespace OBTANEX.DSound
 		}
 
 		public string Key;
-		public Types Type;
 		public AudioSource Source;
 	}
 }

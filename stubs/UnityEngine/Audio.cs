@@ -10,5 +10,6 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 }
