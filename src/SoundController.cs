@@ -28,9 +28,9 @@ public class SoundController : MonoBehaviour
 		{
 			// A new player object: what played on the old one is gone.
 			_Sounds.Clear();
+			_Owner = this.gameObject;
+			_EffSource = _Owner.AddComponent<AudioSource>();
 		}
-		_Owner = this.gameObject;
-		_EffSource = _Owner.AddComponent<AudioSource>();
 		_Clips.Clear();
 		Hash table = Hash.loadHashResource("res/data/sound");
 		foreach (string key in table.Keys)
