@@ -63,6 +63,8 @@ public class GameManager : MonoBehaviour
 		dm.initFloor(dm.fnum, continueData, this);
 		foreach (DisplayObject d in dm.chrs.Values)
 		{
+			// Units read from a save are on the floor, so alive.
+			d.isAlive = true;
 			Chr c = d as Chr;
 			if (c != null && c.targetInfo_src != null)
 			{
@@ -72,10 +74,10 @@ public class GameManager : MonoBehaviour
 		_ShowFloor();
 	}
 
-	/// <summary>Resumes the loop: starts the player's turn when stopped.</summary>
+	/// <summary>Resumes the loop: starts the player's turn when stopped (a request met on arrival ends).</summary>
 	public void notify()
 	{
-		if (_State == State.Stop)
+		if (_State == State.Stop && !_CheckEnd())
 		{
 			_StartPlayerPhase();
 		}
@@ -169,9 +171,10 @@ public class GameManager : MonoBehaviour
 		return d == dm.player ? null : d;
 	}
 
+	/// <summary>Free to walk on (the stairs too, where nothing may be placed).</summary>
 	public bool isMovable(DPoint pos)
 	{
-		return dm.isPutable(dm.player, pos) && !dm.player.hasStatus("bind");
+		return dm.isPutable(AG04Lib.UnitType.None, pos) && !dm.player.hasStatus("bind");
 	}
 
 	public void addLog(string msg, DPoint p1, DPoint p2, bool force)
@@ -400,17 +403,26 @@ public class GameManager : MonoBehaviour
 		q.target = dm.player;
 		_GS.GMCall.AddEfxQueue(q);
 
+		if (!_CheckEnd())
+		{
+			// The next turn starts once the screen has shown what the round end sent.
+			_Phase = Phase.NextRound;
+		}
+	}
+
+	/// <summary>Ends the request when its targets are met, the player is dead or the time is over.</summary>
+	private bool _CheckEnd()
+	{
 		dm.isScenarioSatisfied(false);
 		bool satisfied = dm.isScenarioSatisfied(true);
 		bool timeOver = dm.sce.sceTimeLimit >= 0 && dm.turn >= dm.sce.sceTimeLimit;
-		if (satisfied || !dm.player.isAlive || timeOver)
+		if (!satisfied && dm.player.isAlive && !timeOver)
 		{
-			_State = State.Finish;
-			_GS.GMCall.ScenarioComplete();
-			return;
+			return false;
 		}
-		// The next turn starts once the screen has shown what the round end sent.
-		_Phase = Phase.NextRound;
+		_State = State.Finish;
+		_GS.GMCall.ScenarioComplete();
+		return true;
 	}
 
 	// ---------------------------------------------------------------- tasks
@@ -450,7 +462,7 @@ public class GameManager : MonoBehaviour
 
 	private void _DoMove(DisplayObject actor, DPoint to)
 	{
-		if (actor == null || !actor.isAlive || !dm.isPutable(actor, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
+		if (actor == null || !actor.isAlive || !dm.isPutable(AG04Lib.UnitType.None, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
 		{
 			return;
 		}
