@@ -4,7 +4,8 @@ namespace OBTANEX
 {
 	/// <summary>
 	/// A screen's pointer: each Update reads the engine's input and raises MouseDown and MouseUp
-	/// on the frame the button changes, and MouseHoldDown on every frame it is held.
+	/// on the frame the button changes, and MouseHoldDown once when a press is held still for
+	/// HOLD_TIME (a long press).
 	/// </summary>
 	public class InputController
 	{
@@ -12,6 +13,8 @@ namespace OBTANEX
 
 		// A press that moves this many GUI pixels becomes a drag.
 		private const float DRAG_LENGTH = 10f;
+		// Seconds a press must last to be a long press; a tap is shorter.
+		private const float HOLD_TIME = 0.5f;
 
 		public event MuouseEventHandler MouseDown;
 		public event MuouseEventHandler MouseUp;
@@ -19,6 +22,7 @@ namespace OBTANEX
 
 		private Vector2 _DownPos;
 		private bool _IsDrag;
+		private float _HoldTimer;
 
 		/// <summary>The pointer in GUI coordinates (from the top left).</summary>
 		public Vector2 MousePos
@@ -60,13 +64,16 @@ namespace OBTANEX
 			{
 				_DownPos = MousePos;
 				_IsDrag = false;
+				_HoldTimer = 0;
 				if (MouseDown != null) MouseDown();
 			}
 			else if (Input.GetMouseButton(0))
 			{
 				Vector2 p = MousePos;
 				if (Mathf.Abs(p.x - _DownPos.x) + Mathf.Abs(p.y - _DownPos.y) > DRAG_LENGTH) _IsDrag = true;
-				if (MouseHoldDown != null) MouseHoldDown();
+				float t = _HoldTimer;
+				_HoldTimer += Time.deltaTime;
+				if (!_IsDrag && t < HOLD_TIME && _HoldTimer >= HOLD_TIME && MouseHoldDown != null) MouseHoldDown();
 			}
 			else if (Input.GetMouseButtonUp(0))
 			{

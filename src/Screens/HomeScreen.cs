@@ -280,7 +280,8 @@ namespace OBTANEX.Screens{
                     this._MessageBox.Show(
                         1000,
                         MsgLib.get("home/exit_title?"),
-                        DGUI.MessageBox.Buttons.Yes | DGUI.MessageBox.Buttons.No
+                        DGUI.MessageBox.Buttons.Yes | DGUI.MessageBox.Buttons.No,
+                        DGUI.MessageBox.TextAlign.MiddleCenter, false
                     );    
                 break;
 
