@@ -4,7 +4,8 @@ namespace OBTANEX
 {
 	/// <summary>
 	/// A screen's pointer: each Update reads the engine's input and raises MouseDown and MouseUp
-	/// on the frame the button changes, and MouseHoldDown once when a press is held in place long.
+	/// on the frame the button changes, and MouseHoldDown once when a press is held still for
+	/// HOLD_TIME (a long press).
 	/// </summary>
 	public class InputController
 	{
@@ -12,8 +13,8 @@ namespace OBTANEX
 
 		// A press that moves this many GUI pixels becomes a drag.
 		private const float DRAG_LENGTH = 10f;
-		// Seconds a press is held before it counts as a long press.
-		private const float HOLD_TIME = 1f;
+		// Seconds a press must last to be a long press; a tap is shorter.
+		private const float HOLD_TIME = 0.5f;
 
 		public event MuouseEventHandler MouseDown;
 		public event MuouseEventHandler MouseUp;
@@ -70,9 +71,9 @@ namespace OBTANEX
 			{
 				Vector2 p = MousePos;
 				if (Mathf.Abs(p.x - _DownPos.x) + Mathf.Abs(p.y - _DownPos.y) > DRAG_LENGTH) _IsDrag = true;
-				bool wasHeld = _HoldTimer >= HOLD_TIME;
+				float t = _HoldTimer;
 				_HoldTimer += Time.deltaTime;
-				if (!_IsDrag && !wasHeld && _HoldTimer >= HOLD_TIME && MouseHoldDown != null) MouseHoldDown();
+				if (!_IsDrag && t < HOLD_TIME && _HoldTimer >= HOLD_TIME && MouseHoldDown != null) MouseHoldDown();
 			}
 			else if (Input.GetMouseButtonUp(0))
 			{
@@ -84,7 +85,6 @@ namespace OBTANEX
 		public void Reset()
 		{
 			_IsDrag = false;
-			_HoldTimer = 0;
 		}
 
 		public void Dispose()

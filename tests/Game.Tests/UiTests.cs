@@ -16,7 +16,7 @@ public class UiTests
 
 		Rect back = GameRunner.Button(GameRunner.Screen<HomeScreen>(), -1).Rect;
 		Host.SetMouse(back.x + 10, UnityEngine.Screen.height - back.y - 10, true);
-		GameRunner.Seconds(0.5f);
+		GameRunner.Seconds(0.2f);
 		Assert.True(GameRunner.Shown<HomeScreen>());
 		GameRunner.Seconds(1);
 		Host.SetMouse(back.x + 10, UnityEngine.Screen.height - back.y - 10, false);
