@@ -171,7 +171,8 @@ public class GameManager : MonoBehaviour
 
 	public bool isMovable(DPoint pos)
 	{
-		return dm.isPutable(dm.player, pos) && !dm.player.hasStatus("bind");
+		// A move is checked as UnitType.None: the 0x80 bit (the stairs) blocks only placement.
+		return dm.isPutable(AG04Lib.UnitType.None, pos) && !dm.player.hasStatus("bind");
 	}
 
 	public void addLog(string msg, DPoint p1, DPoint p2, bool force)
@@ -450,7 +451,7 @@ public class GameManager : MonoBehaviour
 
 	private void _DoMove(DisplayObject actor, DPoint to)
 	{
-		if (actor == null || !actor.isAlive || !dm.isPutable(actor, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
+		if (actor == null || !actor.isAlive || !dm.isPutable(AG04Lib.UnitType.None, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
 		{
 			return;
 		}

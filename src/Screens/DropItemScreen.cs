@@ -16,7 +16,7 @@ namespace OBTANEX.Screens
 		/// Parallel to the shown list: row i of the list is _ItemList[i], so a button ID is also an
 		/// index into this list.
 		/// </summary>
-		List<Item>		_ItemList = null;
+		List<Item>		_ItemList = new List<Item>();
 		MessageBox		_MessageBox = null;
 		Item			_SelectItem = null;
 		TextObj			_NumText = null;

@@ -200,7 +200,6 @@ namespace OBTANEX.Screens {
 				// The experience screen is queued so it runs when this screen is shown again after
 				// the drop-item screen closes.
 				_ShowX3DQueue.Add(new Screens.GameScreenHelpers.GMCallQueue(Screens.GameScreenHelpers.GMCallQueue.Types.ScenarioComplete2));
-				MainBehaviour.RegisterScreen(ScreenBase.ScreenType.DropItemScree);
 				MainBehaviour.AddScreen(ScreenBase.ScreenType.DropItemScree, GUIScreen.ScrollType.Left);
 				Hide();
 				break;
@@ -359,9 +358,10 @@ namespace OBTANEX.Screens {
 			load_screens.Add(ScreenType.TrapScreen);
 			load_screens.Add(ScreenType.ScripterScreen);
 			load_screens.Add(ScreenType.LogTextScreen);
+			load_screens.Add(ScreenType.DropItemScree);
 			
 			try {
-				loaderInfo.SessionCount = 10;
+				loaderInfo.SessionCount = 11;
 				DCamera.SetPos(2.5F, 0, 2.5F);
 				DCamera.SetZoom(_GameCameraZ);
 				DCamera.SetRot(_GameCameraRot.x, _GameCameraRot.y);
@@ -596,6 +596,7 @@ namespace OBTANEX.Screens {
 			MainBehaviour.UnRegisterScreen(ScreenBase.ScreenType.TrapScreen);
 			MainBehaviour.UnRegisterScreen(ScreenBase.ScreenType.ScripterScreen);
 			MainBehaviour.UnRegisterScreen(ScreenBase.ScreenType.LogTextScreen);
+			MainBehaviour.UnRegisterScreen(ScreenBase.ScreenType.DropItemScree);
 			_MapController.Reset();
 			_MapController = null;
 			DisplayObjects.QueueComplete -= _DisplayObjectController_QueueComplete;
@@ -1223,7 +1224,7 @@ namespace OBTANEX.Screens {
 			// Scenario experience is added one point at a time so the bar animates; the loop ends
 			// when the earned amount is used up, the level cap is reached, or the stored
 			// experience hits Data.CounterStop.sce_exp.
-			while (Data.DataManager.Scenario.Exp < Data.CounterStop.sce_exp) {
+			while (add_exp_cound < sce_exp && Data.DataManager.Scenario.Exp < Data.CounterStop.sce_exp) {
 				yield return new WaitForSeconds(0.01F);
 				// Step size is 5% of the remaining gap to the next level, at least 1 per frame.
 				// For example, with GetNextExp() at 200 and 100 points already added, 5 points are
