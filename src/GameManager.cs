@@ -23,7 +23,7 @@ public class GameManager : MonoBehaviour
 	private const int DIALOG_ID = 2000;
 
 	private enum State { Stop, Input, Run, ChangeFloor, Finish }
-	private enum Phase { Player, Enemy, RoundEnd, NextRound }
+	private enum Phase { Player, Enemy, RoundEnd, NextRound, Input }
 
 	private static int _QueueWaitTime = DEFAULT_QUEUE_WAIT_TIME;
 
@@ -169,9 +169,10 @@ public class GameManager : MonoBehaviour
 		return d == dm.player ? null : d;
 	}
 
+	/// <summary>A walk is checked as UnitType.None: the stairs (0x80) keep out placement, not walkers.</summary>
 	public bool isMovable(DPoint pos)
 	{
-		return dm.isPutable(dm.player, pos) && !dm.player.hasStatus("bind");
+		return dm.isPutable(AG04Lib.UnitType.None, pos) && !dm.player.hasStatus("bind");
 	}
 
 	public void addLog(string msg, DPoint p1, DPoint p2, bool force)
@@ -294,12 +295,19 @@ public class GameManager : MonoBehaviour
 			setPlayerWait();
 			return;
 		}
+		// Input opens once the screen has taken the turn's start (it holds it back while a scene plays).
+		_State = State.Run;
+		_Phase = Phase.Input;
+		EfxQueue q = new EfxQueue(EfxQueue.Types.StartInput);
+		q.target = dm.player;
+		_Send(q);
+	}
+
+	private void _StartInput()
+	{
 		_State = State.Input;
 		isAvailableInput = true;
 		_GS.GMCall.ChangeAvailableInput(true);
-		EfxQueue q = new EfxQueue(EfxQueue.Types.StartInput);
-		q.target = dm.player;
-		_GS.GMCall.AddEfxQueue(q);
 		if (_HoldDir != AG04Lib.Dir.None)
 		{
 			DPoint next = dm.player.pos + _Step(_HoldDir);
@@ -379,6 +387,9 @@ public class GameManager : MonoBehaviour
 			case Phase.NextRound:
 				_StartPlayerPhase();
 				break;
+			case Phase.Input:
+				_StartInput();
+				break;
 		}
 	}
 
@@ -398,7 +409,7 @@ public class GameManager : MonoBehaviour
 		dm.elapseTime();
 		EfxQueue q = new EfxQueue(EfxQueue.Types.TurnEnd);
 		q.target = dm.player;
-		_GS.GMCall.AddEfxQueue(q);
+		_Send(q);
 
 		dm.isScenarioSatisfied(false);
 		bool satisfied = dm.isScenarioSatisfied(true);
@@ -450,7 +461,7 @@ public class GameManager : MonoBehaviour
 
 	private void _DoMove(DisplayObject actor, DPoint to)
 	{
-		if (actor == null || !actor.isAlive || !dm.isPutable(actor, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
+		if (actor == null || !actor.isAlive || !dm.isPutable(AG04Lib.UnitType.None, to) || (actor is Chr && (actor as Chr).hasStatus("bind")))
 		{
 			return;
 		}

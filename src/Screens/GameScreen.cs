@@ -443,11 +443,11 @@ namespace OBTANEX.Screens {
 			_GameManager.setHold(Lib.AG04Lib.Dir.None);
 			
 			GameManager.dm.IsTargetFound = true;
+			GameManager.isAvailableInput = false;
+			GMCall.ChangeAvailableInput(false);
 			// Stops effect completions reaching GameManager so the turn loop pauses during the
 			// boss camera sequence.
 			_IsStopEfxQueue = true;
-			GameManager.isAvailableInput = false;
-			GMCall.ChangeAvailableInput(false);
 			MainBehaviour.Singleton.StartCoroutine(_TargetFound(target, is_notify));
 		}
 
