@@ -23,7 +23,7 @@ public class GameManager : MonoBehaviour
 	private const int DIALOG_ID = 2000;
 
 	private enum State { Stop, Input, Run, ChangeFloor, Finish }
-	private enum Phase { Player, Enemy, RoundEnd, NextRound }
+	private enum Phase { Player, Enemy, RoundEnd, NextRound, Input }
 
 	private static int _QueueWaitTime = DEFAULT_QUEUE_WAIT_TIME;
 
@@ -297,12 +297,19 @@ public class GameManager : MonoBehaviour
 			setPlayerWait();
 			return;
 		}
+		// Input opens once the screen has taken the turn's start (it holds it back while a scene plays).
+		_State = State.Run;
+		_Phase = Phase.Input;
+		EfxQueue q = new EfxQueue(EfxQueue.Types.StartInput);
+		q.target = dm.player;
+		_Send(q);
+	}
+
+	private void _StartInput()
+	{
 		_State = State.Input;
 		isAvailableInput = true;
 		_GS.GMCall.ChangeAvailableInput(true);
-		EfxQueue q = new EfxQueue(EfxQueue.Types.StartInput);
-		q.target = dm.player;
-		_GS.GMCall.AddEfxQueue(q);
 		if (_HoldDir != AG04Lib.Dir.None)
 		{
 			DPoint next = dm.player.pos + _Step(_HoldDir);
@@ -382,6 +389,9 @@ public class GameManager : MonoBehaviour
 			case Phase.NextRound:
 				_StartPlayerPhase();
 				break;
+			case Phase.Input:
+				_StartInput();
+				break;
 		}
 	}
 
@@ -401,7 +411,7 @@ public class GameManager : MonoBehaviour
 		dm.elapseTime();
 		EfxQueue q = new EfxQueue(EfxQueue.Types.TurnEnd);
 		q.target = dm.player;
-		_GS.GMCall.AddEfxQueue(q);
+		_Send(q);
 
 		if (!_CheckEnd())
 		{
