@@ -742,9 +742,10 @@ public class DungeonJobsTests
 			{
 				DPoint p = new DPoint(x, y);
 				bool inReach = (x - me.X) * (x - me.X) + (y - me.Y) * (y - me.Y) <= range * range;
-				// A floor cell (not the stairs) with nothing on it, not even the player.
+				// A floor cell (not the stairs) with no unit on it, not even the player; a bear trap
+				// stacks, so an item may lie there.
 				if (inReach && ExploreDataManager.contains(p) && (map[y, x] & 0x01) != 0 && (map[y, x] & 0x80) == 0
-					&& (!_Gm.dm.unitMap.ContainsKey(p.ToString()) || _Gm.dm.unitMap[p.ToString()].Count == 0))
+					&& (!_Gm.dm.unitMap.ContainsKey(p.ToString()) || _Gm.dm.unitMap[p.ToString()].All(u => u is Item)))
 					expected.Add(p);
 			}
 		Assert.Equal(expected.Select(p => p.ToString()).OrderBy(k => k), _GreenCells.Select(p => p.ToString()).OrderBy(k => k));
