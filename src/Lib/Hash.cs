@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using UnityEngine;
@@ -124,7 +125,7 @@ namespace OBTANEX.Lib
 			}
 			string[] lines = text.ToString().Replace("\r", string.Empty).Split('\n');
 			bool hasPair = false;
-			System.Collections.Generic.List<string> plain = new System.Collections.Generic.List<string>();
+			List<string> plain = new List<string>();
 			foreach (string l in lines)
 			{
 				string line = l.Trim();

@@ -90,10 +90,9 @@ namespace UnityEngine
 		public bool emit = true;
 		public float minSize, maxSize, minEmission, maxEmission;
 		public bool rndRotation;
-		internal int _Emitted;
 
-		public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color) { _Emitted++; }
-		public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color, float rotation, float angularVelocity) { _Emitted++; }
+		public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color) { }
+		public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color, float rotation, float angularVelocity) { }
 	}
 
 	public class EllipsoidParticleEmitter : ParticleEmitter { }
