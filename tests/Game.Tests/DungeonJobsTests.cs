@@ -20,20 +20,10 @@ public class DungeonJobsTests
 
 	static void _ToRequestSelect()
 	{
-		GameRunner.BootToTitle();
+		GameRunner.NewGameToCity();
 		// The settings are read at the first boot of the process only; a test before may have changed them.
 		DataManager.Conf.GameSpeed = ConfData.Value.Normal;
-		GameRunner.Tap(80 + 200, 395 + 40);
-		GameRunner.RunUntil(() => GameRunner.Shown<ScripterScreen>(), 30);
-		GameRunner.Seconds(3);
-		GameRunner.Tap(480, 320);
-		GameRunner.RunUntil(() => GameRunner.Shown<CityScreen>(), 30);
-		GameRunner.Seconds(2);
-		GameRunner.TapBuilding(ScreenBase.ScreenType.RequestScreen);
-		GameRunner.Seconds(2);
-		GameRunner.TapBuilding(ScreenBase.ScreenType.RequestScreen);
-		GameRunner.RunUntil(() => GameRunner.Shown<RequestScreen>(), 30);
-		GameRunner.Seconds(1);
+		GameRunner.EnterFacility<RequestScreen>(ScreenBase.ScreenType.RequestScreen);
 		GameRunner.TapButton<RequestScreen>(0);
 		GameRunner.RunUntil(() => GameRunner.Shown<RequestSelectScreen>(), 30);
 		GameRunner.Seconds(1);
