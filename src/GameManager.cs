@@ -74,12 +74,16 @@ public class GameManager : MonoBehaviour
 		_ShowFloor();
 	}
 
-	/// <summary>Resumes the loop: starts the player's turn when stopped (a request met on arrival ends).</summary>
+	/// <summary>
+	/// Resumes the loop when stopped: the next frame starts the player's turn, or ends a request
+	/// met on arrival once the caller has set up the screen.
+	/// </summary>
 	public void notify()
 	{
-		if (_State == State.Stop && !_CheckEnd())
+		if (_State == State.Stop)
 		{
-			_StartPlayerPhase();
+			_State = State.Run;
+			_Phase = Phase.NextRound;
 		}
 	}
 
@@ -233,7 +237,9 @@ public class GameManager : MonoBehaviour
 			_StepChangeFloor();
 			return;
 		}
-		if (_State != State.Run)
+		// The screen raises the wait time while it plays the target scene and drops what it is
+		// sent then; the loop sends nothing until the scene restores it.
+		if (_State != State.Run || _QueueWaitTime != DEFAULT_QUEUE_WAIT_TIME)
 		{
 			return;
 		}
@@ -289,6 +295,10 @@ public class GameManager : MonoBehaviour
 
 	private void _StartPlayerPhase()
 	{
+		if (_CheckEnd())
+		{
+			return;
+		}
 		_Phase = Phase.Player;
 		if (dm.player.hasStatus("sleep") || dm.player.hasStatus("pal"))
 		{
@@ -412,12 +422,8 @@ public class GameManager : MonoBehaviour
 		EfxQueue q = new EfxQueue(EfxQueue.Types.TurnEnd);
 		q.target = dm.player;
 		_Send(q);
-
-		if (!_CheckEnd())
-		{
-			// The next turn starts once the screen has shown what the round end sent.
-			_Phase = Phase.NextRound;
-		}
+		// The next turn (or the end of the request) comes once the screen has shown the round end.
+		_Phase = Phase.NextRound;
 	}
 
 	/// <summary>Ends the request when its targets are met, the player is dead or the time is over.</summary>
@@ -676,7 +682,7 @@ public class GameManager : MonoBehaviour
 		{
 			foreach (SkillElement e in trap.action)
 			{
-				if (dm.isValidTarget(trap, u, e.type, e.selfMode, e.ffMode, e.affects))
+				if (u.isAlive && dm.isValidTarget(trap, u, e.type, e.selfMode, e.ffMode, e.affects))
 				{
 					_Apply(trap, u, e);
 				}
@@ -746,7 +752,7 @@ public class GameManager : MonoBehaviour
 		{
 			damage = 1;
 		}
-		target.hp -= damage;
+		target.hp = System.Math.Max(0, target.hp - damage);
 		_Text(target, damage.ToString(), target == dm.player ? Color.red : Color.white);
 		string name = actor == null ? string.Empty : actor.getName();
 		addLog(MsgLib.get("log/attack", name, target.getName(), damage.ToString()), DPoint.getNull(), DPoint.getNull(), true);
@@ -759,7 +765,6 @@ public class GameManager : MonoBehaviour
 			}
 			return;
 		}
-		target.hp = 0;
 		_Kill(actor, target);
 	}
 

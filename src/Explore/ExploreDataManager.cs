@@ -1059,12 +1059,13 @@ namespace OBTANEX.Explore
 			}
 
 			//---collect within the range---
+			bool anyRoom = roomID <= 0 || roomID > this.maze.RoomCount;
 			for (int breakSafe = 0; breakSafe < 30; breakSafe++)
 			{
 				List<MazeRoomRect> tgtRoom = null;
-				// After the first pick roomID stays valid, so the remaining tries all sample the
-				// same room. A caller-supplied roomID is likewise never changed.
-				if (roomID <= 0 || roomID > this.maze.RoomCount)
+				// Without a caller-supplied roomID each try picks its room anew; a given roomID
+				// is never changed.
+				if (anyRoom)
 				{
 					if (enableRoom.Count == 0) { break; }
 					roomID = enableRoom[this.rnd(enableRoom.Count)];

@@ -799,6 +799,7 @@ namespace OBTANEX.Screens {
 					break;
 				case Screens.GameScreenHelpers.GMCallQueue.Types.ScenarioComplete:
 					Time.timeScale = 1;
+					_SetInputEnabled(false);
 					ScripterScreen script_screen = MainBehaviour.GetScreen(ScreenType.ScripterScreen) as ScripterScreen;
 					string start_block_name = "sce_complete";
 					if (script_screen.Check(start_block_name)) {

@@ -347,19 +347,16 @@ public class DungeonJobsTests
 	public void Job29_TargetFound()
 	{
 		_EnterSecondRequest();
-		if (!_Gm.dm.IsTargetFound)
-		{
-			// The target steps next to the player (and is held there); it comes in sight at the
-			// end of the player's next turn.
-			Chr boss = _Enemies().First(c => c.isSceTarget_main);
-			boss.addStatus("bind", 9);
-			_Gm.dm.unitMap[boss.pos.ToString()].Remove(boss);
-			_Gm.dm.addDisplayObject(_FreeStep(), boss);
-			GameRunner.TapButton<GameScreen>(2);
-			_WatchTargetScene();
-			Assert.Equal(1, _Gm.dm.turn);
-		}
-		Assert.True(_Gm.dm.IsTargetFound);
+		// The scene plays once a floor (it may have played on arrival): here the target comes in
+		// sight as the player's round starts, and a rat next to the player attacks in that round.
+		_Gm.dm.IsTargetFound = false;
+		Chr rat = _NewEnemy(_FreeStep());
+		GameRunner.TapButton<GameScreen>(2);
+		_Gs.TargetFound(_Enemies().First(c => c.isSceTarget_main), false);
+		_WatchTargetScene();
+		// The rat's hit reached the log and the status bar.
+		Assert.Contains(GameScreen.LogList, l => l.StartsWith(rat.getName()));
+		Assert.Equal(_Gm.dm.player.hp + "/" + _Gm.dm.player.mhp, ((OBTANEX.DGUI.TextObj)GameRunner.Field(_Gs, "_StatusTxt")).Text);
 		// Input comes back after the scene.
 		int turn = _Gm.dm.turn;
 		GameRunner.TapButton<GameScreen>(2);
