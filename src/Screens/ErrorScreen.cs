@@ -86,7 +86,8 @@ namespace OBTANEX.Screens {
 			webPost.AddField( "is_demo", CommonLib.IsDemoVersion().ToString() );
 			webPost.AddField( "platform", Application.platform.ToString() );
 			webPost.AddField( "unityVersion", Application.unityVersion.ToString() );
-			var result = new WWW( SEND_URL, webPost );
+			// The setting CRASH_REPORT_URL sends the report to another receiver (a test's, or stubs/ReportReceiver).
+			var result = new WWW( System.Environment.GetEnvironmentVariable( "CRASH_REPORT_URL" ) ?? SEND_URL, webPost );
 
 			// The offset grows 0.001 per loop so the shown percent keeps moving even when progress
 			// stays at zero; the clamp keeps it from showing more than 100.

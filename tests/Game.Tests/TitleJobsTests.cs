@@ -287,23 +287,43 @@ public class TitleJobsTests
 	[Fact]
 	public void ErrorReportIsSentThenTheLoadingScreenComes()
 	{
-		// The licence check has just shown the error screen, asking whether to send the report.
-		GameRunner.Boot();
-		var box = (MessageBox)GameRunner.Field(GameRunner.Screen<ErrorScreen>(), "_MessageBox");
-		Assert.True(box.IsShow && box.ID == 1000);
-		GameRunner.TapYes();
-		// The post is real: frames run until it has failed or been answered.
-		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (!(box.IsShow && box.ID == 2000))
+		// The report goes to the stand-in receiver on this machine, at a free port.
+		var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		port.Start();
+		string url = "http://localhost:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+		port.Stop();
+		var received = new StringWriter();
+		var receiver = ReportReceiver.Start(url, received);
+		Environment.SetEnvironmentVariable("CRASH_REPORT_URL", url + "crash_report");
+		try
 		{
-			Assert.True(clock.Elapsed.TotalSeconds < 30, "no answer to the report\n" + GameRunner.Log);
-			GameRunner.Frames(1);
+			// The licence check has just shown the error screen, asking whether to send the report.
+			GameRunner.Boot();
+			var box = (MessageBox)GameRunner.Field(GameRunner.Screen<ErrorScreen>(), "_MessageBox");
+			Assert.True(box.IsShow && box.ID == 1000);
+			GameRunner.TapYes();
+			// The post is real: frames run until it has been answered.
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!(box.IsShow && box.ID == 2000))
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < 30, "no answer to the report\n" + GameRunner.Log);
+				GameRunner.Frames(1);
+			}
+			Assert.Contains("Upload Sent", GameRunner.Log.ToString());
+			string report = received.ToString();
+			Assert.Contains("report POST /crash_report", report);
+			Assert.Contains("error: LicenseError", report);
+			Assert.Contains("app_version: " + CommonLib.GetBundleVersion(), report);
+			Assert.Contains("is_demo: True", report);
+			GameRunner.Seconds(1);
+			GameRunner.TapOK();
+			GameRunner.RunUntil(() => GameRunner.Shown<WaitScreen>() && !GameRunner.Shown<ErrorScreen>(), 10);
 		}
-		string log = GameRunner.Log.ToString();
-		Assert.True(log.Contains("WWW Form Error") || log.Contains("Upload Sent"), log);
-		GameRunner.Seconds(1);
-		GameRunner.TapOK();
-		GameRunner.RunUntil(() => GameRunner.Shown<WaitScreen>() && !GameRunner.Shown<ErrorScreen>(), 10);
+		finally
+		{
+			Environment.SetEnvironmentVariable("CRASH_REPORT_URL", null);
+			receiver.Stop();
+		}
 	}
 
 	// ---------------------------------------------------------------- rules
