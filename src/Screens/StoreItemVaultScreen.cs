@@ -102,6 +102,7 @@ namespace OBTANEX.Screens
 					img.IsMouseEnabled = flag;
 				}
 			}
+			_GoItemBoxBt.IsMouseEnabled = flag;
 			_BackButton.IsMouseEnabled = flag;
 		}
 		

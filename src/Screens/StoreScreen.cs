@@ -20,6 +20,18 @@ namespace OBTANEX.Screens
 			_ImageObjController.Add(new TextObj(new Rect(390f,50f,150f,font.LineHeight),MsgLib.get("store_item/title"),font,Color.white,2000));
 		}
 		
+		protected override void _item_bt_HoldDown(ImageObj sender)
+		{
+			switch(sender.ID)
+			{
+			// Holding the back button (-1) returns home, the same as clicking it.
+			case -1:
+				MainBehaviour.AddScreen(OBTANEX.Screens.ScreenBase.ScreenType.HomeScreen,GUIScreen.ScrollType.None);
+				Hide(ScrollType.Right);
+			break;
+			}
+		}
+		
 		protected override void _item_bt_Click(ImageObj sender)
 		{
 			base._item_bt_Click (sender);

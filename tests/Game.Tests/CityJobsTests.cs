@@ -265,6 +265,40 @@ public class CityJobsTests
 	}
 
 	[Fact]
+	public void ALongPressOnTheStorageMenusBackGoesHome()
+	{
+		ToHome();
+		Button<HomeScreen, StoreScreen>(1);
+		// Held on back (10,9 328x122) for a second.
+		UnityEngine.Host.SetMouse(174, 640 - 70, true);
+		R.Seconds(1);
+		UnityEngine.Host.SetMouse(174, 640 - 70, false);
+		Wait<HomeScreen>();
+		Assert.False(R.Shown<StoreScreen>());
+		// The storage menu answers again.
+		Button<HomeScreen, StoreScreen>(1);
+		Button<StoreScreen, StoreItemScreen>(0);
+	}
+
+	[Fact]
+	public void ViewBagDoesNothingWhileTheWithdrawStepperIsOpen()
+	{
+		ToHome();
+		Item p01 = AG04Lib.itemDB["p01"].clone(true);
+		p01.stackNum = 3;
+		PD.AddStoreItem(p01);
+		Button<HomeScreen, StoreScreen>(1);
+		Button<StoreScreen, StoreItemScreen>(1);
+		Button(ST.StoreItemScreen, 0, ST.StoreItemVaultScreen);
+		Row(((List<Item>)R.Field(MainBehaviour.GetScreen(ST.StoreItemVaultScreen), "_ItemList")).FindIndex(i => i.id == "p01"));
+		// The stepper is open; "View bag" (10,184 328x122) stays on the withdraw list.
+		R.Tap(10 + 164, 184 + 61);
+		R.Seconds(1);
+		Assert.True(On(ST.StoreItemVaultScreen));
+		Assert.False(On(ST.StoreItemListScreen));
+	}
+
+	[Fact]
 	public void BuyItemsWithTheStepper()
 	{
 		ToShop();

@@ -350,7 +350,9 @@ public class DungeonJobsTests
 		// The scene plays once a floor (it may have played on arrival): here the target comes in
 		// sight as the player's round starts, and a rat next to the player attacks in that round.
 		_Gm.dm.IsTargetFound = false;
-		Chr rat = _NewEnemy(_FreeStep());
+		// (In the player's room: outside a room an enemy is slow to notice the player.)
+		DPoint me = _Gm.dm.player.pos;
+		Chr rat = _NewEnemy(_Steps.Select(d => me + d).First(p => _Walkable(p) && _Gm.dm.maze.GetRoomID(p.X, p.Y) == _Gm.dm.maze.GetRoomID(me.X, me.Y)));
 		GameRunner.TapButton<GameScreen>(2);
 		_Gs.TargetFound(_Enemies().First(c => c.isSceTarget_main), false);
 		_WatchTargetScene();
