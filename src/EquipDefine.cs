@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -54,7 +55,7 @@ public struct EquipDefine
 		}
 		
 		// float.Parse throws on a malformed scale.
-		result.scale		= float.Parse (data[3]);
+		result.scale		= float.Parse (data[3], CultureInfo.InvariantCulture);
 		result.efxkey		= data[4];
 		// "none" means no effect and becomes null.
 		if( result.efxkey == "none" ) { result.efxkey = null; }

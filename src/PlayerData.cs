@@ -189,8 +189,7 @@ public class PlayerData
 	} // func
 	
 	/// <summary>
-	/// Removing the id from _Items drops lookup even if another entry with the same id is still in
-	/// Items.
+	/// When the entry is used up, _Items points at another entry with the same id, if one is left.
 	/// </summary>
 	public void SubItem( Item item, int num = 1 )
 	{
@@ -199,6 +198,8 @@ public class PlayerData
 		{
 			_Items.Remove (item.id);
 			Items.Remove (item);
+			Item other = Items.Find( target => target.id == item.id );
+			if( other != null ) { _Items.Add( other.id, other ); }
 		}
 	} // func
 
@@ -233,10 +234,11 @@ public class PlayerData
 		}else{
 			if( item.stackNum == num )
 			{
-				// The id is removed from _Items even when other entries with that id stay in
-				// Items.
+				// _Items then points at another entry with that id, if one stays in Items.
 				_Items.Remove(item.id);
 				Items.Remove (item);
+				Item other = Items.Find( target => target.id == item.id );
+				if( other != null ) { _Items.Add( other.id, other ); }
 				AddStoreItem( item, true );
 			}
 			else

@@ -89,7 +89,7 @@ class TrapComparer : IComparer<Trap>
 	
 	/// <summary>
 	/// Traps with sortIndex ≥ 0 come first by that index; negative ones follow, ordered by cid
-	/// character by character, with a shorter prefix first.
+	/// character by character, with a shorter prefix first; equal cids compare as 0.
 	/// </summary>
 	public int Compare (Trap x, Trap y)
 	{
@@ -97,7 +97,7 @@ class TrapComparer : IComparer<Trap>
 		{
 			for( int i=0; ; i++ )
 			{
-				if( x.cid.Length <= i ) { return (-1); }
+				if( x.cid.Length <= i ) { return (y.cid.Length <= i) ? 0 : (-1); }
 				if( y.cid.Length <= i ) { return   1;  }
 				if( x.cid[i] != y.cid[i] ) {
 					return (x.cid[i] - y.cid[i]);

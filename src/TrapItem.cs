@@ -139,10 +139,8 @@ public class TrapItem
 		case 0:
 			//回転しないならすっとばす
 			if (!Trap.isRotate) {
-				// With no rotation allowed, setting 3 and recursing has the switch read 3, which
-				// bumps it to 4, then case 3 recurses again and lands on case 4, so the trap is
-				// confirmed at once. If case 3 reaches its wall check when _Maze is null, that
-				// access throws.
+				// With no rotation allowed, setting 3 and recursing runs case 3: the trap is set
+				// facing Left, and the next press (case 4) takes it away again.
 				CurrentMode = 3;
 				return Next ();
 			}

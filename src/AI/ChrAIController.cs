@@ -117,12 +117,13 @@ namespace OBTANEX.AI
                         else
                         {
                             bool exec_end_bol;
-                            // Any action that returns true ends the turn; setvalue and a failed
-                            // change return false, so evaluation falls through to the next line.
+                            // Any action that returns true ends the turn, except a change, which
+                            // restarts in the new pattern; setvalue and a failed change return
+                            // false, so evaluation falls through to the next line.
                             exec_end_bol = execTerm(actor, t, dm, gm);
                             if (exec_end_bol)
                             {
-                                mainbreak = true;
+                                mainbreak = (t.eType != ChrAIElement.ExecType.change);
                                 break;
                             }
                         }
@@ -171,9 +172,8 @@ namespace OBTANEX.AI
                         string setType = cae.eParamStr[1];
                         int setVal = cae.eParam[2];
 
-                        // "rep" and unknown modes overwrite the value. For a missing key, "add"
-                        // and "dec" also store setVal as it is, so "dec" on a new key gives
-                        // +setVal, not -setVal.
+                        // "rep" and unknown modes overwrite the value. A missing key counts as 0,
+                        // so "dec" on a new key gives -setVal.
                         switch (setType)
                         {
                             case "rep":
@@ -204,7 +204,7 @@ namespace OBTANEX.AI
                                 }
                                 else
                                 {
-                                    actor.aistate_int.Add(valKey, setVal);
+                                    actor.aistate_int.Add(valKey, -setVal);
                                 }
                                 break;
                         }
@@ -911,7 +911,7 @@ namespace OBTANEX.AI
                 }
             }
             int searchBase = actor.ai_param.search_dist;
-            // Clamped to at least 1; a sense value of 0 can still make a distance of 0 below.
+            // Clamped to at least 1; a low sense percent can still make a distance of 0 below.
             if (searchBase <= 0)
             {
                 searchBase = 1;
@@ -1003,16 +1003,15 @@ namespace OBTANEX.AI
                     // Score falls in a straight line with distance. Example: ap_sight 40,
                     // dist_sight 8, gridLen 2 gives 40*6/8 = 30. Beyond the range it turns
                     // negative and is clamped to 0 below.
-                    s1 = j.ap_sight * (dist_sight - gridLen) / dist_sight;
+                    s1 = (dist_sight > 0) ? j.ap_sight * (dist_sight - gridLen) / dist_sight : 0;
                 }
                 else
                 {
                     s1 = 0;
                 }
-                // Divides by dist_smell and dist_listen, which are 0 when the sense percent times
-                // searchBase is under 100.
-                s2 = j.ap_smell * (dist_smell - gridLen) / dist_smell;
-                s3 = j.ap_sound * (dist_listen - gridLen) / dist_listen;
+                // A sense whose distance is 0 (sense percent times searchBase under 100) scores 0.
+                s2 = (dist_smell > 0) ? j.ap_smell * (dist_smell - gridLen) / dist_smell : 0;
+                s3 = (dist_listen > 0) ? j.ap_sound * (dist_listen - gridLen) / dist_listen : 0;
                 // The preferred sense counts double and the other two count half; "all" and
                 // unknown types leave all three as they are.
                 switch (type)

@@ -76,8 +76,9 @@ namespace OBTANEX.AI {
             //label 行なら他のエントリがない
             if (cmma_ary [0].Equals ("label")) {
                 ret.tType = TermType.label;
-                // A "label" line must still have a second field, otherwise reading cmma_ary[1]
-                // throws.
+                if (cmma_ary.Length < 2) {
+                    return null;
+                }
                 ret.tParamStr.Add (cmma_ary [1]);
                 return ret;
             }

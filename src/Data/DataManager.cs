@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections;
 using System.Xml;
@@ -564,18 +565,16 @@ namespace OBTANEX.Data {
                         // A single "scale" gives a uniform shadow. Otherwise both scaleX and
                         // scaleY are required. For example scale="1.5" gives (1.5, 1.5).
                         if (cnode.Attributes[ "scale"] != null) {
-                            // float.Parse uses the current culture, so a comma-decimal locale
-                            // reads "1.5" differently or throws.
-                            float scale = float.Parse( cnode.Attributes[ "scale"].Value);
+                            float scale = float.Parse( cnode.Attributes[ "scale"].Value, CultureInfo.InvariantCulture);
                             modelInfo.ShadowScale = new Vector2( scale, scale);
                         } else {
-                            modelInfo.ShadowScale = new Vector2( float.Parse( cnode.Attributes[ "scaleX"].Value), float.Parse( cnode.Attributes[ "scaleY"].Value));
+                            modelInfo.ShadowScale = new Vector2( float.Parse( cnode.Attributes[ "scaleX"].Value, CultureInfo.InvariantCulture), float.Parse( cnode.Attributes[ "scaleY"].Value, CultureInfo.InvariantCulture));
                         }
 
                         // The offsets are optional. An omitted axis keeps the value from the new
                         // ModelDataInfo.
-                        if (cnode.Attributes[ "offsetX"] != null) modelInfo.ShadowOffset.x = float.Parse( cnode.Attributes[ "offsetX"].Value);
-                        if (cnode.Attributes[ "offsetY"] != null) modelInfo.ShadowOffset.y = float.Parse( cnode.Attributes[ "offsetY"].Value);
+                        if (cnode.Attributes[ "offsetX"] != null) modelInfo.ShadowOffset.x = float.Parse( cnode.Attributes[ "offsetX"].Value, CultureInfo.InvariantCulture);
+                        if (cnode.Attributes[ "offsetY"] != null) modelInfo.ShadowOffset.y = float.Parse( cnode.Attributes[ "offsetY"].Value, CultureInfo.InvariantCulture);
                         break;
                     }
                 }
@@ -648,8 +647,8 @@ namespace OBTANEX.Data {
                 var info = new TrailMotionInfo();
                 foreach( XmlNode cnode in node.ChildNodes) {
                     switch( cnode.LocalName) {
-                    case "time": info.Time = float.Parse( cnode.InnerText); break;
-                    case "delay": info.Delay = float.Parse( cnode.InnerText); break;
+                    case "time": info.Time = float.Parse( cnode.InnerText, CultureInfo.InvariantCulture); break;
+                    case "delay": info.Delay = float.Parse( cnode.InnerText, CultureInfo.InvariantCulture); break;
                     }
                 }
                 // Child elements other than time and delay are ignored, and omitted ones keep
@@ -661,8 +660,8 @@ namespace OBTANEX.Data {
                 var info = new TrailWeaponInfo();
                 foreach( XmlNode cnode in node.ChildNodes) {
                     switch( cnode.LocalName) {
-                    case "width": info.Width = float.Parse( cnode.InnerText); break;
-                    case "offset": info.Offset = float.Parse( cnode.InnerText); break;
+                    case "width": info.Width = float.Parse( cnode.InnerText, CultureInfo.InvariantCulture); break;
+                    case "offset": info.Offset = float.Parse( cnode.InnerText, CultureInfo.InvariantCulture); break;
                     }
                 }
                 TrailDB.Weapon.Add( node.Attributes[ "model"].Value, info);
@@ -689,14 +688,14 @@ namespace OBTANEX.Data {
 
                 foreach( XmlNode anode in mnode) {
                     if (anode.Attributes[ "complete_time"] != null) {
-                        complete_DB.Add( anode.Attributes[ "id"].Value, float.Parse( anode.Attributes[ "complete_time"].Value));
+                        complete_DB.Add( anode.Attributes[ "id"].Value, float.Parse( anode.Attributes[ "complete_time"].Value, CultureInfo.InvariantCulture));
                     }
 
                     if (anode.Attributes[ "speed"] != null) {
                         // Speed is "min,max", for example "0.8,1.2". A value without a comma
                         // throws on par[1].
                         var par = anode.Attributes[ "speed"].Value.Split( new char[] {','});
-                        speed_DB.Add( anode.Attributes[ "id"].Value, new RandomData( float.Parse( par[ 0]), float.Parse( par[ 1])));
+                        speed_DB.Add( anode.Attributes[ "id"].Value, new RandomData( float.Parse( par[ 0], CultureInfo.InvariantCulture), float.Parse( par[ 1], CultureInfo.InvariantCulture)));
                     }
                 }
 
@@ -889,6 +888,7 @@ namespace OBTANEX.Data {
                     fs.Close();
                     SaveProgress++;
                 } catch( Exception e) {
+                    fs.Close();
                     MainBehaviour.Error( e.Message + "\n" + e.StackTrace); // エラー
                     break;
                 }
@@ -1166,8 +1166,8 @@ namespace OBTANEX.Data {
                 try {
                     // A missing file throws FileNotFoundException here and ends the load through
                     // MainBehaviour.Error.
-                    var fs = new FileStream( load_path, FileMode.Open, FileAccess.Read);
-                    var br = new BinaryReader( fs);
+                    using var fs = new FileStream( load_path, FileMode.Open, FileAccess.Read);
+                    using var br = new BinaryReader( fs);
 
                     bytes = new byte [fs.Length];
                     // The count returned by a single Read is not checked. The whole buffer is

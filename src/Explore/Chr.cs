@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 using OBTANEX.Combat;
@@ -100,15 +101,15 @@ public class Chr : DisplayObject
     }
 
     /// <summary>
-    /// When clearDBInstance is false, drops and AI parameters are only detached, because clones
-    /// share them with the template and cleaning them would break other characters.
+    /// When clearDBInstance is false, resistances, drops and AI parameters are only detached, because
+    /// clones share them with the template and cleaning them would break other characters.
     /// </summary>
     public void clean(bool clearDBInstance = false)
 	{
 		base.clean(clearDBInstance);
 
 		cid = null;
-		if( resist != null ) resist.Clear();
+		if( resist != null && clearDBInstance ) resist.Clear();
 		resist = null;
 
 		if( equip != null )
@@ -975,7 +976,7 @@ public class Chr : DisplayObject
 		}
 		if( hh.ContainsKey("search_dist") )
 		{
-			c.ai_param.SpRate = int.Parse( hh["search_dist"] as string );
+			c.ai_param.search_dist = int.Parse( hh["search_dist"] as string );
 		}
 
 		foreach( string key in src.Keys )
@@ -1076,7 +1077,7 @@ public class Chr : DisplayObject
 			c.slotDB.Add( key, sl );
 		}
 
-		if( c.slotDB.Count == 0 )
+		if( c.slotDB.Count == 0 || !c.slotDB.ContainsKey("default") )
 		{
 			c.sklDB  = null;
 			c.slotDB = null;
@@ -1192,8 +1193,8 @@ public class Chr : DisplayObject
 		else
 			c.isFixedLevelOnly = false;
 
-		if( src.ContainsKey("height") )		c.height = float.Parse( src["height"] as string );
-		if( src.ContainsKey("weight") )		c.weight = float.Parse( src["weight"] as string );
+		if( src.ContainsKey("height") )		c.height = float.Parse( src["height"] as string, CultureInfo.InvariantCulture );
+		if( src.ContainsKey("weight") )		c.weight = float.Parse( src["weight"] as string, CultureInfo.InvariantCulture );
 
 
 		if( src.ContainsKey("spd") )		c.spd = int.Parse( src["spd"] as string );
@@ -1306,8 +1307,8 @@ public class Chr : DisplayObject
 			sect += _ind + "resist=" + cont + "\n";
 		}
 
-		sect += _ind + "height=" + height + "\n";
-		sect += _ind + "weight=" + weight + "\n";
+		sect += _ind + "height=" + height.ToString(CultureInfo.InvariantCulture) + "\n";
+		sect += _ind + "weight=" + weight.ToString(CultureInfo.InvariantCulture) + "\n";
 
 		sect += _ind + "capacity=" + capacity + "\n";
 
@@ -1346,7 +1347,7 @@ public class Chr : DisplayObject
 		sect += _ind + "model=" + modelKey + "\n";
 		if( textureKey != null )
 			sect += _ind + "texture=" + textureKey + "\n";
-		sect += _ind + "scale=" + scale + "\n";
+		sect += _ind + "scale=" + scale.ToString(CultureInfo.InvariantCulture) + "\n";
 		if( appendKey != null )
 			sect += _ind + "append=" + appendKey + "\n";
 		if( motionKey != null )

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
@@ -166,6 +167,8 @@ namespace OBTANEX.Explore
 			rtn.textureKey = textureKey;
 			rtn.scale = this.scale;
 			rtn.appendKey = this.appendKey;
+			rtn.motionKey = this.motionKey;
+			rtn.iconKey = this.iconKey;
 			rtn.force = this.force;
 			rtn.spd = this.spd;
 			rtn.spd_act = this.spd_act;
@@ -366,7 +369,7 @@ namespace OBTANEX.Explore
 				dObj.motionKey = null;
 			}
 
-			dObj.scale = float.Parse(src.get("scale") as string);
+			dObj.scale = float.Parse(src.get("scale") as string, CultureInfo.InvariantCulture);
 
 			// appendKey is reset so a reused object does not keep an earlier append value; iconKey
 			// and efxkey are only set when present.

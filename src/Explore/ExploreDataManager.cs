@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -235,11 +236,11 @@ namespace OBTANEX.Explore
 		public string getUID(DisplayObject dobj = null)
 		{
 			// The counter is bumped before formatting, so the first UID number is 0000000001. The
-			// loop skips numbers already used as bare keys in chrs, but stored keys carry a
-			// one-letter prefix, so that check only matches keys with no prefix.
+			// loop skips numbers already used by a key in chrs, with any kind's prefix, such as
+			// those of units loaded from a save.
 			uidCounter++;
 			string uidnum = uidCounter.ToString("D10");
-			while (chrs.ContainsKey(uidnum))
+			while (chrs.ContainsKey(UIDHEAD_CHR + uidnum) || chrs.ContainsKey(UIDHEAD_TRAP + uidnum) || chrs.ContainsKey(UIDHEAD_ITEM + uidnum) || chrs.ContainsKey(UIDHEAD_OBJ + uidnum))
 			{
 				uidCounter++;
 				uidnum = uidCounter.ToString("D10");
@@ -598,6 +599,7 @@ namespace OBTANEX.Explore
 			}
 
 			//[!]v□locateユニット配置要求整形(registration,random pos and create unit)
+			if (target.Count == 0) { return; }
 			int count = 0; //already exist;
 			if (isFixedLocate)
 			{
@@ -652,9 +654,6 @@ namespace OBTANEX.Explore
 			{
 				foreach (DPoint dp in sprPosList)
 				{
-					// target is never checked for being empty here or in the random loop below.
-					// rnd(0) followed by indexing an empty list would fail whenever every
-					// definition was rejected.
 					int rndI = this.rnd(target.Count);
 					var ld = target[rndI];
 					tryLocateUnit(ld, isUnit, difficulty, dp, ignorePos, isFixedLocate);
@@ -818,7 +817,7 @@ namespace OBTANEX.Explore
 			}
 			else
 			{
-				int all_lv = addLevel + addLevel_rnd;
+				int all_lv = addLevel + this.rnd(addLevel_rnd + 1);
 				// A total level below 1 keeps the template's level and simply refills HP.
 				if (all_lv < 1)
 				{
@@ -1503,7 +1502,7 @@ namespace OBTANEX.Explore
 			
 			if (wkhs.ContainsKey("seed"))
 			{
-				seed = float.Parse(wkhs.get("seed") as string);
+				seed = float.Parse(wkhs.get("seed") as string, CultureInfo.InvariantCulture);
 			}
 			int callnum = 0;
 			if (wkhs.ContainsKey("callnum"))

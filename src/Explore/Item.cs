@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using OBTANEX.Lib;
 
@@ -495,7 +496,7 @@ namespace OBTANEX.Explore
 			}
 
 			if(src.ContainsKey("mhp")){
-				it.hp = int.Parse(src.get("mhp") as string);
+				it.mhp = int.Parse(src.get("mhp") as string);
 			}
 
 			if(src.ContainsKey("pos")){
@@ -593,7 +594,7 @@ namespace OBTANEX.Explore
 				it.textureKey = src.get("texture") as string;
 			}
 			if(src.ContainsKey("scale")){
-				it.scale = float.Parse(src.get("scale") as string);
+				it.scale = float.Parse(src.get("scale") as string, CultureInfo.InvariantCulture);
 			}
 
 			if(src.ContainsKey("disp")){

@@ -232,7 +232,7 @@ namespace OBTANEX.Explore
 			foreach(ScenarioTarget target in targetList) {
 				if(target.type == ScenarioTarget.Type.arrive) continue;
 				if(id.Equals(target.id)) {
-					dobj.isSceTarget_main = true;
+					dobj.isSceTarget_sub = true;
 				}
 			}
 		}

@@ -77,7 +77,9 @@ namespace OBTANEX.Explore
 			if (execArea != null) {
 				execArea.clean (clearDBInstance);
 			}
-			if (action != null) {
+			// A clone shares its action list with the catalogue entry, so only clearDBInstance
+			// empties it.
+			if (action != null && clearDBInstance) {
 				foreach (var ae in action)
 					ae.clean ();
 				action.Clear ();
@@ -383,9 +385,7 @@ namespace OBTANEX.Explore
 				content += tab + "master=" + this.master.uid + "\n";
 			}
 			if (this.usedMat != null) {
-				// This line has no trailing newline, so the closing tag is appended directly after
-				// it, for example "usedmat=1,0,2,0</uid>".
-				content += tab + "usedmat=" + this.usedMat [0] + "," + this.usedMat [1] + "," + this.usedMat [2] + "," + this.usedMat [3];
+				content += tab + "usedmat=" + this.usedMat [0] + "," + this.usedMat [1] + "," + this.usedMat [2] + "," + this.usedMat [3] + "\n";
 			}
 			// Output shape for indent 1: "\t<uid>\n", then each key line indented by two tabs,
 			// then "\t</uid>\n".
@@ -408,9 +408,8 @@ namespace OBTANEX.Explore
 			rv.uid = _uid;
 			if(src.ContainsKey("hp"))
 				rv.hp = int.Parse(src["hp"] as string);
-			// When both keys are present, mhp is read after hp and overwrites the restored hp.
 			if(src.ContainsKey("mhp"))
-				rv.hp = int.Parse(src["mhp"] as string);
+				rv.mhp = int.Parse(src["mhp"] as string);
 			if (src.ContainsKey ("pos")) {
 				string[] ary = (src ["pos"] as string).Split (",".ToCharArray ());
 				rv.pos = new DPoint (int.Parse (ary [0]), int.Parse (ary [1]));

@@ -232,6 +232,13 @@ public class CityJobsTests
 		Assert.Equal(0, Count("p01"));
 		Assert.Equal(3, Stored("p01"));
 		Assert.False(PD.ContainsItem("p01"));
+		// A spare dagger goes; the one in hand is still found by its ID.
+		PD.AddItem(AG04Lib.itemDB["w01"].clone(true));
+		Button(ST.StoreItemListScreen, -1, ST.StoreItemScreen);
+		Button(ST.StoreItemScreen, 1, ST.StoreItemListScreen);	// weapons: the spare w01
+		Row(0);
+		Assert.Equal(1, Stored("w01"));
+		Assert.Same(PD.Items.Single(i => i.id == "w01"), PD.GetItem("w01"));
 	}
 
 	[Fact]
@@ -362,9 +369,11 @@ public class CityJobsTests
 	public void SellPartOfAStack()
 	{
 		ToShop();
+		Item spare = AG04Lib.itemDB["w01"].clone(true);
+		PD.AddItem(spare);
 		Button<ShopScreen, ShopListScreen>(1);
 		var list = R.Screen<ShopListScreen>();
-		Assert.Equal(-1, IndexOf(list, "w01"));	// equipped
+		Assert.Same(spare, ((List<Item>)R.Field(list, "_ItemList")).Single(i => i.id == "w01"));	// not the equipped one
 		Assert.Equal(-1, IndexOf(list, "gold"));
 		Row(IndexOf(list, "p01"));
 		Wait<ShopDescScreen>();
@@ -376,6 +385,14 @@ public class CityJobsTests
 		Wait<ShopListScreen>();
 		Assert.Equal(500 + 2 * 7, PD.GetGold());
 		Assert.Equal(1, Count("p01"));
+		// Equipment goes one at a time; the dagger in hand is still found by its ID.
+		Row(IndexOf(R.Screen<ShopListScreen>(), "w01"));
+		Wait<ShopDescScreen>();
+		R.Tap(10 + 164, 184 + 61);
+		Answer(R.TapYes);
+		Wait<ShopListScreen>();
+		Assert.DoesNotContain(spare, PD.Items);
+		Assert.Same(PD.Items.Single(i => i.id == "w01"), PD.GetItem("w01"));
 	}
 
 	[Fact]

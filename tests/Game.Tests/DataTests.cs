@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using OBTANEX;
@@ -54,6 +55,25 @@ public class DataTests
 		Trap tr = Trap.readInstance("t0000000003", unit["t0000000003"] as Hash);
 		Assert.Equal(new object[] { "t01", new DPoint(5, 6), AG04Lib.Dir.Right }, new object[] { tr.cid, tr.pos, tr.direction });
 		Assert.Equal(new[] { 1, 0, 2, 0 }, tr.usedMat);
+	}
+
+	[Fact]
+	public void DecimalsReadTheSameWhereTheDeviceWritesACommaForThePoint()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Chr rat = Chr.read(Hash.loadHashResource("sys/chr/e01"));
+			rat.uid = "c0000000001";
+			rat.pos = new DPoint(1, 1);
+			Chr back = Chr.read(Read("<player_data>" + rat.getSnapshotString(true, 0) + "</player_data>", "player_data"));
+			Assert.Equal(new[] { 0.6f, 0.6f, 0.5f }, new[] { rat.scale, back.scale, EquipDefine.read("m,t,weapon,0.5,none").scale });
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

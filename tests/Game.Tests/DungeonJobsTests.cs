@@ -276,6 +276,22 @@ public class DungeonJobsTests
 	public void Job27_GoDownTheStairs()
 	{
 		_EnterDungeon();
+		_GoDown();
+	}
+
+	[Fact]
+	public void TheEnemiesOfTheNextFloorKeepTheirResistances()
+	{
+		_EnterSecondRequest();
+		// The target scene has played on this floor (it would hold the walk to the stairs).
+		_Gm.dm.IsTargetFound = true;
+		_GoDown();
+		Assert.Equal(100, _Enemies().First(c => c.cid == "e03").resist["poison"]);
+	}
+
+	/// <summary>Walks onto the stairs and answers yes, up to the next floor's first turn.</summary>
+	static void _GoDown()
+	{
 		DPoint stair = _Gm.dm.maze.StairPos;
 		_ClearAround(stair);
 		DPoint near = _Steps.Select(d => stair + d).First(p => p == _Gm.dm.player.pos || _Walkable(p));
