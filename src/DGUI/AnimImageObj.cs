@@ -35,7 +35,7 @@ namespace OBTANEX.DGUI
 			
 			// Progress uses the time before this frame is added, so the first frame shows the
 			// start state.
-			float position = _CurrentTime / _TimeMax; 
+			float position = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
 			_CurrentTime += Time.deltaTime;
 			
 			// Removal is reported only after a Hide and only once progress passes 1.

@@ -39,7 +39,7 @@ namespace OBTANEX.DGUI
 			
 			// Progress uses the time before this frame's delta, so the first frame shows the start
 			// state.
-			float position = _CurrentTime / _TimeMax; 
+			float position = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
 			_CurrentTime += Time.deltaTime;
 			
 			// Removal is reported only after Hide was called and once progress passes 1.

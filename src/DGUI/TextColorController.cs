@@ -46,7 +46,8 @@ namespace OBTANEX.DGUI
 
 			int iii = 0;
 
-			// Flags are indexed by position in the tag-free text that is returned.
+			// Flags are indexed by glyph: the position in the tag-free text that is returned, line
+			// breaks not counted, since TextObj asks NextColor only for the glyphs it draws.
 			string t1 = TagDelReg.Replace(text, string.Empty);
 
 			_TagFlagList = null;
@@ -127,8 +128,8 @@ namespace OBTANEX.DGUI
 		}
 
 		/// <summary>
-		/// Call once per character of the text Parse returned, in order, after Reset; each flag
-		/// toggles in or out of a colour span.
+		/// Call once per glyph of the text Parse returned (line breaks excluded), in order, after
+		/// Reset; each flag toggles in or out of a colour span.
 		/// </summary>
 		public Color NextColor()
 		{

@@ -156,6 +156,14 @@ namespace OBTANEX.DGUI
             
             while ( true )
             {
+                // A hidden box has given its texture back to the pool: the scroll waits until the
+                // box is shown again with a texture of its own, and ends if it is disposed.
+                while ( !_IsShow )
+                {
+                    if ( _IsDisposed ) yield break ;
+                    yield return null ;
+                }
+                
                 // テキストの初期位置
                 int x_step = 0 ;
                 int y_step = 0 ;
@@ -168,6 +176,7 @@ namespace OBTANEX.DGUI
                 // テクスチャのクリア
                 Texture.SetPixels ( _ResetColor ) ;
                 yield return new WaitForSeconds( 0.0001f ) ;
+                if ( !_IsShow ) continue ;
                 
                 if ( _TmpText.Length <= index )
                 {
@@ -207,9 +216,10 @@ namespace OBTANEX.DGUI
                         
                         // "\r" toggles reversed mode: everything after it is reversed and drawn
                         // from the right edge. Resetting i to -1 restarts the loop at 0 on the new
-                        // string.
+                        // string, and index counts from its start too.
                         _TmpText = _TmpText.Substring ( i + 1 , _TmpText.Length - i - 1 ) ;
                         i = -1 ;
+                        index = 0 ;
                         
                         char [] c_list = _TmpText.ToCharArray() ;
                         for ( int j = 0 ; j < c_list.Length ; j++ )
@@ -314,7 +324,7 @@ namespace OBTANEX.DGUI
                 if ( IsScroll )
                 {
                     // 残りレンダリングする文字数が0の場合
-                    if ( index > Text.Length - 1 )
+                    if ( index > _TmpText.Length - 1 )
                     {
                         break ;
                     }
@@ -338,7 +348,7 @@ namespace OBTANEX.DGUI
                 }
                 
                 // 残りレンダリングする文字数が0の場合
-                if ( index > Text.Length - 1 )
+                if ( index > _TmpText.Length - 1 )
                 {
                     break ;
                 }
@@ -691,8 +701,8 @@ namespace OBTANEX.DGUI
         {
             base.Hide ();
             _IsShow = false ;
-            // The Texture field still points at the pooled texture after this, and may be drawing
-            // into one another box has taken.
+            // The Texture field still points at the pooled texture after this; a running scroll
+            // waits until Show gives the box a texture again.
             RemoveTexture2D ( _TextureKey , Texture ) ;
         }
         
@@ -705,8 +715,8 @@ namespace OBTANEX.DGUI
             }
             
             // Skips drawing only when both the top-left and the bottom-right corners are off
-            // screen; the second check leaves out offset.x.
-            if ( !DScreen.Rect.Contains ( new Vector2 ( _Rect.x + offset.x , _Rect.y ) ) && !DScreen.Rect.Contains ( new Vector2 ( _Rect.x + _Rect.width , _Rect.y + _Rect.height ) ) ) 
+            // screen.
+            if ( !DScreen.Rect.Contains ( new Vector2 ( _Rect.x + offset.x , _Rect.y ) ) && !DScreen.Rect.Contains ( new Vector2 ( _Rect.x + offset.x + _Rect.width , _Rect.y + _Rect.height ) ) ) 
             {
                 return ;
             }
@@ -760,8 +770,9 @@ namespace OBTANEX.DGUI
         }
         
         /// <summary>
-        /// With is_del_texture the texture is destroyed and the clear buffer for that size is
-        /// removed from the shared cache; other boxes of the same size will build it again.
+        /// With is_del_texture the texture of a shown box is destroyed (a hidden box has given it
+        /// back to the pool) and the clear buffer for that size is removed from the shared cache;
+        /// other boxes of the same size will build it again.
         /// </summary>
         public void Dispose ( bool is_del_texture )
         {
@@ -774,7 +785,7 @@ namespace OBTANEX.DGUI
 
             if ( is_del_texture )
             {
-                UnityEngine.Object.Destroy ( Texture ) ;
+                if ( _IsShow ) UnityEngine.Object.Destroy ( Texture ) ;
                 _ResetColorDB.Remove ( _TextureKey ) ;
             }
             Text = null ;

@@ -504,11 +504,6 @@ namespace OBTANEX.DGraphics
                 DisplayObject dobj = queue.Target;
                 QueueComplete(queue);
                 queue.Dispose();
-                // 削除フラグがオンなら削除
-                if (queue.IsCompleteAfterDeleteDisplayObject)
-                {
-                    Destroy(dobj);
-                }
                 if (move != null)
                 {
                     _RemoveMoveQueue(move);
@@ -522,14 +517,18 @@ namespace OBTANEX.DGraphics
                 if (queue.IsMove)
                 {
                     dobj.graphic.GameObject.transform.position = queue.GoalPos;
-                    // If queue.IsCompleteAfterDeleteDisplayObject caused Destroy above,
-                    // graphic.GameObject is now null.
                     GameScreen.Singleton.MoveQueueEnd(dobj, DPoint.ToPoint(queue.GoalPos));
                 }
                 dobj.graphic.GameObject.transform.rotation = queue.RotEnd;
                 if(dobj.graphic.Model.animation != null)
                 {
                     dobj.graphic.Model.animation.CrossFade(dobj.graphic.DefaultAnimation.Key, dobj.graphic.DefaultAnimation.Fade);
+                }
+                // 削除フラグがオンなら削除 (last: the parent move is already removed and the
+                // object is placed)
+                if (queue.IsCompleteAfterDeleteDisplayObject)
+                {
+                    Destroy(dobj);
                 }
                 return;
             }

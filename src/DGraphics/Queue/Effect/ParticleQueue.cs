@@ -162,6 +162,7 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 			base.Dispose ();
 			
 			if (this._ParticleEmitter != null) {
+				GameObject.Destroy (this._ParticleRenderer.materials [0]);
 				GameObject.Destroy (this._ParticleEmitter.gameObject);
 				this._ParticleEmitter = null;
 			}
@@ -179,7 +180,8 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 			if (!this._IsStart)
 				return;
 
-			if (!this._IsVisible)
+			// A hidden effect emits nothing, but is still removed once its time is over.
+			if (!this._IsVisible && (this._Timer < this._CompleteTimer || !this.IsEndProc))
 				return;
 
 			// The effect keeps emitting while its time is running or while it follows a target.

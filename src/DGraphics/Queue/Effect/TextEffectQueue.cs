@@ -39,6 +39,7 @@ namespace OBTANEX.DGraphics.Queue.Effect
             // strength.
             _Color = color;
             _Color.a = 0;
+            Delay = delay;
 
             // Measures the string glyph by glyph: width is the sum of glyph widths, height the
             // tallest glyph, so "12" with glyphs 10x16 and 12x18 gives 22x18. A character missing

@@ -74,7 +74,12 @@ namespace OBTANEX.DGraphics.Queue.Effect
         public override void Dispose()
         {
             base.Dispose();
-			// Destroying the parent also destroys the child particle and its TrailRenderer.
+			// Destroying the parent also destroys the child particle and its TrailRenderer, but not
+			// the material made for it.
+			if(_Trail != null)
+			{
+				UnityEngine.Object.Destroy(_Trail.materials[0]);
+			}
 			if(_Parent != null)
 			{
 				UnityEngine.Object.Destroy(_Parent);
