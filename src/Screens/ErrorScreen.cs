@@ -110,7 +110,7 @@ namespace OBTANEX.Screens {
 			if ( result.error != null ) {
 				Debug.LogError( "WWW Form Error : " + result.error );
 			} else {
-				Debug.LogWarning( "Upload Sent : \n" + result.bytes );
+				Debug.LogWarning( "Upload Sent : \n" + result.text );
 			}
 
 			// 送信終了

@@ -683,11 +683,11 @@ namespace OBTANEX.Screens {
 					} else {
 						switch (queue.EfxQueue.type) {
 						case Explore.EfxQueue.Types.DispHide:
-							queue.EfxQueue.target.graphic.GameObject.renderer.enabled = true;
+							queue.EfxQueue.target.graphic.GameObject.renderer.enabled = false;
 							_DisplayObjectController_QueueComplete(queue.EfxQueue);
 							break;
 						case Explore.EfxQueue.Types.DispShow:
-							queue.EfxQueue.target.graphic.GameObject.renderer.enabled = false;
+							queue.EfxQueue.target.graphic.GameObject.renderer.enabled = true;
 							_DisplayObjectController_QueueComplete(queue.EfxQueue);
 							break;
 						case Explore.EfxQueue.Types.MovePos:
@@ -1287,10 +1287,10 @@ namespace OBTANEX.Screens {
 						
 						msg3.IsVisible = new_traps.Count > 0;
 						
-						// Lv is clamped to the cap. The break leaves only the inner loop, so the
-						// outer loop still checks the experience cap and runs again.
+						// Lv is clamped to the cap, and crediting ends there.
 						if (Data.DataManager.Scenario.Lv >= Data.CounterStop.sce_lv) {
 							Data.DataManager.Scenario.Lv = Data.CounterStop.sce_lv;
+							is_exp_complete = true;
 							break;
 						}
 					}

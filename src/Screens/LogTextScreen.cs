@@ -188,6 +188,7 @@ namespace OBTANEX.Screens
 					_ScrollY = 0;
 				if(_ScrollY < -_ScrollHeight)
 					_ScrollY = -_ScrollHeight;
+				_ScrollUpdate(_ScrollY);
 			}
 		}
 		

@@ -147,7 +147,7 @@ namespace OBTANEX.Screens
             yield return new WaitForSeconds(s_time);
 
             Vector3 fire_pos = new Vector3(0.4f, 0, 0.95f);
-            _FireMapObj = new TitleFire(_Parent, "fire", 7, 6, 0, fire_pos, new Vector3(SCROLL_TIME, 1.0f, 0.75f));
+            _FireMapObj = new TitleFire(_Parent, "fire", 7, 6, 0, fire_pos, new Vector3(0.2f, 1.0f, 0.75f));
             _FireMapObj.GameObject.transform.position += new Vector3(0, 0.25f, 0);
 
             GameObject dungeon = Object.Instantiate(Resources.Load("res/model/title_dungeon")) as GameObject;
@@ -575,7 +575,7 @@ namespace OBTANEX.Screens
                         
                         DCamera.SetPos(7.4f, 0.55f, 7.8f + rad);
                         _Fog.transform.position = new Vector3(6.920946f, 0.3555892f, 7.487953f + rad * 0.8f);
-                        _Particle.transform.position = new Vector3(8.7f + rad * -5, MASK_TIME, 4);
+                        _Particle.transform.position = new Vector3(8.7f + rad * -5, 0.15f, 4);
                     }
                 }
             }

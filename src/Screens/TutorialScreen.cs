@@ -232,6 +232,10 @@ namespace OBTANEX.Screens
 				}
 			}
 			
+			// A single page has no next one.
+			_NextBt.IsMouseEnabled=_TutorialList.Count>1;
+			_NextBt.SetDisableColor(_TutorialList.Count<=1);
+
 			// _PageIndex is still 0 here, so this loads the first page; an empty tutorial list
 			// throws.
 			_DescImage=_ImageObjController.Add(

@@ -286,7 +286,7 @@ namespace OBTANEX.Screens
 			
 			// Data init starts once, after _TimeMax seconds of this screen, and Update does
 			// nothing afterwards.
-			_Timer+=Time.fixedDeltaTime;
+			_Timer+=Time.deltaTime;
 			
 			if(_Timer>_TimeMax){
 				

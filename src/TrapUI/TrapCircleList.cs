@@ -285,7 +285,7 @@ namespace OBTANEX.TrapUI
 			}
 			foreach (DGUI.ImageObj img in this._Traps)
 			{
-				img.Dispose();
+				if (img != this._DeleteIcoImg) img.Dispose();
 			}
 			this._TrapInfoList.Clear();
 			this._Traps.Clear();

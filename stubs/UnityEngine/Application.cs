@@ -103,5 +103,6 @@ namespace UnityEngine
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public string error { get { return isDone ? _Error : null; } }
 		public byte[] bytes { get { return isDone ? _Task.Result : new byte[0]; } }
+		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 	}
 }

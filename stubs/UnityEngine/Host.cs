@@ -164,7 +164,6 @@ namespace UnityEngine
 		public static float deltaTime;
 		public static float time;
 		public static float timeScale = 1f;
-		public static float fixedDeltaTime = 0.02f;
 	}
 
 	public enum KeyCode { None = 0, Space = 32, Escape = 27 }

@@ -682,6 +682,8 @@ public class DungeonJobsTests
 		DPoint cell = _PlaceTrap();
 		int iron = _Mat("mat2");
 		_OpenTraps();
+		// The ring made anew keeps its delete entry alive.
+		Assert.False((bool)GameRunner.Field(GameRunner.Field(_Ring, "_DeleteIcoImg"), "_IsDisposed"));
 		_PickTrap("DELETE_TRAP");
 		var grid = (OBTANEX.DGraphics.GridController)GameRunner.Field(_Ts, "_GridController");
 		Assert.True(grid.IsGrid("trap1", cell));
