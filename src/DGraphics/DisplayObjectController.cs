@@ -524,8 +524,8 @@ namespace OBTANEX.DGraphics
                 {
                     dobj.graphic.Model.animation.CrossFade(dobj.graphic.DefaultAnimation.Key, dobj.graphic.DefaultAnimation.Fade);
                 }
-                // 削除フラグがオンなら削除 (last: the parent move is already removed and the
-                // object is placed)
+                // 削除フラグがオンなら削除
+                // Last, once the parent move is removed and the object is placed.
                 if (queue.IsCompleteAfterDeleteDisplayObject)
                 {
                     Destroy(dobj);
