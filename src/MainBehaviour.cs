@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using OBTANEX;
 using OBTANEX.Lib;
-using OBTANEX.Model;
 using OBTANEX.Data;
-using OBTANEX.DActor;
 using OBTANEX.DGraphics;
 using OBTANEX.DGUI;
 using OBTANEX.DDebug;
-using OBTANEX.DScenario;
 using OBTANEX.Explore;
-using OBTANEX.Lib;
-using OBTANEX.Menu;
 using OBTANEX.Screens;
-using OBTANEX.SE;
 
 
 /// <summary>

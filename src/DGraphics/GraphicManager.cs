@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using OBTANEX.DActor;
 using OBTANEX.Lib;
 using OBTANEX.Explore;
-using OBTANEX.Model;
 
 namespace OBTANEX.DGraphics
 {

@@ -3,10 +3,7 @@ using System;
 using System.Globalization;
 using System.Collections.Generic;
 
-using OBTANEX.Combat;
 using OBTANEX.Lib;
-using OBTANEX.MKey;
-using OBTANEX.MKey.GUI;
 
 
 namespace OBTANEX.Explore

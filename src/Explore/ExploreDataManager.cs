@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using OBTANEX.Lib;
 using OBTANEX.Screens;
-using OBTANEX.Resource;
 using OBTANEX.Data;
 
 using OBTANEX.Explore;

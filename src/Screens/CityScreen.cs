@@ -8,14 +8,11 @@ using OBTANEX.DGraphics.MapObj;
 using OBTANEX.DGraphics.Queue;
 using OBTANEX.DGraphics.Queue.Effect;
 using OBTANEX.DDebug;
-using OBTANEX.DGraphics.Queue.Event;
-using OBTANEX.DGraphics.Queue.Actor;
 using OBTANEX.DFont;
 using OBTANEX.DGUI;
 using OBTANEX.Data;
 using OBTANEX.Explore;
 using OBTANEX.Lib;
-using OBTANEX.Lib.Saver;
 using OBTANEX.Lib.Script;
 using OBTANEX.Screens.LoadScreenHelpers;
 

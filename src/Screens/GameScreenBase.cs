@@ -4,8 +4,6 @@ using OBTANEX.Explore;
 using OBTANEX.DGraphics;
 using OBTANEX.DGUI;
 using OBTANEX.Lib;
-using AG04Events;
-using KMath;
 using UnityEngine;
 
 namespace OBTANEX.Screens{

@@ -4,9 +4,7 @@ using OBTANEX.Data;
 using DGUI=OBTANEX.DGUI;
 using OBTANEX.Lib;
 using OBTANEX.Explore;	//Map用
-using AG04Events;		//マウスイベントの基本EventArgs
 using DFont=OBTANEX.DFont;
-using KMath;
 
 namespace OBTANEX.Screens{
 	/// <summary>

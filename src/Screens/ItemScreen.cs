@@ -5,8 +5,6 @@ using OBTANEX.Data;
 using DGUI=OBTANEX.DGUI;
 using OBTANEX.Lib;
 using OBTANEX.Explore;	//Map用
-using AG04Events;		//マウスイベントの基本EventArgs
-using KMath;
 using OBTANEX.DGraphics;
 using DFont=OBTANEX.DFont;
 

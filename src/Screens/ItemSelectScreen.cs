@@ -3,8 +3,6 @@ using OBTANEX.DGUI;
 using OBTANEX.DFont;
 using OBTANEX.Lib;
 using OBTANEX.Data;
-using OBTANEX.Sound;
-using OBTANEX.AGQuest;
 using OBTANEX.Explore;
 using OBTANEX.Screens.GameScreenHelpers;
 

@@ -4,18 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using OBTANEX.Audio;
 using OBTANEX.Lib;
 using OBTANEX.Data;
 
 using OBTANEX.DGUI;
-using OBTANEX.DTag;
-using OBTANEX.DCore;
-using OBTANEX.Effect;
 using OBTANEX.DFont;
 
 using OBTANEX.Explore;
-using OBTANEX.Explore.Batle;
 
 
 namespace OBTANEX.Screens

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 
 using OBTANEX.Lib;
-using OBTANEX.Records;
 using OBTANEX.Explore;
 using OBTANEX.Data;
 using OBTANEX.DGUI;

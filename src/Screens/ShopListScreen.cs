@@ -4,12 +4,10 @@ using System;
 
 
 using OBTANEX.Lib;
-using OBTANEX.Records;
 using OBTANEX.Explore;
 using OBTANEX.Data;
 using OBTANEX.DGUI;
 using OBTANEX.DFont;
-using OBTANEX.Propaties;
 
 namespace OBTANEX.Screens {
 

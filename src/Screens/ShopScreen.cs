@@ -1,11 +1,9 @@
 using UnityEngine;
 
 using OBTANEX.Lib;
-using OBTANEX.Records;
 using OBTANEX.Data;
 using OBTANEX.DGUI;
 
-using OBTANEX.Propaties;
 
 namespace OBTANEX.Screens {
 	/// <summary>店選択</summary>

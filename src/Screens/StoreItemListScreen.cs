@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 
 using OBTANEX.Lib;
-using OBTANEX.Records;
 using OBTANEX.Explore;
 using OBTANEX.Data;
 using OBTANEX.DGUI;

@@ -5,7 +5,6 @@ using OBTANEX.DGUI;
 using OBTANEX.DFont;
 using OBTANEX.Explore;
 using OBTANEX.Data;
-using OBTANEX.ItemHelper;
 using OBTANEX.Lib;
 
 using OBTANEX;

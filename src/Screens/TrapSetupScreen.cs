@@ -6,7 +6,6 @@ using OBTANEX.DGUI;
 using OBTANEX.DFont;
 using OBTANEX.Lib;
 using OBTANEX.Explore;
-using OBTANEX.Network;
 using OBTANEX.Data;
 using System;
 

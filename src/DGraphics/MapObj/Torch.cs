@@ -3,7 +3,6 @@ using UnityEngine;
 using OBTANEX.Data;
 using OBTANEX.Explore;
 using OBTANEX.Lib;
-using OBTANEX.Lib.Animation;
 using OBTANEX.Screens;
 
 namespace OBTANEX.DGraphics.MapObj

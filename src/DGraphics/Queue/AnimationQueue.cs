@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using OBTANEX.Explore;
-using OBTANEX.Lib.Animation;
-using OBTANEX.Graphics;
 using OBTANEX.Data;
-using OBTANEX.DBattle;
 
 namespace OBTANEX.DGraphics.Queue
 {

@@ -5,11 +5,8 @@ using OBTANEX.Data;
 using OBTANEX.DFont;
 using OBTANEX.DGraphics;
 using DGUI=OBTANEX.DGUI;
-using KMath;
 using UnityEngine;
-using KFormula;
 using OBTANEX.Lib;
-using AG04Events;
 using OBTANEX.DSound;
 
 namespace OBTANEX.Screens.GameScreenHelpers{

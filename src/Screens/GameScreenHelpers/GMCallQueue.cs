@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using KMath;
 using OBTANEX.Explore;
 
 namespace OBTANEX.Screens.GameScreenHelpers{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AG04Events;	//マウスイベントの基本EventArgs
 
 namespace OBTANEX.Screens.GameScreenHelpers{
 	/// <summary>

@@ -4,7 +4,6 @@ using OBTANEX.DFont;
 using OBTANEX.Data;
 using OBTANEX.DGUI;
 using OBTANEX.Explore;
-using AG04Events;
 using OBTANEX.Lib;
 
 namespace OBTANEX.Screens.GameScreenHelpers{
