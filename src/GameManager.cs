@@ -157,7 +157,7 @@ public class GameManager : MonoBehaviour
 					break;
 				}
 				_GS.GMCall.AddItem(item);
-				dm.correctItems[item.id] = (dm.correctItems.ContainsKey(item.id) ? dm.correctItems[item.id] : 0) + item.stackNum;
+				dm.collectItems[item.id] = (dm.collectItems.ContainsKey(item.id) ? dm.collectItems[item.id] : 0) + item.stackNum;
 				dm.removeDisplayObject(item);
 				_GS.GMCall.RemoveDisplayObject(item);
 				addLog(MsgLib.get("log/pickup", item.getPlainName()), DPoint.getNull(), DPoint.getNull(), true);

@@ -9,16 +9,16 @@ namespace OBTANEX
 	/// </summary>
 	public class InputController
 	{
-		public delegate void MuouseEventHandler();
+		public delegate void MouseEventHandler();
 
 		// A press that moves this many GUI pixels becomes a drag.
 		private const float DRAG_LENGTH = 10f;
 		// Seconds a press must last to be a long press; a tap is shorter.
 		private const float HOLD_TIME = 0.5f;
 
-		public event MuouseEventHandler MouseDown;
-		public event MuouseEventHandler MouseUp;
-		public event MuouseEventHandler MouseHoldDown;
+		public event MouseEventHandler MouseDown;
+		public event MouseEventHandler MouseUp;
+		public event MouseEventHandler MouseHoldDown;
 
 		private Vector2 _DownPos;
 		private bool _IsDrag;

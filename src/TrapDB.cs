@@ -35,12 +35,12 @@ public class TrapDB
 		List<Trap> new_trap_list = new List<Trap>();
 		
 		// 罠一覧を作成する
-		Dictionary<Trap,bool> is_new_db = new Dictionary<Trap, bool>();
+		Dictionary<Trap,bool> old_trap_db = new Dictionary<Trap, bool>();
 		for( int i=0; i<List.Count; i++ )
 		{
 			// Membership is by trap reference, so traps from the same database entries match
 			// across refreshes.
-			is_new_db.Add (List[i], true);
+			old_trap_db.Add (List[i], true);
 		}
 
 		List.Clear();
@@ -50,7 +50,7 @@ public class TrapDB
 			Trap trap = AG04Lib.trapDB[key];
 			if( DataManager.Scenario.Lv >= trap.lv ) {
 				List.Add( trap );
-				if( !is_new_db.ContainsKey(trap) ) {
+				if( !old_trap_db.ContainsKey(trap) ) {
 					new_trap_list.Add( trap );
 				}
 			}

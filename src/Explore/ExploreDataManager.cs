@@ -54,7 +54,7 @@ namespace OBTANEX.Explore
 		public bool IsTargetFound = false;//flag(for Boss PC)
 		public Dictionary<string, int> defeatChrs = new Dictionary<string, int>();
 		public Dictionary<string, int> captureChrs = new Dictionary<string, int>();
-		public Dictionary<string, int> correctItems = new Dictionary<string, int>();
+		public Dictionary<string, int> collectItems = new Dictionary<string, int>();
 
 		public static System.Random rndObj;
 		#endregion
@@ -170,8 +170,8 @@ namespace OBTANEX.Explore
 			defeatChrs = null;
 			captureChrs.Clear();
 			captureChrs = null;
-			correctItems.Clear();
-			correctItems = null;
+			collectItems.Clear();
+			collectItems = null;
 
 			rndObj = null;
 		}
@@ -1559,9 +1559,9 @@ namespace OBTANEX.Explore
 			res += "\t\tcapture=" + wks + "\n";
 
 			wks = string.Empty;
-			foreach (string key in correctItems.Keys)
+			foreach (string key in collectItems.Keys)
 			{
-				wks += key + ":" + correctItems[key] + ",";
+				wks += key + ":" + collectItems[key] + ",";
 			}
 			wks = wks.TrimEnd(",".ToCharArray());
 			res += "\t\tcorrect=" + wks + "\n";
@@ -1627,7 +1627,7 @@ namespace OBTANEX.Explore
 			string wks;
 			string[] wksary;
 
-			var dcList = new Dictionary<string, int>[] { defeatChrs, captureChrs, correctItems };
+			var dcList = new Dictionary<string, int>[] { defeatChrs, captureChrs, collectItems };
 			string[] keyList = new string[] { "defeat", "capture", "correct" };
 			for (int i = 0; i < keyList.Length; i++)
 			{

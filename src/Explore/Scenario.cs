@@ -709,7 +709,7 @@ namespace OBTANEX.Explore
 					tallyDict = dm.captureChrs;
 					break;
 				case Type.collect:
-					tallyDict = dm.correctItems;
+					tallyDict = dm.collectItems;
 					break;
 				default:
 					return false;

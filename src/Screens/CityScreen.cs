@@ -75,8 +75,8 @@ namespace OBTANEX.Screens
             : base()
         {
             _InputController = new InputController();
-            _InputController.MouseUp += new InputController.MuouseEventHandler(_InputController_MouseUp);
-            _InputController.MouseDown += new InputController.MuouseEventHandler(_InputController_MouseDown);
+            _InputController.MouseUp += new InputController.MouseEventHandler(_InputController_MouseUp);
+            _InputController.MouseDown += new InputController.MouseEventHandler(_InputController_MouseDown);
         }
 
         // 3Dオブジェクトの初期化
@@ -456,8 +456,8 @@ namespace OBTANEX.Screens
             _CurrentShopInfo = null;
 
             // 入力コントローラ
-            _InputController.MouseUp -= new InputController.MuouseEventHandler(_InputController_MouseUp);
-            _InputController.MouseDown -= new InputController.MuouseEventHandler(_InputController_MouseDown);
+            _InputController.MouseUp -= new InputController.MouseEventHandler(_InputController_MouseUp);
+            _InputController.MouseDown -= new InputController.MouseEventHandler(_InputController_MouseDown);
             _InputController = null;
 
             // パーティクル解放

@@ -77,8 +77,8 @@ namespace OBTANEX.Screens
             SpriteFont font_s = DataManager.GetFont(SpriteFont.Type.Multi_S);
 
             _InputController = new InputController();
-            _InputController.MouseUp += new InputController.MuouseEventHandler(_InputController_MouseUp);
-            _InputController.MouseDown += new InputController.MuouseEventHandler(_InputController_MouseDown);
+            _InputController.MouseUp += new InputController.MouseEventHandler(_InputController_MouseUp);
+            _InputController.MouseDown += new InputController.MouseEventHandler(_InputController_MouseDown);
 
             _ImageObjController = new ImageObjController();
 
@@ -337,8 +337,8 @@ namespace OBTANEX.Screens
             _FireMapObj.Dispose();
             _FireMapObj = null;
 
-            _InputController.MouseUp -= new InputController.MuouseEventHandler(_InputController_MouseUp);
-            _InputController.MouseDown -= new InputController.MuouseEventHandler(_InputController_MouseDown);
+            _InputController.MouseUp -= new InputController.MouseEventHandler(_InputController_MouseUp);
+            _InputController.MouseDown -= new InputController.MouseEventHandler(_InputController_MouseDown);
             _InputController.Dispose();
             _InputController = null;
 
