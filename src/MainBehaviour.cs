@@ -17,12 +17,12 @@ using OBTANEX.Screens;
 public class MainBehaviour : MonoBehaviour
 {
 	private static Dictionary<ScreenBase.ScreenType, ScreenBase> _ScreenDB;
-	private static List<ScreenBase> _Screens; /// <summary> 描画対象画面リスト </summary>
-	private static List<string> _SystemMsgList; /// <summary> システムメッセージ表示用リスト </summary>
-	private static string _SystemMsg; /// <summary> システムメッセージ表示用テキスト </summary>
+	private static List<ScreenBase> _Screens; // 描画対象画面リスト
+	private static List<string> _SystemMsgList; // システムメッセージ表示用リスト
+	private static string _SystemMsg; // システムメッセージ表示用テキスト
 	
 	public static SoundController _SoundController;//サウンド用オブジェクト
-	public static MainBehaviour Singleton; /// <summary> シングルトン参照用 </summary>
+	public static MainBehaviour Singleton; // シングルトン参照用
 	
 	#region システム系メソッド
 

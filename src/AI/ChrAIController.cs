@@ -90,7 +90,7 @@ namespace OBTANEX.AI
                     {
                         // The rate roll and the condition check both run before the jump test, so
                         // a jump picks its true or false label from the same result.
-                        bool sel = checkTerm(actor, t, dm); ;
+                        bool sel = checkTerm(actor, t, dm);
                         if (t.eType == ChrAIElement.ExecType.jump)
                         {
                             // A jump that finds its label sets currentIdx itself, so the loop
@@ -255,7 +255,7 @@ namespace OBTANEX.AI
                 return true;
             }
 
-            bool bol = false; ;
+            bool bol = false;
             for (int i = 0; i < cur_idx_ary.Count; i++)
             {
                 ChrAIElement t = cur_idx_ary[i];
@@ -274,8 +274,8 @@ namespace OBTANEX.AI
 
         /// <summary>
         /// Scores the four orthogonal neighbours starting at 100, then tries them from highest
-        /// score down, moving to the first one where rnd(100) &lt; score. Always returns true, so
-        /// the turn ends even if no move happens.
+        /// score down, moving to the first one where rnd(100) &lt; score. Returns true, so the turn
+        /// ends even if no move happens, except that "targ" with no visible target returns false.
         /// </summary>
         private bool setMove(Chr actor, ChrAIElement cae, ExploreDataManager dm, GameManager gm)
         {
@@ -334,9 +334,9 @@ namespace OBTANEX.AI
                 if (!tagp.isNull())
                 {
                     List<DPoint> r = AG04Lib.astar.GetRoutePath(actor.pos, tagp, actor.force, true, true, false, 20);
-                    // "near_l" favours closing the larger axis gap: when xd < yd it judges Y,
-                    // otherwise X. Each neighbour gets ±(25..39). Example: actor (0,0), target
-                    // (1,5): the square (0,1) has lYd 4 < 5, so it gains.
+                    // "near_l" favours closing the smaller axis gap: when xd < yd it judges X,
+                    // otherwise Y. Each neighbour gets ±(25..39). Example: actor (0,0), target
+                    // (1,5): the square (1,0) has lXd 0 < 1, so it gains.
                     if (cae.eParamStr[1].Equals("near_l"))
                     {
                         //ターゲットのX/Y軸であったらプラスする
@@ -490,7 +490,7 @@ namespace OBTANEX.AI
                     DPoint tagp = DPoint.getNull();
                     {
                         int lp;
-                        List<DPoint> tmpvCase = new List<DPoint>();
+                        List<DPoint> candList = new List<DPoint>();
 
                         // Collects squares at distance 3, then 2, then 1, each ring shuffled, so
                         // the farthest reachable passage square becomes the goal when one exists.
@@ -505,10 +505,10 @@ namespace OBTANEX.AI
                                 valmix.Add(val[lp]);
                                 val.RemoveAt(lp);
                             }
-                            tmpvCase.AddRange(valmix);
+                            candList.AddRange(valmix);
                         }
 
-                        foreach (DPoint ltp in tmpvCase)
+                        foreach (DPoint ltp in candList)
                         {
                             int athx = ltp.X;
                             int athz = ltp.Y;
@@ -577,7 +577,7 @@ namespace OBTANEX.AI
                     foreach (Trap j in trapList)
                     {
                         //記録に残っていたら回避する
-                        if (actor.aistate_findobj.Contains((j.uid)))
+                        if (actor.aistate_findobj.Contains(j.uid))
                         {
                             l.pt -= 5 + dm.rnd(5);
                         }
@@ -586,10 +586,9 @@ namespace OBTANEX.AI
 
             }
 
-            List<DPelem> sort_l = dp_l;
-            // Sorts dp_l itself in place, highest score first. comp20 never returns 0, so ties end
+            // Sorts dp_l itself in place, highest score first. compPt never returns 0, so ties end
             // in an order the sort does not fix.
-            sort_l.Sort(comp20);
+            dp_l.Sort(compPt);
 
             for (int i = 0; i < dp_l.Count; i++)
             {
@@ -795,7 +794,7 @@ namespace OBTANEX.AI
                         //下限%
                         if (cae.tParam.Count >= 2)
                         {
-                            sel = ((pt >= cae.tParam[0]) && (!(pt > cae.tParam[1])));
+                            sel = ((pt >= cae.tParam[0]) && (pt <= cae.tParam[1]));
                         }
                         else
                         {
@@ -864,7 +863,7 @@ namespace OBTANEX.AI
             string type = cae.tParamStr[0];
             DPoint nowpos = new DPoint(actor.pos);
             int minrm = dm.maze.GetRoomID(nowpos.X, nowpos.Y);  //自分がいる部屋
-            bool fter = (cae.tType == ChrAIElement.TermType.find_t) ? true : false;	//罠の検索なら罠のリストから探す
+            bool findTrap = (cae.tType == ChrAIElement.TermType.find_t);	//罠の検索なら罠のリストから探す
 
             // Runs backwards so that Remove does not skip any entry. It drops uids of objects that
             // are gone or dead.
@@ -893,7 +892,7 @@ namespace OBTANEX.AI
             // or else "type:min:max".
             if (2 == cae.tParam.Count)
             {
-                ///ターゲットにしたい境界を直接距離で指定
+                //ターゲットにしたい境界を直接距離で指定
                 cond_max = cae.tParam[1];
             }
             else if (3 == cae.tParam.Count)
@@ -924,11 +923,11 @@ namespace OBTANEX.AI
             List<DisplayObject> obj = new List<DisplayObject>();
             foreach (DisplayObject j in dm.chrs.Values)
             {
-                if (fter && false == (j is Trap))
+                if (findTrap && false == (j is Trap))
                 {
                     continue;	//マップオブジェクトを探したいのにマップオブジェクトじゃなかったら検索外
                 }
-                if (!fter && false == (j is Chr))
+                if (!findTrap && false == (j is Chr))
                 {
                     continue;	//キャラを探したいのにキャラじゃなかったら検索外
                 }
@@ -970,7 +969,7 @@ namespace OBTANEX.AI
                     {
                         continue;
                     }
-                    if ((gridLen == 0))
+                    if (gridLen == 0)
                     {
                         continue;	//自分と同じ場所では他キャラを発見しない
                     }
@@ -1054,8 +1053,7 @@ namespace OBTANEX.AI
                     obj.Add(j);
                 }
             }
-            List<DisplayObject> ss = obj;
-            ss.Sort(comp120);
+            obj.Sort(compFoundPt);
 
             if (0 == obj.Count)
             {
@@ -1101,7 +1099,7 @@ namespace OBTANEX.AI
         /// Puts higher scores first and never returns 0; List.Sort may throw when a comparer gives
         /// inconsistent results for equal items.
         /// </summary>
-        private static int comp20(DPelem d1, DPelem d2)
+        private static int compPt(DPelem d1, DPelem d2)
         {
             if (d1.pt > d2.pt)
             {
@@ -1113,7 +1111,7 @@ namespace OBTANEX.AI
             }
         }
 
-        private static int comp120(DisplayObject d1, DisplayObject d2)
+        private static int compFoundPt(DisplayObject d1, DisplayObject d2)
         {
             if (d1.foundPt > d2.foundPt)
             {

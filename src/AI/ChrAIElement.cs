@@ -130,8 +130,8 @@ namespace OBTANEX.AI {
             } else {
                 ret.eType = ExecType.wait;
             }
-            string[] termop2t = cmma_ary [4].Split (":".ToCharArray ());
-            foreach (string i in termop2t) {
+            string[] execopt = cmma_ary [4].Split (":".ToCharArray ());
+            foreach (string i in execopt) {
                 ret.eParamStr.Add (i);
                 int v;
                 int.TryParse (i, out v);

@@ -68,7 +68,7 @@ namespace OBTANEX.Data
 			conf.Lang			= OBTANEX.Lib.CommonLib.GetLang();
 
 			string path = GetSavePath();
-			if (System.IO.File.Exists(path) == true)
+			if (System.IO.File.Exists(path))
 			{
 				XmlDocument xdoc = new XmlDocument();
 				// With no resolver, loading never fetches external entities or DTDs.
@@ -186,7 +186,7 @@ namespace OBTANEX.Data
 		{
 			// The inverse table returns the reciprocal of the direct one. Normal is 1.0 in both,
 			// and None or any unknown value also yields 1.0.
-			if (is_inverse == true)
+			if (is_inverse)
 			{
 				switch (type)
 				{

@@ -13,7 +13,7 @@ namespace OBTANEX.Data
 		/// <summary>
 		/// Time is how long until it appears, Delay how long until it disappears.
 		/// </summary>
-		public float Time; /// <summary> 出現するまでの時間 </summary>
-		public float Delay; /// <summary> 消えるまでの時間 </summary>
+		public float Time; // 出現するまでの時間
+		public float Delay; // 消えるまでの時間
 	}
 }

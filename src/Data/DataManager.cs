@@ -72,7 +72,7 @@ namespace OBTANEX.Data {
         public static bool IsMazeLogSave;
 
         /// <summary>
-        /// Paired with IsMazeLogSave. Nothing shown here reads it.
+        /// Paired with IsMazeLogSave. Nothing reads it.
         /// </summary>
         public static bool IsSaveDataLogSave;
 
@@ -161,7 +161,7 @@ namespace OBTANEX.Data {
             // ■----------------------------------------------------------------------------------------
             LoadingInfo = "read counter stop";
             // Each 0.1 s wait lets the title screen redraw LoadingInfo before the next blocking
-            // step. Sixteen steps give about 1.6 s of deliberate delay.
+            // step. Fifteen waits give about 1.5 s of deliberate delay.
             yield return new WaitForSeconds(0.1f);
             // Read only on the first initialisation.
             if ( ! IsInited) CounterStop.Read();
@@ -266,9 +266,7 @@ namespace OBTANEX.Data {
                 // Walked again only so the progress text advances the same way as on the first
                 // pass.
                 for (int i = 0; i < rootNode.ChildNodes.Count; ++i) {
-                    var node = rootNode.ChildNodes[ i];
                     LoadingInfo = "register image " + i + " / " + rootNode.ChildNodes.Count;
-                    if (node.NodeType == XmlNodeType.Comment) {}
                 }
             }
             LoadProgress++;
@@ -424,21 +422,21 @@ namespace OBTANEX.Data {
         /// <summary>
         /// Reads the starting inventory. Each "item" entry is "id:count" or "id:count:on". For
         /// example "abc:3:on" gives 3 of abc and equips it. An unknown id throws
-        /// KeyNotFoundException, and a missing count throws on itiiAr[1].
+        /// KeyNotFoundException, and a missing count throws on entryAr[1].
         /// </summary>
         private static void _ReadStartData() {
             var hash = Hash.loadHashResource( "sys/sysdata/start_data", true, "data", true);
             if (hash.Contains("item")) {
                 // If the value is not a string array, the as-cast yields null and the foreach
                 // throws.
-                var itemAr = hash.@get("item") as string[];
-                foreach( var itii in itemAr) {
-                    var itiiAr = itii.Split( new char[]{':'});
-                    string item_id = itiiAr[ 0];
-                    int count = int.Parse( itiiAr[ 1]);
+                var itemAr = hash.get("item") as string[];
+                foreach( var entry in itemAr) {
+                    var entryAr = entry.Split( new char[]{':'});
+                    string item_id = entryAr[ 0];
+                    int count = int.Parse( entryAr[ 1]);
                     bool equip = false;
                     // Any third field other than exactly "on" leaves the item unequipped.
-                    if (itiiAr.Length == 3) equip = itiiAr[ 2] == "on";
+                    if (entryAr.Length == 3) equip = entryAr[ 2] == "on";
 
                     // Cloned so the stack count set below does not change the database entry.
                     var item = AG04Lib.itemDB[ item_id].clone(true);
@@ -454,11 +452,11 @@ namespace OBTANEX.Data {
 
             // Storage entries use only "id:count". A third field is ignored here.
             if (hash.Contains("store")) {
-                var itemAr = hash.@get("store") as string[];
-                foreach( var itii in itemAr) {
-                    var itiiAr = itii.Split( new char[]{':'});
-                    string item_id = itiiAr[ 0];
-                    int count = int.Parse( itiiAr[ 1]);
+                var itemAr = hash.get("store") as string[];
+                foreach( var entry in itemAr) {
+                    var entryAr = entry.Split( new char[]{':'});
+                    string item_id = entryAr[ 0];
+                    int count = int.Parse( entryAr[ 1]);
                     var item = AG04Lib.itemDB[ item_id].clone(true);
                     item.stackNum = count;
                     PlayerData.AddStoreItem( item, false);
@@ -467,9 +465,9 @@ namespace OBTANEX.Data {
 
             // Trap entries are plain ids. The shared trapDB instance is added, not a copy.
             if (hash.Contains("trap")) {
-                var itemAr = hash.@get("trap") as string[];
-                foreach( var itii in itemAr) {
-                    var trap = AG04Lib.trapDB[ itii];
+                var itemAr = hash.get("trap") as string[];
+                foreach( var entry in itemAr) {
+                    var trap = AG04Lib.trapDB[ entry];
                     TrapDB.ActiveList.Add( trap);
                 }
             }
@@ -515,8 +513,7 @@ namespace OBTANEX.Data {
 
                     // Each Items child needs id and count attributes. An unknown id throws.
                     var item_id = node.Attributes[ "id"].Value;
-                    Item data = AG04Lib.itemDB[ item_id];
-                    Item item = data.clone(true);
+                    Item item = AG04Lib.itemDB[ item_id].clone(true);
                     item.stackNum = int.Parse( node.Attributes[ "count"].Value);
                     PlayerData.AddItem( item);
                 }
@@ -1365,8 +1362,8 @@ namespace OBTANEX.Data {
                             foreach( XmlNode scesnapNode in node.ChildNodes) {
                                 // The snapshot sceid must still exist in the scenario list. Get's
                                 // result is used without a check.
-                                var sec = Scenario.Get( scesnapNode.Attributes[ "sceid"].Value);
-                                sec.is_complete = bool.Parse( scesnapNode.Attributes[ "is_complete"].Value);
+                                var sce = Scenario.Get( scesnapNode.Attributes[ "sceid"].Value);
+                                sce.is_complete = bool.Parse( scesnapNode.Attributes[ "is_complete"].Value);
                             }
                         }
                     }
