@@ -236,12 +236,12 @@ namespace OBTANEX.Explore
             at.pos = new DPoint(int.Parse(split[2]), int.Parse(split[3]));
 
             //dir
-            string strid = split[4];
-            if( System.Enum.IsDefined( typeof( AG04Lib.Dir), strid))
+            string strdir = split[4];
+            if( System.Enum.IsDefined( typeof( AG04Lib.Dir), strdir))
             {
                 // A direction name that is not a defined Dir member falls back to Up, so parsing
                 // never fails on the direction field.
-                at.dir = (AG04Lib.Dir)System.Enum.Parse(typeof(AG04Lib.Dir), strid);
+                at.dir = (AG04Lib.Dir)System.Enum.Parse(typeof(AG04Lib.Dir), strdir);
             }
             else
             {

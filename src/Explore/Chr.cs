@@ -465,8 +465,7 @@ public class Chr : DisplayObject
 		if( spd_current == int.MinValue )
 			setCurrentValues();
 		
-		int val = rate + spd_current;
-		return val;
+		return rate + spd_current;
 	}
 	
 
@@ -949,7 +948,7 @@ public class Chr : DisplayObject
 	// デフォルトのAI指定セットを作る
 	private static void createDefaultAI(Chr c)
 	{
-		List<OBTANEX.AI.ChrAIElement> default_list = new List<global::OBTANEX.AI.ChrAIElement>();
+		List<OBTANEX.AI.ChrAIElement> default_list = new List<OBTANEX.AI.ChrAIElement>();
 		default_list.Add( OBTANEX.AI.ChrAIElement.read( "find_e,all:1,100,skill,targ:atk") );
 		default_list.Add( OBTANEX.AI.ChrAIElement.read( "find_e,all,75,move,targ:near") );
 		default_list.Add( OBTANEX.AI.ChrAIElement.read( "none,none,90,move,rand:near") );
@@ -983,7 +982,7 @@ public class Chr : DisplayObject
 			if( key.Equals("info") || key.Equals("skill") )	continue;
 
 			string[] vv = src[key] as string[];
-			List<OBTANEX.AI.ChrAIElement> list = new List<global::OBTANEX.AI.ChrAIElement>();
+			List<OBTANEX.AI.ChrAIElement> list = new List<OBTANEX.AI.ChrAIElement>();
 			foreach( string v in vv )
 			{
 				OBTANEX.AI.ChrAIElement el = OBTANEX.AI.ChrAIElement.read(v);
@@ -1058,8 +1057,8 @@ public class Chr : DisplayObject
 
 		foreach( string key in hh.Keys )
 		{
-			string tglist = (string)hh[key];
-			string[] slist = tglist.Split(",".ToCharArray());
+			string line = (string)hh[key];
+			string[] slist = line.Split(",".ToCharArray());
 			List<Skill> sl = new List<Skill>();
 			foreach(string s in slist)
 			{
@@ -1360,9 +1359,7 @@ public class Chr : DisplayObject
 
 	private string getEquipSection( int indent )
 	{
-		string sect = string.Empty;
-		
-		return sect;
+		return string.Empty;
 	}
 
 	private string getTempSection( int indent, bool isTmpSectOnly )

@@ -375,29 +375,26 @@ namespace OBTANEX.Explore
 			// and efxkey are only set when present.
 			dObj.appendKey = "none";
 			if (true == src.ContainsKey("append")) {
-				string wkAp = src.get("append") as string;
-				dObj.appendKey = wkAp;
+				dObj.appendKey = src.get("append") as string;
 			}
 
 			if (true == src.ContainsKey("iconkey")) {
-				string wk = src.get("iconkey") as string;
-				dObj.iconKey = wk;
+				dObj.iconKey = src.get("iconkey") as string;
 			}
 
 			if (true == src.ContainsKey("efxkey")) {
-				string wk = src.get("efxkey") as string;
-				dObj.efxkey = wk;
+				dObj.efxkey = src.get("efxkey") as string;
 			}
 
 			return true;
 		}
 
 		public string getName() {
-			string gander = string.Empty;
+			string gender = string.Empty;
 			if (true == AG04Lib.langJP) {
-				return nameJP + gander;
+				return nameJP + gender;
 			}
-			return nameEN + gander;
+			return nameEN + gender;
 		}
 
 		public string getDescription() {
@@ -449,7 +446,6 @@ namespace OBTANEX.Explore
 				}
 			}
 			catch {
-				rate = -1;
 				rate = -1;
 				value = 0;
 				valrnd = 0;

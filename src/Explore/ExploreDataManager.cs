@@ -184,7 +184,6 @@ namespace OBTANEX.Explore
 		}
 		public string getTimeString(bool isLeftTime = false)
 		{
-			string rtn;
 			int tim = turn;
 
 			if (isLeftTime)
@@ -201,9 +200,9 @@ namespace OBTANEX.Explore
 				}
 			}
 			// Splits the tick count into hh:mm:ss, so 3725 gives "01:02:05". When a time limit is
-			// set and turn has passed it, tim is negative and every part carries a minus sign.
-			rtn = ((int)(tim / 3600)).ToString("00") + ":" + ((int)(tim / 60) % 60).ToString("00") + ":" + ((int)tim % 60).ToString("00");
-			return rtn;
+			// set and turn has passed it, tim is negative and each non-zero part carries a minus
+			// sign.
+			return (tim / 3600).ToString("00") + ":" + (tim / 60 % 60).ToString("00") + ":" + (tim % 60).ToString("00");
 		}
 		#endregion
 
@@ -452,8 +451,8 @@ namespace OBTANEX.Explore
 			// from the start.
 			for (int i = 0; i < 2; i++)
 			{
-				int spRate = this.rnd(100);
-				if (spRate >= sprRate[i]) { continue; }
+				int spRoll = this.rnd(100);
+				if (spRoll >= sprRate[i]) { continue; }
 
 				int roomID = this.getSPCreatableRoomID(enableRoom);
 				if (roomID < 0) { continue; }
@@ -476,7 +475,7 @@ namespace OBTANEX.Explore
 				}
 				if (sprPosList.Count > 0)
 				{
-					this.locateUnits(fhs, this.difficulty, (i == 0 ? true : false), false, ignorePos, -1, sprPosList);
+					this.locateUnits(fhs, this.difficulty, (i == 0), false, ignorePos, -1, sprPosList);
 				}
 			}
 		}
@@ -730,10 +729,10 @@ namespace OBTANEX.Explore
 			}
 			else
 			{
-				Item ec = AG04Lib.createItem(ld.id, ld.value, ld.valrnd, difficulty);
-				if (ec == null) { return -1; }
+				Item it = AG04Lib.createItem(ld.id, ld.value, ld.valrnd, difficulty);
+				if (it == null) { return -1; }
 
-				targ_disp = ec;
+				targ_disp = it;
 				unitType = AG04Lib.UnitType.Item;
 			}
 
@@ -786,8 +785,7 @@ namespace OBTANEX.Explore
 					rndnum = val[1];
 				}
 			}
-			int capa = backnum + this.rnd(rndnum);
-			return capa;
+			return backnum + this.rnd(rndnum);
 		}
 
 		public Chr createEnemy(string key, int addLevel, int addLevel_rnd) //Ope
@@ -887,7 +885,7 @@ namespace OBTANEX.Explore
 					}
 				}
 				int myw = roomw + this.rnd(roomw_rnd);
-				if (myw < 3) { myw = 3; }//if over, 'segmentation fault'
+				if (myw < 3) { myw = 3; }//if under, 'segmentation fault'
 				if (myw > mapw - 2) { myw = mapw - 2; }//if over, 'infinitibuildroutine'
 
 				//---room height(px)---
@@ -1170,7 +1168,7 @@ namespace OBTANEX.Explore
 			}
 			// The 0x80 bit only blocks typed placement. For UnitType.None it is ignored, and only
 			// the 0x01 walkable bit matters.
-			if(unitType != AG04Lib.UnitType.None && unitType != 0)
+			if(unitType != AG04Lib.UnitType.None)
 			{
 				//---wall check---
 				if ((ExploreDataManager.mapdata[pos.Y, pos.X] & 0x80) != 0)
@@ -1380,7 +1378,7 @@ namespace OBTANEX.Explore
 					if (actor != this.player && targ != this.player) { return true; } //actor,targ no player ? ally
 				}
 			}
-			else { return (targ is Item ? true : false); }
+			else { return targ is Item; }
 
 			return false; //actor is disguise chr for others
 		}
@@ -1591,10 +1589,9 @@ namespace OBTANEX.Explore
 			}
 			res += wks + "\t</unit>\n";
 
-			wks = string.Empty;
 			res += "\t<map>\n";
 			res += this.maze.ToHashString();
-			res += wks + "\n</map>\n";
+			res += "\n</map>\n";
 
 			res += "\t<target_found>\n";
 			res += "\t\tflag\t=\t" + this.IsTargetFound.ToString() + "\n";
@@ -1693,8 +1690,8 @@ namespace OBTANEX.Explore
 								{
 									string mst = whs2.get("master") as string;
 									// A trap's master is only linked if that master was read
-									// earlier in key order. Otherwise the trap loads with no
-									// master.
+									// earlier in the Hash's enumeration order. Otherwise the trap
+									// loads with no master.
 									if (chrs.ContainsKey(mst))
 									{
 										tw.master = chrs[mst];

@@ -125,9 +125,8 @@ namespace OBTANEX.Explore
 		// ------------------------------
 		public Item(string _itemtype, string _id){
 			id = _id;
-			string ittype = _itemtype;
-			if(Enum.IsDefined(typeof(ItemType), ittype)){
-				type = (ItemType)Enum.Parse(typeof(ItemType), ittype);
+			if(Enum.IsDefined(typeof(ItemType), _itemtype)){
+				type = (ItemType)Enum.Parse(typeof(ItemType), _itemtype);
 			}else{
 				type = ItemType.general;
 			}
@@ -311,7 +310,7 @@ namespace OBTANEX.Explore
 			if(enchant != null){
 				foreach(ItemEnchant e in enchant){
 					if(e.type == ItemEnchant.Type.atkup){
-						enchantFix += (e.value)[0];
+						enchantFix += e.value[0];
 					}
 				}
 			}
@@ -339,7 +338,7 @@ namespace OBTANEX.Explore
 			if(enchant != null){
 				foreach(ItemEnchant e in enchant){
 					if(e.type == ItemEnchant.Type.defup){
-						enchantFix += (e.value)[0];
+						enchantFix += e.value[0];
 					}
 				}
 			}
@@ -359,7 +358,7 @@ namespace OBTANEX.Explore
 			if(enchant != null){
 				foreach(ItemEnchant e in enchant){
 					if(e.type == ItemEnchant.Type.spdup){
-						enchantFix += (e.value)[0];
+						enchantFix += e.value[0];
 					}
 				}
 			}
@@ -402,8 +401,7 @@ namespace OBTANEX.Explore
 			if( !AG04Lib.itemDB.ContainsKey(id) ){
 				return 0;
 			}
-			Item it = AG04Lib.itemDB[id].clone(true);
-			return it.getPriceRate();
+			return AG04Lib.itemDB[id].clone(true).getPriceRate();
 		}
 		public float getPriceRate(){
 			float rate = 0;
@@ -537,29 +535,29 @@ namespace OBTANEX.Explore
 
 		// セーブデータの装備武器やアイテムの文字列からでユニーク値を生の読込時の読込処理
 		public static Item readInstanceString(string src){
-			string[] parser = src.Split(",".ToCharArray());
-			if(parser[0] == null || parser[0].Length == 0){
+			string[] fields = src.Split(",".ToCharArray());
+			if(fields[0] == null || fields[0].Length == 0){
 				return null;
 			}
 			Item it;
-			if(AG04Lib.itemDB.ContainsKey(parser[0])){
-				it = AG04Lib.itemDB[parser[0]].clone(true);
+			if(AG04Lib.itemDB.ContainsKey(fields[0])){
+				it = AG04Lib.itemDB[fields[0]].clone(true);
 			}else{
 				return null;
 			}
-			if(parser.Length >= 2){
-				it.isEquiped = parser[1].Equals("on")? true : false;
+			if(fields.Length >= 2){
+				it.isEquiped = fields[1].Equals("on");
 			}
-			if(parser.Length >= 3){
-				it.modVal = int.Parse(parser[2]);
+			if(fields.Length >= 3){
+				it.modVal = int.Parse(fields[2]);
 			}
-			if(parser.Length >= 4){
-				it.prefix = parser[3];
+			if(fields.Length >= 4){
+				it.prefix = fields[3];
 			}
-			if(parser.Length >= 5){
+			if(fields.Length >= 5){
 				it.enchant = new List<ItemEnchant>();
-				for(int i=4;i<parser.Length;i++){
-					ItemEnchant e = ItemEnchant.read(parser[i]);
+				for(int i=4;i<fields.Length;i++){
+					ItemEnchant e = ItemEnchant.read(fields[i]);
 					if(e != null){
 						it.enchant.Add(e);
 					}
@@ -604,8 +602,7 @@ namespace OBTANEX.Explore
 				}
 			}
 			if(src.ContainsKey("efxkey")){
-				string efxkeyStr = src.get("efxkey") as string;
-				it.efxkey = efxkeyStr;
+				it.efxkey = src.get("efxkey") as string;
 			}
 			if(src.ContainsKey("no_attrenc")){
 				string attrenc = src.get("no_attrenc") as string;
@@ -625,11 +622,7 @@ namespace OBTANEX.Explore
 			}
 			if(src.ContainsKey("no_diff")){
 				string value = src.get("no_diff") as string;
-				if(value.Equals("on")){
-					it.disableDiffcultyQuality = true;
-				}else{
-					it.disableDiffcultyQuality = false;
-				}
+				it.disableDiffcultyQuality = value.Equals("on");
 			}
 
 
@@ -647,7 +640,7 @@ namespace OBTANEX.Explore
 			}
 		}//end of read
 
-		private static Item readAsUsable(Item it, OBTANEX.Lib.Hash src){
+		private static Item readAsUsable(Item it, Hash src){
 			it.efxElements = new List<SkillElement>();
 			string[] efxKey = new string[]{ "efx1", "efx2", "efx3" };
 			foreach( string key in efxKey ){
@@ -665,10 +658,10 @@ namespace OBTANEX.Explore
 
 		private static Item readAsEquip(Item it, Hash src){
 			string cureqType = src.get("eq_type") as string;
-			if(!Enum.IsDefined(typeof(OBTANEX.Lib.AG04Lib.Equip), cureqType)){
+			if(!Enum.IsDefined(typeof(AG04Lib.Equip), cureqType)){
 				return null;
 			}
-			it.eq_type = (OBTANEX.Lib.AG04Lib.Equip)Enum.Parse(typeof(OBTANEX.Lib.AG04Lib.Equip), cureqType);
+			it.eq_type = (AG04Lib.Equip)Enum.Parse(typeof(AG04Lib.Equip), cureqType);
 			if(
 				src.ContainsKey("twohand")
 				&&
@@ -684,20 +677,20 @@ namespace OBTANEX.Explore
 			}
 			if(src.ContainsKey("atk_attr")){
 				cureqType = src.get("atk_attr") as string;
-				if(Enum.IsDefined(typeof(OBTANEX.Lib.AG04Lib.Attr), cureqType)){
-					it.atk_attr = (OBTANEX.Lib.AG04Lib.Attr)Enum.Parse(typeof(OBTANEX.Lib.AG04Lib.Attr), cureqType);
+				if(Enum.IsDefined(typeof(AG04Lib.Attr), cureqType)){
+					it.atk_attr = (AG04Lib.Attr)Enum.Parse(typeof(AG04Lib.Attr), cureqType);
 				}else{
-					it.atk_attr = OBTANEX.Lib.AG04Lib.Attr.none;
+					it.atk_attr = AG04Lib.Attr.none;
 				}
 			}else{
-				it.atk_attr = OBTANEX.Lib.AG04Lib.Attr.none;
+				it.atk_attr = AG04Lib.Attr.none;
 			}
 			if(src.ContainsKey("def")){
 				it.def = int.Parse(src.get("def") as string);
 			}else{
 				it.def = 0;
 			}
-			it.def_attr = new Dictionary<OBTANEX.Lib.AG04Lib.Attr, int>();
+			it.def_attr = new Dictionary<AG04Lib.Attr, int>();
 			if(src.ContainsKey("def_attr")){
 				string curdefattr = src.get("def_attr") as string;
 				string[] curattrArr = curdefattr.Split(",".ToCharArray());
@@ -707,9 +700,9 @@ namespace OBTANEX.Explore
 						continue;
 					}
 					cureqType = curattrSub[0];
-					if(Enum.IsDefined(typeof(OBTANEX.Lib.AG04Lib.Attr), cureqType)){
+					if(Enum.IsDefined(typeof(AG04Lib.Attr), cureqType)){
 						it.def_attr.Add(
-							(OBTANEX.Lib.AG04Lib.Attr)Enum.Parse(typeof(OBTANEX.Lib.AG04Lib.Attr), cureqType),
+							(AG04Lib.Attr)Enum.Parse(typeof(AG04Lib.Attr), cureqType),
 							int.Parse(curattrSub[1])
 						);
 					}
@@ -763,7 +756,7 @@ namespace OBTANEX.Explore
 
 			if(type==ItemType.equip){
 				if(enc_value == null && enchant!=null){
-					OBTANEX.Explore.Item enc_instance = AG04Lib.itemDB[id].clone(true);
+					Item enc_instance = AG04Lib.itemDB[id].clone(true);
 					List<ItemEnchant> parentenchant = enc_instance.enchant;
 					//違いを計算
 					if(parentenchant != null){
@@ -852,7 +845,7 @@ namespace OBTANEX.Explore
 
 		// 表示説明文(Equipの場合と通常がある)
 		public string getDescription(){
-			if(type != Item.ItemType.equip){
+			if(type != ItemType.equip){
 				if(AG04Lib.langJP){
 					return descJP;
 				}else{
@@ -866,12 +859,12 @@ namespace OBTANEX.Explore
 				if(id == null || id.Length == 0){
 					return desc;
 				}
-				OBTANEX.Explore.Item enc_instance = AG04Lib.itemDB[id].clone(true);
+				Item enc_instance = AG04Lib.itemDB[id].clone(true);
 				List<ItemEnchant> parentenchant = enc_instance.enchant;
 				
 				for(int i=0;i<enchant.Count;i++){
 					ItemEnchant e = enchant[i];
-					string styleKey = string.Empty;
+					string encText = string.Empty;
 					string descKey = "ec_" + e.type.ToString();
 					string targetkey = string.Empty;
 					switch(e.type){
@@ -879,23 +872,23 @@ namespace OBTANEX.Explore
 						case ItemEnchant.Type.defup:
 						case ItemEnchant.Type.spdup:
 						case ItemEnchant.Type.tpup:
-							styleKey += MsgLib.get(descKey, e.value[0].ToString(), null, null);
+							encText += MsgLib.get(descKey, e.value[0].ToString(), null, null);
 							break;
 
 						case ItemEnchant.Type.cancel:
-							styleKey += MsgLib.get(descKey, e.value[0].ToString(), null, null);
+							encText += MsgLib.get(descKey, e.value[0].ToString(), null, null);
 							break;
 
 						case ItemEnchant.Type.atk_attr:
-							styleKey += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , null , null);
+							encText += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , null , null);
 							break;
 
 						case ItemEnchant.Type.resist:
-							styleKey += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , (e.value[0] * -1).ToString() , null);
+							encText += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , (e.value[0] * -1).ToString() , null);
 							break;
 
 						case ItemEnchant.Type.trboost:
-							styleKey += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , e.value[0].ToString() , null);
+							encText += MsgLib.get(descKey, MsgLib.get("attr_" + e.val_attr.ToString(), null, null, null) , e.value[0].ToString() , null);
 							break;
 
 						case ItemEnchant.Type.bind:
@@ -907,22 +900,22 @@ namespace OBTANEX.Explore
 							if(e.target == ItemEnchant.Target.self){
 								targetkey = "(" + MsgLib.get("targ_self", null, null, null) + ")";
 							}
-							styleKey += MsgLib.get(descKey , e.value[0].ToString() ,e.value[1].ToString() + targetkey , null);
+							encText += MsgLib.get(descKey , e.value[0].ToString() ,e.value[1].ToString() + targetkey , null);
 							break;
 
 						case ItemEnchant.Type.heal:
 							if(e.target == ItemEnchant.Target.target){
 								targetkey = "(" + MsgLib.get("targ_targ", null, null, null) + ")";
 							}
-							styleKey += MsgLib.get(descKey , e.value[0].ToString() ,e.value[1].ToString() + targetkey , null);
+							encText += MsgLib.get(descKey , e.value[0].ToString() ,e.value[1].ToString() + targetkey , null);
 							break;
 
 						case ItemEnchant.Type.mtdec:
 						case ItemEnchant.Type.mtgain:
-							styleKey += MsgLib.get(descKey , e.value[0] + "," + e.value[1] + "," + e.value[2] + "," + e.value[3] , null, null);
+							encText += MsgLib.get(descKey , e.value[0] + "," + e.value[1] + "," + e.value[2] + "," + e.value[3] , null, null);
 							break;
 					}
-					if(!styleKey.Equals(string.Empty)){
+					if(!encText.Equals(string.Empty)){
 						//親データへの差分
 						if(parentenchant != null){
 
@@ -942,30 +935,30 @@ namespace OBTANEX.Explore
 							if(parentenc == null){
 								//親データに存在しない場合
 								if(e.rank > 0){
-									desc += "{green}" + styleKey  + "{/green}";
+									desc += "{green}" + encText  + "{/green}";
 								}else if( e.rank < 0 ){
-									desc += "{red}" + styleKey  + "{/red}";
+									desc += "{red}" + encText  + "{/red}";
 								}else{
-									desc += styleKey;
+									desc += encText;
 								}
 							}else{
 								// 親データに存在するもの
 								if(e.rank > parentenc.rank){
-									desc += "{green}" + styleKey  + "{/green}";
+									desc += "{green}" + encText  + "{/green}";
 									
 								}else if(e.rank < parentenc.rank){
-									desc += "{red}" + styleKey  + "{/red}";
+									desc += "{red}" + encText  + "{/red}";
 								}else{
-									desc += styleKey;
+									desc += encText;
 								}
 							}
 
 						}else if(e.rank > 0){
-							desc += "{green}" + styleKey  + "{/green}";
+							desc += "{green}" + encText  + "{/green}";
 						}else if( e.rank < 0 ){
-							desc += "{red}" + styleKey  + "{/red}";
+							desc += "{red}" + encText  + "{/red}";
 						}else{
-							desc += styleKey;
+							desc += encText;
 						}
 						if(i!=(enchant.Count-1)){
 							desc += "\n";
@@ -989,7 +982,7 @@ namespace OBTANEX.Explore
 			}
 			str += "def_attr" + "\n";
 			if(def_attr!=null){
-				foreach(OBTANEX.Lib.AG04Lib.Attr ak in def_attr.Keys){
+				foreach(AG04Lib.Attr ak in def_attr.Keys){
 					str += "    " + ak.ToString() + ":" + def_attr[ak] + "\n";
 				}
 			}

@@ -86,8 +86,6 @@ namespace OBTANEX.Explore {
 		public static ItemEnchant read(string src) {
 			string[] s = src.Split(":".ToCharArray());
 			if (s.Length < 2) {
-				src = null;
-				s = null;
 				return null;
 			}
 			var new_efx = new ItemEnchant();
@@ -100,8 +98,6 @@ namespace OBTANEX.Explore {
 			if (Enum.IsDefined(typeof(Type), typevar)) {
 				new_efx.type = (Type)Enum.Parse(typeof(Type), typevar);
 			} else {
-				src = null;
-				s = null;
 				return null;
 			}
 			new_efx.valstr = new List<string>();
@@ -117,8 +113,6 @@ namespace OBTANEX.Explore {
 						if (Enum.IsDefined(typeof(AG04Lib.Attr), attrvar1)) {
 							new_efx.val_attr = (AG04Lib.Attr)Enum.Parse(typeof(AG04Lib.Attr), attrvar1);
 						} else {
-							src = null;
-							s = null;
 							return null;
 						}
 						break;
@@ -164,8 +158,6 @@ namespace OBTANEX.Explore {
 					if (Enum.IsDefined(typeof(AG04Lib.Attr), attrvar)) {
 						new_efx.val_attr = (AG04Lib.Attr)Enum.Parse(typeof(AG04Lib.Attr), attrvar);
 					} else {
-						src = null;
-						s = null;
 						return null;
 					}
 					break;
@@ -180,15 +172,11 @@ namespace OBTANEX.Explore {
 					if (Enum.IsDefined(typeof(AG04Lib.Attr), attrvar2)) {
 						new_efx.val_attr = (AG04Lib.Attr)Enum.Parse(typeof(AG04Lib.Attr), attrvar2);
 					} else {
-						src = null;
-						s = null;
 						return null;
 					}
 					break;
 			}
 			new_efx.calcRank();
-			src = null;
-			s = null;
 			return new_efx;
 		}
 		
@@ -279,10 +267,10 @@ namespace OBTANEX.Explore {
 		
 		/// <summary>
 		/// Rolls one random enchantment for an item. Quality is clamped to 0..100. Returns null
-		/// when the rolled enchantment was merged into a matching entry of dict, so the caller adds
+		/// when the rolled enchantment was merged into a matching entry of enchants, so the caller adds
 		/// only a non-null result.
 		/// </summary>
-		public static ItemEnchant createEnchant(int quality, List<ItemEnchant> dict, Item target) {
+		public static ItemEnchant createEnchant(int quality, List<ItemEnchant> enchants, Item target) {
 			if (typeDB == null) {
 				createDB();
 			}
@@ -304,7 +292,7 @@ namespace OBTANEX.Explore {
 			if (target.disableAttrEnchant) {
 				inhibit = true;
 			} else {
-				foreach (var vars in dict) {
+				foreach (var vars in enchants) {
 					if (vars.type == Type.atk_attr) {
 						inhibit = true;
 						break;
@@ -448,7 +436,7 @@ namespace OBTANEX.Explore {
 					if (f == 0) {
 						f = 1;
 					}
-					// The value is negated, so it mostly comes out between 1 and 10 plus the
+					// The value is negated, so it mostly comes out between 1 and 10 less the
 					// quality term. Only the 10% roll brings back the sign.
 					f = f * -1;
 					if (AG04Lib.rnd(100) < 10) {
@@ -502,7 +490,7 @@ namespace OBTANEX.Explore {
 				case Type.tpup:
 				case Type.mtdec:
 				case Type.mtgain:
-					foreach(var vars in dict) {
+					foreach(var vars in enchants) {
 						if (vars.type == new_efx.type) {
 							vars.value[0] += new_efx.value[0];
 							if (vars.value[0] == 0) {
@@ -535,7 +523,7 @@ namespace OBTANEX.Explore {
 				case Type.poison:
 				case Type.pal:
 				case Type.sleep:
-					foreach(var vars in dict) {
+					foreach(var vars in enchants) {
 						if ((vars.type == new_efx.type) && (vars.target == new_efx.target)) {
 							vars.value[0] += new_efx.value[0];
 							if (vars.value[0] == 0) {
@@ -551,7 +539,7 @@ namespace OBTANEX.Explore {
 					break;
 				case Type.dmg:
 				case Type.heal:
-					foreach(var vars in dict) {
+					foreach(var vars in enchants) {
 						if ((vars.type == new_efx.type) && (vars.target == new_efx.target)) {
 							vars.value[0] += new_efx.value[0];
 							if (vars.value[0] == 0) {
@@ -568,7 +556,7 @@ namespace OBTANEX.Explore {
 					break;
 				case Type.resist:
 				case Type.trboost:
-					foreach(var vars in dict) {
+					foreach(var vars in enchants) {
 						if ((vars.type == new_efx.type) && (vars.target == new_efx.target) && (vars.val_attr == new_efx.val_attr)) {
 							vars.value[0] += new_efx.value[0];
 							if (vars.value[0] == 0) {

@@ -39,12 +39,8 @@ namespace OBTANEX.Explore {
 					new_ld.x = int.Parse(s[4]);
 					new_ld.y = int.Parse(s[5]);
 				}
-				src = null;
-				s = null;
 				return new_ld;
 			} catch {
-				src = null;
-				s = null;
 				return null;
 			}
 		}

@@ -242,8 +242,6 @@ namespace OBTANEX.Explore
 		public void read(string path)
 		{
 			Hash src = Hash.loadHashResource(path, ignoreCase: true, delim:"data", cache:true);
-			if(src == null) {
-			}
 			read(src:src); 
 		}
 		
@@ -251,11 +249,9 @@ namespace OBTANEX.Explore
 		public void read(Hash src)
 		{
 			sceConf = src;
-			if(!readInfoSec(sceConf.get("info") as Hash)) {
-			}
+			readInfoSec(sceConf.get("info") as Hash);
 			
-			if(!readMsgSec(sceConf.get("msg") as Hash)) {
-			}
+			readMsgSec(sceConf.get("msg") as Hash);
 		}
 		
 		
@@ -266,12 +262,10 @@ namespace OBTANEX.Explore
 				return;
 			}
 			
-			if(!readResourceSec(sceConf.get("resource") as Hash, edm:edm)) {
-			}
+			readResourceSec(sceConf.get("resource") as Hash, edm:edm);
 			
 			floorDB = sceConf.get("floor") as Hash;
-			if(!readFloorSec(floorDB)) {
-			}
+			readFloorSec(floorDB);
 			sceConf.Clear();
 			initialized = true;
 		}
@@ -288,10 +282,8 @@ namespace OBTANEX.Explore
 					int[,] mapdata = readFloorBinData(mapbin.get("data") as string[]);
 					if(mapdata != null) {
 						mapDB.Add(s, mapdata);
-					} else {
 					}
 					
-				} else {
 				}
 			}
 			return true;
@@ -304,17 +296,17 @@ namespace OBTANEX.Explore
 			}
 			
 			string[] cells = lines[0].Split(",".ToCharArray());
-			int width  = lines.Length;
-			int height = cells.Length;
-			if(height < AG04Lib.MAPSIZE_MIN) height = AG04Lib.MAPSIZE_MIN;
+			int height = lines.Length;
+			int width  = cells.Length;
 			if(width  < AG04Lib.MAPSIZE_MIN) width  = AG04Lib.MAPSIZE_MIN;
+			if(height < AG04Lib.MAPSIZE_MIN) height = AG04Lib.MAPSIZE_MIN;
 			
-			int[,] floordata = new int[width,height];
+			int[,] floordata = new int[height,width];
 			
-			for(int i=0; i<width; i++) {
+			for(int i=0; i<height; i++) {
 				if(i >= lines.Length) continue;
 				cells = lines[i].Split(",".ToCharArray());
-				for(int j=0; j<height; j++) {
+				for(int j=0; j<width; j++) {
 					if(j >= cells.Length) continue;
 					floordata[i,j] = int.Parse(cells[j]);
 				}
@@ -730,9 +722,7 @@ namespace OBTANEX.Explore
 		
 		public string getDebugStr()
 		{
-			string res = string.Empty;
-			res += "type:[" + type.ToString() + "] id:[" + id + "] value:[" + value + "]";
-			return res;
+			return "type:[" + type.ToString() + "] id:[" + id + "] value:[" + value + "]";
 		}
 	}
 

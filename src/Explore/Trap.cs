@@ -370,7 +370,6 @@ namespace OBTANEX.Explore
 		}
 
 		public string getSnapshotString(int indent){
-			string rv = string.Empty;
 			string tabs = string.Empty, tab = string.Empty;
 			int i;
 			for (i = 0; i < indent; i++)
@@ -389,8 +388,7 @@ namespace OBTANEX.Explore
 			}
 			// Output shape for indent 1: "\t<uid>\n", then each key line indented by two tabs,
 			// then "\t</uid>\n".
-			rv = tabs + "<" + this.uid + ">\n" + content + tabs + "</" + this.uid + ">\n";
-			return rv;
+			return tabs + "<" + this.uid + ">\n" + content + tabs + "</" + this.uid + ">\n";
 		}
 
 		public static Trap readInstance(string _uid, Hash src){
