@@ -18,7 +18,7 @@ namespace OBTANEX
 		private const float ZOOM_MIN = 2f;
 		private const float ZOOM_MAX = 10f;
 		// The dungeon's status bar covers the bottom 100 of the 640 lines.
-		private const float STATUS_BAR_RATE = 100f / 640f;
+		private const float STATUS_BAR_RATE = 100f / DGUI.DScreen.BASE_SCREEN_HEIGHT;
 
 		public static Camera Main;
 		public static GameObject RootObject;

@@ -47,7 +47,7 @@ public struct EquipDefine
 		// An unknown attach name leaves the default value.
 		if( Enum.IsDefined(typeof(AG04Lib.Equip), attach_str) )
 		{
-			result.attach = (AG04Lib.Equip)(int)Enum.Parse(typeof(AG04Lib.Equip), attach_str );
+			result.attach = (AG04Lib.Equip)Enum.Parse(typeof(AG04Lib.Equip), attach_str );
 		}
 		else
 		{

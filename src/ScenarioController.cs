@@ -37,8 +37,7 @@ public class ScenarioController
 		Hash hash = Hash.loadHashResource( path, true, "data", true );
 			_SetData( hash["scenario"] as string[] );
 
-		// Lv and Exp must be set before this call, because the level is raised here from the
-		// table.
+		// Lv and Exp are still 0 here, so the table's entry for 0 exp sets the starting level.
 		_SetExp( hash["lv"] as string[] );
 
 		// クリアしたシナリオの配列

@@ -165,7 +165,7 @@ namespace OBTANEX.Lib.Script
 			AnimTextObj obj = new AnimTextObj(new Rect(TEXT_X, _TextY, TEXT_W, h), text, font, Color.white,
 				SHOW_TIME, new Vector2(TEXT_X, _TextY + TEXT_SLIDE), new Vector2(TEXT_X, _TextY), 0, 1);
 			_TextY += h + TEXT_GAP;
-			_Controller.Add((UIObj)obj);
+			_Controller.Add(obj);
 			_Objs.Add(obj);
 			_Shown.Add(obj);
 		}
