@@ -17,7 +17,7 @@ namespace OBTANEX.DDebug
 		{
 			if(_Stopwatch == null)
 			{
-				_Stopwatch = new System.Diagnostics.Stopwatch();
+				_Stopwatch = new Stopwatch();
 			}
 			else
 			{

@@ -7,13 +7,13 @@ namespace OBTANEX.DGUI
 		Vector2 _PosStart;
 		Vector2 _PosEnd;
 		float _AlphaStart;
-		float _AlphaEnd;
+		float _AlphaChange;
 		
 		float _CurrentTime;
 		float _TimeMax;
 		
 		bool _IsRemove;
-		bool _IsRemoveing;
+		bool _IsRemoving;
 		
         public AnimImageObj(int id, Rect rect, Texture up_tex, float time, Vector2 start_pos, Vector2 end_pos, float alpha_start, float alpha_end, int depth = 1000) : base(id, rect, up_tex, null, depth)
         {
@@ -22,7 +22,7 @@ namespace OBTANEX.DGUI
 			_AlphaStart = alpha_start;
 			// Stores the alpha change rather than the end value, so alpha is start plus change
 			// times progress.
-			_AlphaEnd = alpha_end - _AlphaStart;
+			_AlphaChange = alpha_end - _AlphaStart;
 			
 			_CurrentTime = 0;
 			_TimeMax = time;
@@ -35,24 +35,24 @@ namespace OBTANEX.DGUI
 			
 			// Progress uses the time before this frame is added, so the first frame shows the
 			// start state.
-			float position = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
+			float progress = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
 			_CurrentTime += Time.deltaTime;
 			
 			// Removal is reported only after a Hide and only once progress passes 1.
-			if(position > 1)
+			if(progress > 1)
 			{
-				position = 1;
-				if(_IsRemoveing)
+				progress = 1;
+				if(_IsRemoving)
 				{
 					_IsRemove = true;
 				}
 			}
 			
-			Vector2 pos = Vector2.Lerp(_PosStart, _PosEnd, position);
+			Vector2 pos = Vector2.Lerp(_PosStart, _PosEnd, progress);
 			// Positions are base-screen coordinates scaled to the device here.
 			x = pos.x * DScreen.ScreenScaleX;
 			y = pos.y * DScreen.ScreenScaleY;
-			Color.a = _AlphaStart + _AlphaEnd * position;
+			Color.a = _AlphaStart + _AlphaChange * progress;
 			
 			return _IsRemove;
 		}
@@ -61,13 +61,13 @@ namespace OBTANEX.DGUI
 		/// 사라지게 하기
 		/// </summary>
 		public void Hide(float time) {
-			// Restarts the timer as a fade from 1 to 0 over time seconds; position animation
-			// continues from its range.
+			// Restarts the timer as a fade from 1 to 0 over time seconds; the position lerps again
+			// from _PosStart to _PosEnd, since unlike AnimTextObj the start is not moved to the end.
 			_CurrentTime = 0;
 			_TimeMax = time;
-			_IsRemoveing = true;
+			_IsRemoving = true;
 			_AlphaStart = 1;
-			_AlphaEnd = -1;
+			_AlphaChange = -1;
 		}
 		
 		/// <summary>

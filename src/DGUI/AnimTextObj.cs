@@ -7,13 +7,13 @@ namespace OBTANEX.DGUI
 		Vector2 _PosStart;
 		Vector2 _PosEnd;
 		float _AlphaStart;
-		float _AlphaEnd;
+		float _AlphaChange;
 		
 		float _CurrentTime;
 		float _TimeMax;
 		
 		bool _IsRemove;
-		bool _IsRemoveing;
+		bool _IsRemoving;
 		
         public AnimTextObj(Rect rect, string text, DFont.SpriteFont font, Color color, 
                           float time, Vector2 start_pos, Vector2 end_pos, float alpha_start, float alpha_end, int depth = 2000)
@@ -25,7 +25,7 @@ namespace OBTANEX.DGUI
 			_AlphaStart = alpha_start;
 			// Stores the alpha change, not the end value; Update adds change times progress to the
 			// start.
-			_AlphaEnd = alpha_end - _AlphaStart;
+			_AlphaChange = alpha_end - _AlphaStart;
 			
 			_CurrentTime = 0;
 			_TimeMax = time;
@@ -39,23 +39,23 @@ namespace OBTANEX.DGUI
 			
 			// Progress uses the time before this frame's delta, so the first frame shows the start
 			// state.
-			float position = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
+			float progress = (_TimeMax > 0) ? _CurrentTime / _TimeMax : float.PositiveInfinity; 
 			_CurrentTime += Time.deltaTime;
 			
 			// Removal is reported only after Hide was called and once progress passes 1.
-			if(position > 1)
+			if(progress > 1)
 			{
-				position = 1;
-				if(_IsRemoveing)
+				progress = 1;
+				if(_IsRemoving)
 				{
 					_IsRemove = true;
 				}
 			}
 			
-			Vector2 pos = Vector2.Lerp(_PosStart, _PosEnd, position);
+			Vector2 pos = Vector2.Lerp(_PosStart, _PosEnd, progress);
 			x = pos.x * DScreen.ScreenScaleX;
 			y = pos.y * DScreen.ScreenScaleY;
-			Color.a = _AlphaStart + _AlphaEnd * position;
+			Color.a = _AlphaStart + _AlphaChange * progress;
 			
 			return _IsRemove;
 		}
@@ -68,9 +68,9 @@ namespace OBTANEX.DGUI
 			// while it fades.
 			_CurrentTime = 0;
 			_TimeMax = time;
-			_IsRemoveing = true;
+			_IsRemoving = true;
 			_AlphaStart = 1;
-			_AlphaEnd = -1;
+			_AlphaChange = -1;
 			_PosStart = _PosEnd;
 		}
 		

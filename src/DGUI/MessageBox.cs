@@ -161,9 +161,9 @@ namespace OBTANEX.DGUI
 
 			Texture tYesTex = DataManager.GetTexture("s_bt_up");
 
-			// The first argument becomes the button ID, which _Bt_Click casts straight to Buttons,
-			// so 1 is Yes; Show overwrites it with OK or Yes.
-			_YesBt	= new ImageObj(	1,
+			// The first argument becomes the button ID, which _Bt_Click casts straight to Buttons;
+			// Show overwrites it with OK or Yes.
+			_YesBt	= new ImageObj(	(int)Buttons.Yes,
 									new Rect(200f, 460f, 252f, 90f),
 									tYesTex,
 									DataManager.GetTexture("s_bt_down"),
@@ -182,8 +182,8 @@ namespace OBTANEX.DGUI
 			Texture tNoTex		= DataManager.GetTexture("s_bt_up");
 
 
-			// ID 2 is Buttons.No, so the No button always reports No.
-			_NoBt	= new ImageObj(	2,
+			// The ID is Buttons.No, so the No button always reports No.
+			_NoBt	= new ImageObj(	(int)Buttons.No,
 									new Rect(520f, 460f, 252f, 90f),
 									tNoTex,
 									DataManager.GetTexture("s_bt_down"),
@@ -304,7 +304,7 @@ namespace OBTANEX.DGUI
 		/// Five steps of 0.2 take the buttons from alpha 1 to 0, then the back image to 0 and the
 		/// backdrop from 0.5 to 0.
 		/// </summary>
-		System.Collections.IEnumerator _Hide(int index, HideType hide_type)
+		System.Collections.IEnumerator _Hide(int button, HideType hide_type)
 		{
 			yield return new WaitForSeconds(0.1f);
 
@@ -378,15 +378,15 @@ namespace OBTANEX.DGUI
 			
 			if(_IsClickHide && Click != null)
 			{
-				if(0 <= index)
+				if(0 <= button)
 				{
-					Click( (Buttons)index );
+					Click( (Buttons)button );
 				}
 			}
 			
 			// Closed fires whether or not click-to-hide is set, and before _IsHiding is cleared,
 			// so reopening from a Closed handler still has _IsHiding set when Show runs.
-			if(Closed != null ) Closed((Buttons)index);
+			if(Closed != null ) Closed((Buttons)button);
 			
 			_IsHiding					= false;
 		}

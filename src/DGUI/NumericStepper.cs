@@ -123,15 +123,15 @@ namespace OBTANEX.DGUI
 			// はいボタン
 
 			// ボタン
-			ImageObj		hokok	= _AddImage( new ImageObj(	-2,
+			ImageObj		okImg	= _AddImage( new ImageObj(	-2,
 																new Rect(213f, 424f, 252f, 90f),
 																DataManager.GetTexture("s_bt_up"), DataManager.GetTexture("s_bt_down"),
 																4000 )) as ImageObj;
-			hokok.Click				+= _Bt_Click;
+			okImg.Click				+= _Bt_Click;
 
 			////////
 
-			hokok.Label		= _AddImage( new TextObj(	new Rect(300f, 450f, 80f, tMsgFont.LineHeight),
+			okImg.Label		= _AddImage( new TextObj(	new Rect(300f, 450f, 80f, tMsgFont.LineHeight),
 														MsgLib.get("select/ok"),
 														tMsgFont, Color.white,
 														(int)IMAGEOBJ_ID.WINDOWUI_BUTTON_FONT ) ) as TextObj;
@@ -139,15 +139,15 @@ namespace OBTANEX.DGUI
 			//////////////////////////////
 			// いいえボタン
 
-			ImageObj		Img2	= _AddImage( new ImageObj(	-1,
+			ImageObj		cancelImg	= _AddImage( new ImageObj(	-1,
 																new Rect(496f, 424f, 252f, 90f),
 																DataManager.GetTexture("s_bt_up"), DataManager.GetTexture("s_bt_down"),
 																4000 )) as ImageObj;
 		
-			Img2.Click				+= _Bt_Click;
+			cancelImg.Click				+= _Bt_Click;
 
 			////////
-			Img2.Label		= _AddImage( new TextObj(	new Rect(530f, 450f, 190f, tMsgFont.LineHeight),
+			cancelImg.Label		= _AddImage( new TextObj(	new Rect(530f, 450f, 190f, tMsgFont.LineHeight),
 															MsgLib.get("select/cansel"),
 															tMsgFont, Color.white,
 															(int)IMAGEOBJ_ID.WINDOWUI_BUTTON_FONT ) ) as TextObj;

@@ -10,8 +10,6 @@ namespace OBTANEX.DGUI
 	/// </summary>
 	public class TextColorController
 	{
-		static Dictionary< string, int > cb;
-
 		List<Color> _Colors;
 		byte[] _TagFlagList;
 
@@ -44,13 +42,12 @@ namespace OBTANEX.DGUI
 		{
 			_Colors.Clear();
 
-			int iii = 0;
+			int shift = 0;
 
 			// Flags are indexed by glyph: the position in the tag-free text that is returned, line
 			// breaks not counted, since TextObj asks NextColor only for the glyphs it draws.
 			string t1 = TagDelReg.Replace(text, string.Empty);
 
-			_TagFlagList = null;
 			_TagFlagList = new byte[t1.Length];
 
 			string t2 = text.Replace("\n", string.Empty);
@@ -60,26 +57,26 @@ namespace OBTANEX.DGUI
 			{
 				var mc = c[i];
 
-				string pdcf = mc.Groups[1].Value;
-				string smj = mc.Groups[2].Value;
+				string tagName = mc.Groups[1].Value;
+				string body = mc.Groups[2].Value;
 
 				// Flags the first and the one-past-last character of the coloured span; a value of
 				// 2 means one span ends exactly where the next begins.
-				_TagFlagList[ mc.Index+iii ]++;
-				int ej = mc.Index + smj.Length + iii;
+				_TagFlagList[ mc.Index+shift ]++;
+				int endIndex = mc.Index + body.Length + shift;
 
-				if( _TagFlagList.Length > ej )
+				if( _TagFlagList.Length > endIndex )
 				{
-					_TagFlagList[ej]++;
+					_TagFlagList[endIndex]++;
 				}
 
 				// Each tag pair removes {name} plus {/name}, i.e. 2 × name length + 5 characters;
 				// for red that is 11, so later match indexes move back by this amount.
-				iii -= ( (pdcf.Length*2) + 5 );
+				shift -= ( (tagName.Length*2) + 5 );
 				
 				Color col;
 
-				switch(pdcf)
+				switch(tagName)
 				{
 					case "red": col = Color.red;
 					break;
@@ -107,20 +104,20 @@ namespace OBTANEX.DGUI
 			int rnIndex = t1.IndexOf("\r");
 			if( rnIndex >= 0 )
 			{
-				byte[] iSplit = new byte[_TagFlagList.Length-rnIndex];
+				byte[] tail = new byte[_TagFlagList.Length-rnIndex];
 
-				int ddv1 = 0;
+				int j = 0;
 				for( int i=rnIndex; i<_TagFlagList.Length; ++i )
 				{
-					iSplit[ddv1++] = _TagFlagList[i];
+					tail[j++] = _TagFlagList[i];
 				}
 
-				Array.Reverse( iSplit );
+				Array.Reverse( tail );
 
-				ddv1 = 0;
+				j = 0;
 				for( int i=rnIndex; i<_TagFlagList.Length; ++i )
 				{
-					_TagFlagList[i] = iSplit[ddv1++];
+					_TagFlagList[i] = tail[j++];
 				}
 			}
 			

@@ -25,7 +25,7 @@ namespace OBTANEX.DGUI
         public string Text ;
         
         private SpriteFont _SpriteFont ;
-        private Rect _TexterSize ;
+        private Rect _TextureSize ;
         private Color [] _ResetColor ;
         private bool _IsRendering ;
         private float _AnimTime = ANIM_TIME_NORMAL ;
@@ -46,7 +46,7 @@ namespace OBTANEX.DGUI
         private string _TextureKey ;
         private int _TextureWidth ;
         private int _TextureHeight ;
-        private TextColorController _Color ;
+        private TextColorController _ColorController ;
         /// <summary>
         /// Parsed text that the scrolling coroutine walks; it is cut and reversed in place whenever
         /// a "\r" is met.
@@ -99,7 +99,7 @@ namespace OBTANEX.DGUI
                 // speeds the scroll up; the running coroutine picks up _TmpText on its next pass.
                 _AnimTime = ANIM_TIME_FAST ;
                 _SrcText = _SrcText + "\n" + text ;
-                _TmpText = Text = _Color.Parse ( _SrcText ) ;
+                _TmpText = Text = _ColorController.Parse ( _SrcText ) ;
             }
             else 
             {
@@ -107,7 +107,7 @@ namespace OBTANEX.DGUI
                 
                 // Resets the colour state before a fresh message, so colours from the previous
                 // text do not carry over.
-                _Color.Reset() ;
+                _ColorController.Reset() ;
                 
                 // スクロールする場合
                 if ( IsScroll )
@@ -119,7 +119,7 @@ namespace OBTANEX.DGUI
                 // スクロールしない場合
                 else 
                 {
-                    _SetText2() ;
+                    _SetTextNoScroll() ;
                 }
             }
         }
@@ -152,7 +152,7 @@ namespace OBTANEX.DGUI
             
             // Each pass redraws from index, so lines already shown leave the box as later lines
             // come in.
-            _TmpText = Text = _Color.Parse ( _SrcText ) ;
+            _TmpText = Text = _ColorController.Parse ( _SrcText ) ;
             
             while ( true )
             {
@@ -237,7 +237,7 @@ namespace OBTANEX.DGUI
                         FontRect font_rect = _SpriteFont.Data.Rects [ c ] ;
                         
                         // 文字がテキストボックスのサイズを超える場合は無視
-                        if ( ( font_rect.Width > _TexterSize.width ) || ( font_rect.Height > _TexterSize.height ) )
+                        if ( ( font_rect.Width > _TextureSize.width ) || ( font_rect.Height > _TextureSize.height ) )
                         {
                             // A glyph larger than the whole box is skipped for good, otherwise the
                             // wrap below would retry it forever.
@@ -246,7 +246,7 @@ namespace OBTANEX.DGUI
                         else 
                         {
                             // 横方向に文字がテキスト枠に収まらない場合は改行
-                            if ( _TexterSize.width < x_step + font_rect.Width )
+                            if ( _TextureSize.width < x_step + font_rect.Width )
                             {
                                 y_step += _SpriteFont.Data.FontSize.Height ;
                                 x_step = 0 ;
@@ -257,7 +257,7 @@ namespace OBTANEX.DGUI
                                 is_line = true ;
                             }
                             // 縦方向に文字がテキスト枠に収まらない場合はレンダリングを中止
-                            else if ( _TexterSize.height < y_step + font_rect.Height )
+                            else if ( _TextureSize.height < y_step + font_rect.Height )
                             {
                                 // Stops the pass at the first glyph that falls below the box; the
                                 // rest waits for later passes.
@@ -273,14 +273,14 @@ namespace OBTANEX.DGUI
                                 {
                                     // In reversed mode x_step counts from the right edge, so the
                                     // glyph is placed with its right side at width minus x_step.
-                                    posX = ( int ) ( _TexterSize.width - x_step - font_rect.Width ) ;
+                                    posX = ( int ) ( _TextureSize.width - x_step - font_rect.Width ) ;
                                 }
                                 
                                 // textureの一部を切り抜き
                                 Color [] colors = _SpriteFont.Data.Texture.GetPixels ( font_rect.X , font_rect.Y , font_rect.Width , font_rect.Height , 0 ) ;
                                 
                                 // 色を設定
-                                Color color = _Color.NextColor() ;
+                                Color color = _ColorController.NextColor() ;
                                 for ( int j = 0 ; j < colors.Length ; j++ )
                                 {
                                     float a = colors [ j ].a ;
@@ -342,7 +342,7 @@ namespace OBTANEX.DGUI
                     _Rect.y = -43.75f ;
                 }
                 // Rectの縦サイズをオーバーしたらレンダリング中止
-                else if ( _TexterSize.height < y_step + _SpriteFont.Data.FontSize.Height )
+                else if ( _TextureSize.height < y_step + _SpriteFont.Data.FontSize.Height )
                 {
                     break ;
                 }
@@ -358,7 +358,7 @@ namespace OBTANEX.DGUI
         }
 
         // テキストを設定 スクロールなし
-        private void _SetText2 () 
+        private void _SetTextNoScroll () 
         {
             _IsRendering = true ;
             
@@ -381,7 +381,7 @@ namespace OBTANEX.DGUI
                     
                     // Also updates Text, which is what OnGUI checks for emptiness and what the
                     // end-of-text test uses.
-                    string text = Text = _Color.Parse ( _SrcText ) ;
+                    string text = Text = _ColorController.Parse ( _SrcText ) ;
                     
                     if ( text.Length <= index )
                     {
@@ -435,14 +435,14 @@ namespace OBTANEX.DGUI
                             FontRect font_rect = _SpriteFont.Data.Rects [ c ] ;
                             
                             // 文字がテキストボックスのサイズを超える場合は無視
-                            if ( ( font_rect.Width > _TexterSize.width ) || ( font_rect.Height > _TexterSize.height ) )
+                            if ( ( font_rect.Width > _TextureSize.width ) || ( font_rect.Height > _TextureSize.height ) )
                             {
                                 index++ ;
                             }
                             else 
                             {
                                 // 横方向に文字がテキスト枠に収まらない場合は改行
-                                if ( _TexterSize.width < x_step + font_rect.Width )
+                                if ( _TextureSize.width < x_step + font_rect.Width )
                                 {
                                     y_step += _SpriteFont.Data.FontSize.Height ;
                                     x_step = 0 ;
@@ -453,7 +453,7 @@ namespace OBTANEX.DGUI
                                     is_line = true ;
                                 }
                                     // 縦方向に文字がテキスト枠に収まらない場合はレンダリングを中止
-                                else if ( _TexterSize.height < y_step + font_rect.Height )
+                                else if ( _TextureSize.height < y_step + font_rect.Height )
                                 {
                                     break ;
                                 }
@@ -465,14 +465,14 @@ namespace OBTANEX.DGUI
                                     // 逆順描画
                                     if ( is_right_align )
                                     {
-                                        posX = ( int ) ( _TexterSize.width - x_step - font_rect.Width ) ;
+                                        posX = ( int ) ( _TextureSize.width - x_step - font_rect.Width ) ;
                                     }
                                     
                                     // textureの一部を切り抜き
                                     Color [] colors = _SpriteFont.Data.Texture.GetPixels ( font_rect.X , font_rect.Y , font_rect.Width , font_rect.Height , 0 ) ;
                                     
                                     // 色を設定
-                                    Color color = _Color.NextColor() ;
+                                    Color color = _ColorController.NextColor() ;
                                     for ( int j = 0 ; j < colors.Length ; j++ )
                                     {
                                         float a = colors [ j ].a ;
@@ -505,7 +505,7 @@ namespace OBTANEX.DGUI
                     }
                     
                     // Rectの縦サイズをオーバーしたらレンダリング中止
-                    if ( _TexterSize.height < y_step + _SpriteFont.Data.FontSize.Height )
+                    if ( _TextureSize.height < y_step + _SpriteFont.Data.FontSize.Height )
                     {
                         break ;
                     }
@@ -577,7 +577,7 @@ namespace OBTANEX.DGUI
         
         /// <summary>
         /// Hands out a texture of the given size for key; width and height should already be
-        /// rounded by GetTextuerKey so they match the key.
+        /// rounded by GetTextureKey so they match the key.
         /// </summary>
         public static Texture2D GetTexture2D ( int width , int height , string key , bool is_reset = false )
         {            
@@ -647,11 +647,11 @@ namespace OBTANEX.DGUI
             return ret_reset_color ;
         }
         
-        public static string GetTextuerKey ( ref int width , ref int height )
+        public static string GetTextureKey ( ref int width , ref int height )
         {
-            // Always rounds up by at least one step: 95 becomes Round(10.0)*10 = 100, and 100
-            // becomes Round(10.5)*10 = 100, since Mathf.Round sends halves to the even number; 101
-            // becomes 110.
+            // Rounds up to a multiple of the step: 95 becomes Round(10.0)*10 = 100 and 101 becomes
+            // Round(10.6)*10 = 110; Mathf.Round sends halves to the even number, so 100 stays
+            // Round(10.5)*10 = 100 while 110 becomes Round(11.5)*10 = 120.
             width = ( int ) ( Mathf.Round( width / TEXTURE_SIZE_STEP + 0.5f ) * TEXTURE_SIZE_STEP ) ;
             height = ( int ) ( Mathf.Round(height / TEXTURE_SIZE_STEP + 0.5f ) * TEXTURE_SIZE_STEP ) ;
             
@@ -662,17 +662,17 @@ namespace OBTANEX.DGUI
         
         private void _Init () 
         {            
-            _Color = new TextColorController () ;
+            _ColorController = new TextColorController () ;
             
             // The texture is sized in font pixels, before screen scaling, so glyphs are drawn 1:1
             // and then stretched when drawn.
             _TextureWidth = ( int ) ( _Rect.width / _SpriteFont.Scale ) ;
             _TextureHeight = ( int ) ( _Rect.height / _SpriteFont.Scale ) ;
             
-            _TextureKey = GetTextuerKey ( ref _TextureWidth , ref _TextureHeight ) ;
-            _TexterSize = new Rect ( 0 , 0 , _TextureWidth , _TextureHeight ) ;
+            _TextureKey = GetTextureKey ( ref _TextureWidth , ref _TextureHeight ) ;
+            _TextureSize = new Rect ( 0 , 0 , _TextureWidth , _TextureHeight ) ;
             
-            // _Rect now holds screen pixels, while _TexterSize keeps the texture size used for
+            // _Rect now holds screen pixels, while _TextureSize keeps the texture size used for
             // layout.
             _Rect = new Rect ( _Rect.x * DScreen.ScreenScaleX , _Rect.y * DScreen.ScreenScaleY , _Rect.width * DScreen.ScreenScaleX , _Rect.height * DScreen.ScreenScaleY ) ;
             _DefaultRect = _Rect ;
@@ -700,7 +700,6 @@ namespace OBTANEX.DGUI
         public override void Hide()
         {
             base.Hide ();
-            _IsShow = false ;
             // The Texture field still points at the pooled texture after this; a running scroll
             // waits until Show gives the box a texture again.
             RemoveTexture2D ( _TextureKey , Texture ) ;
@@ -794,8 +793,8 @@ namespace OBTANEX.DGUI
             _ResetColor = null ;
             Texture = null ;
             _TextureKey = null ;
-            _Color.Dispose () ;
-            _Color = null ;
+            _ColorController.Dispose () ;
+            _ColorController = null ;
             _TmpText = null ;
             _SrcText = null ;
         }

@@ -61,7 +61,7 @@ namespace OBTANEX.DGraphics.Queue.Effect
 			int lHeight = (int)_TextureRect.height;
 			// The key lookup may change width and height through ref, so the rect takes the
 			// adjusted size before the texture is fetched.
-			_TextureKey = TextObj.GetTextuerKey(ref lWidth, ref lHeight);
+			_TextureKey = TextObj.GetTextureKey(ref lWidth, ref lHeight);
 			_TextureRect.width  = lWidth;
 			_TextureRect.height = lHeight;
             _Texture = TextObj.GetTexture2D((int)_TextureRect.width, (int)_TextureRect.height, _TextureKey, true);
@@ -116,7 +116,7 @@ namespace OBTANEX.DGraphics.Queue.Effect
 
 			int lWidth = (int)rect.width;
 			int lHeight = (int)rect.height;
-			string key = TextObj.GetTextuerKey(ref lWidth, ref lHeight);
+			string key = TextObj.GetTextureKey(ref lWidth, ref lHeight);
 			rect.width  = lWidth;
 			rect.height = lHeight;
 
@@ -154,7 +154,7 @@ namespace OBTANEX.DGraphics.Queue.Effect
                 ca = 0;
             }
             // Eases alpha toward its target by deltaTime*10 each frame, an exponential approach
-            // that does not depend on frame rate.
+            // that is only roughly independent of frame rate.
             _Color.a += (ca - _Color.a) * Time.deltaTime * 10;
 
             // テキスト座標
