@@ -6,14 +6,14 @@ namespace OBTANEX.DGraphics
     // アナログスティック
     public class AnalogStick
     {
-        private Rect _Rect1;
-        private Rect _Rect2;
-        private Texture _Texture1;
-        private Texture _Texture2;
+        private Rect _KnobRect;
+        private Rect _BaseRect;
+        private Texture _KnobTexture;
+        private Texture _BaseTexture;
 
         public bool IsInput;
 
-        private Rect _Default_Rect1;
+        private Rect _Default_KnobRect;
         private Vector2 _CenterPos;
         private float _MaxLength;
         public Vector2 Value;
@@ -29,17 +29,17 @@ namespace OBTANEX.DGraphics
             // Negative on purpose: r below is also negative, so "r < _MaxLength" caps the pull at
             // 50 design units scaled to the screen.
             _MaxLength = -50 * OBTANEX.DGUI.DScreen.ScreenScaleX;
-            _Texture1 = OBTANEX.Data.DataManager.GetTexture ( "analog_stick_1" ) ;
-            _Texture2 = OBTANEX.Data.DataManager.GetTexture ( texture_key ) ;
-            _Rect1 = new Rect ( 0 , 0 , 76 * OBTANEX.DGUI.DScreen.ScreenScaleX, 76 * OBTANEX.DGUI.DScreen.ScreenScaleY ) ;
-            _Rect2 = new Rect ( x * OBTANEX.DGUI.DScreen.ScreenScaleX, y * OBTANEX.DGUI.DScreen.ScreenScaleY, 172 * OBTANEX.DGUI.DScreen.ScreenScaleX, 172 * OBTANEX.DGUI.DScreen.ScreenScaleY ) ;
+            _KnobTexture = OBTANEX.Data.DataManager.GetTexture ( "analog_stick_1" ) ;
+            _BaseTexture = OBTANEX.Data.DataManager.GetTexture ( texture_key ) ;
+            _KnobRect = new Rect ( 0 , 0 , 76 * OBTANEX.DGUI.DScreen.ScreenScaleX, 76 * OBTANEX.DGUI.DScreen.ScreenScaleY ) ;
+            _BaseRect = new Rect ( x * OBTANEX.DGUI.DScreen.ScreenScaleX, y * OBTANEX.DGUI.DScreen.ScreenScaleY, 172 * OBTANEX.DGUI.DScreen.ScreenScaleX, 172 * OBTANEX.DGUI.DScreen.ScreenScaleY ) ;
 
-            _Rect1.x = _Rect2.x + _Rect2.width / 2.0f - _Rect1.width / 2.0f ;
-            _Rect1.y = _Rect2.y + _Rect2.height / 2.0f - _Rect1.height / 2.0f ;
-            _Default_Rect1 = _Rect1 ;
+            _KnobRect.x = _BaseRect.x + _BaseRect.width / 2.0f - _KnobRect.width / 2.0f ;
+            _KnobRect.y = _BaseRect.y + _BaseRect.height / 2.0f - _KnobRect.height / 2.0f ;
+            _Default_KnobRect = _KnobRect ;
 
             // Screen position of the base centre, the point all pull is measured from.
-            _CenterPos = new Vector2 ( _Rect2.x + _Rect2.width / 2.0f , _Rect2.y + _Rect2.height / 2.0f ) ;
+            _CenterPos = new Vector2 ( _BaseRect.x + _BaseRect.width / 2.0f , _BaseRect.y + _BaseRect.height / 2.0f ) ;
 
             _IsVisible = true;
         }
@@ -51,7 +51,7 @@ namespace OBTANEX.DGraphics
         {
             IsInput = false ;
 
-            _Rect1 = _Default_Rect1 ;
+            _KnobRect = _Default_KnobRect ;
         }
         
         public bool MouseDown ( Vector2 mouse_pos )
@@ -61,7 +61,7 @@ namespace OBTANEX.DGraphics
                 return false ;
             }
             
-            if ( _Rect2.Contains( mouse_pos ) )
+            if ( _BaseRect.Contains( mouse_pos ) )
             {
                 IsInput = true ;
                 return true ;
@@ -97,8 +97,8 @@ namespace OBTANEX.DGraphics
                 float rx = Mathf.Cos ( rad ) * r ;
                 float ry = Mathf.Sin ( rad ) * r ;
 
-                _Rect1.x = _Default_Rect1.x + rx ;
-                _Rect1.y = _Default_Rect1.y + ry ;
+                _KnobRect.x = _Default_KnobRect.x + rx ;
+                _KnobRect.y = _Default_KnobRect.y + ry ;
 
                 if ( _IsAnalog )
                 {
@@ -133,8 +133,8 @@ namespace OBTANEX.DGraphics
             }
 
             // The base is drawn first so that the knob sits on top of it.
-            GUI.DrawTexture ( _Rect2 , _Texture2 ) ;
-            GUI.DrawTexture ( _Rect1 , _Texture1 ) ;
+            GUI.DrawTexture ( _BaseRect , _BaseTexture ) ;
+            GUI.DrawTexture ( _KnobRect , _KnobTexture ) ;
         }
         
         public void SetVisible ( bool flag ) 
@@ -144,8 +144,8 @@ namespace OBTANEX.DGraphics
 
         public void Dispose ( )
         {
-            _Texture1 = null ;
-            _Texture2 = null ;
+            _KnobTexture = null ;
+            _BaseTexture = null ;
         }
     }
 }

@@ -1,8 +1,4 @@
-#region
-
 using OBTANEX.Explore;
-
-#endregion
 
 namespace OBTANEX.DGraphics {
     /// <summary>

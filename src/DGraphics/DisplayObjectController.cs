@@ -581,7 +581,7 @@ namespace OBTANEX.DGraphics
             // delay and a step of 30 scaled pixels upward.
             int count = _GetTargetQueueCount(queue.Target, queue.GetType());
 
-            queue.Delay = (float)(count * 0.3f);
+            queue.Delay = count * 0.3f;
 
             // This loop wraps the stacking count into the range 1..3 (counts 0..3 are left as they
             // are). For example, 5 becomes 2, so the stack restarts and does not climb off screen.
@@ -669,8 +669,7 @@ namespace OBTANEX.DGraphics
         public bool _CheckQueue(DisplayQueue queue)
         {
             // Queues with no target always pass. A queue aimed at a destroyed object is rejected.
-            bool ret = queue.Target == null || queue.Target.graphic.IsDestroyed == false;
-            return ret;
+            return queue.Target == null || queue.Target.graphic.IsDestroyed == false;
         }
         /// <summary>
         /// ターゲットに紐付くキューがあったらそれを返す
@@ -836,7 +835,7 @@ namespace OBTANEX.DGraphics
             dobj.graphic.Bones = null;
             // Any pending move is cancelled before the other queues, so MoveQueue.Count is
             // adjusted through _RemoveMoveQueue.
-            MoveQueue move = _GetTargetQueue(dobj, System.Type.GetType("OBTANEX.DGraphics.Queue.MoveQueue")) as MoveQueue;
+            MoveQueue move = _GetTargetQueue(dobj, typeof(MoveQueue)) as MoveQueue;
             if (move != null)
             {
                 _RemoveMoveQueue(move);

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 
-#region
-
 using OBTANEX.DGraphics.Queue.Effect;
-
-#endregion
 
 namespace OBTANEX.DGraphics {
     /// <summary>

@@ -10,7 +10,7 @@ namespace OBTANEX.DGraphics
 		public bool IsDestroyed;
 		public GameObject GameObject;
 		public GameObject Model;
-		public bool HasModelRoot; /// <summary> MQOファイルを読み込んだときに、Modelの親Nodeの下にさらにNodeを作るかどうか </summary>
+		public bool HasModelRoot; // MQOファイルを読み込んだときに、Modelの親Nodeの下にさらにNodeを作るかどうか
 		public float RotationY;
 		public Color Color;
 		public Dictionary<AG04Lib.Equip, AppendInfo> Appends;
@@ -18,7 +18,7 @@ namespace OBTANEX.DGraphics
 		public AnimationParameter DefaultAnimation;
 		public List<GameObject> Bones;
 		public bool IsVisible;
-		public ToolBag ToolBag; /// <summary> 使用している道具(スクリプトで取得するため、またここに格納することによって、道具破棄時にすぐに削除できるようにする) </summary>
+		public ToolBag ToolBag; // 使用している道具(スクリプトで取得するため、またここに格納することによって、道具破棄時にすぐに削除できるようにする)
 	}
 
 

@@ -58,10 +58,10 @@ namespace OBTANEX.DGraphics
 				}
 			}
 			// Units already on explored cells are shown again when a maze is loaded.
-			List<DisplayObject> aL = _GM.dm.getUnitList(poss,_GM.dm.player,AG04Lib.Target.both );
-			if ( aL != null ) {
-				for (int i =0; i < aL.Count; i++ ) {
-					DisplayObject dO = aL[i];
+			List<DisplayObject> units = _GM.dm.getUnitList(poss,_GM.dm.player,AG04Lib.Target.both );
+			if ( units != null ) {
+				for (int i =0; i < units.Count; i++ ) {
+					DisplayObject dO = units[i];
 					GameScreen.Singleton.DisplayObjects.SetVisible(dO,true);
 				}
 			}
@@ -109,10 +109,10 @@ namespace OBTANEX.DGraphics
 					DPoint p = poss[i];
 					_Maze.ActiveGrid[p.Y, p.X] = true;
 				}
-				List<DisplayObject> aL = _GM.dm.getUnitList(poss,_GM.dm.player,AG04Lib.Target.both );
-				if ( aL != null ) {
-					for (int i =0; i < aL.Count; i++ ) {
-						DisplayObject dO = aL[i];
+				List<DisplayObject> units = _GM.dm.getUnitList(poss,_GM.dm.player,AG04Lib.Target.both );
+				if ( units != null ) {
+					for (int i =0; i < units.Count; i++ ) {
+						DisplayObject dO = units[i];
 						GameScreen.Singleton.DisplayObjects.SetVisible(dO,true);
 					}
 				}
@@ -124,10 +124,10 @@ namespace OBTANEX.DGraphics
 				poss2.Add(new DPoint(player_pos.X+1,player_pos.Y));
 				poss2.Add(new DPoint(player_pos.X,player_pos.Y-1));
 				poss2.Add(new DPoint(player_pos.X,player_pos.Y+1));
-				List<DisplayObject> aL2 = _GM.dm.getUnitList(poss2,_GM.dm.player,AG04Lib.Target.both );
-				if ( aL2 != null ) {
-					for (int i =0; i < aL2.Count; i++ ) {
-						DisplayObject dO = aL2[i];
+				List<DisplayObject> units2 = _GM.dm.getUnitList(poss2,_GM.dm.player,AG04Lib.Target.both );
+				if ( units2 != null ) {
+					for (int i =0; i < units2.Count; i++ ) {
+						DisplayObject dO = units2[i];
 						GameScreen.Singleton.DisplayObjects.SetVisible(dO,true);
 					}
 				}

@@ -240,7 +240,7 @@ namespace OBTANEX.DGraphics
 				new Vector3(3, 0, 3)
 			);
 
-			// 火花上
+			// 火花上強
 			SparkUpper2 = _Create(
 				new Vector3(0, 0, 0),
 				new Vector3(0, 0, 0),

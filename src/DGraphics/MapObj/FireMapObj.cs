@@ -76,7 +76,7 @@ namespace OBTANEX.DGraphics.MapObj
             animationIndex %= uvAnimationTileX;
 
             //テクスチャオフセット、スケール
-            Vector2 size = new Vector2(1.0f / 30.0f, 1.0f);
+            Vector2 size = new Vector2(1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
 
             // Frame 10 maps to offset U = 10/30 ≈ 0.333, with the scale showing one frame 1/30
             // wide.

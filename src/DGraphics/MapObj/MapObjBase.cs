@@ -37,7 +37,8 @@ namespace OBTANEX.DGraphics.MapObj
         public virtual void Hide()
         {
 
-        }public GameObject GameObject { get{return _Parent;}}
+        }
+        public GameObject GameObject { get{return _Parent;}}
         #endregion
 
         public virtual void Dispose()

@@ -57,7 +57,7 @@ namespace OBTANEX.DGraphics.MapObj
             animationIndex %= uvAnimationTileX;
 
             //テクスチャオフセット、スケール
-            Vector2 size = new Vector2(1.0f / 30.0f, 1.0f);
+            Vector2 size = new Vector2(1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
 
             int u = animationIndex % uvAnimationTileX;
             // Frame n begins at U = n/30.

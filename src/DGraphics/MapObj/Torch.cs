@@ -19,13 +19,13 @@ namespace OBTANEX.DGraphics.MapObj
             : base(parent, "torch", x, y, rot, FIRE_POS, FIRE_SCL)
         {
             // 松明
-            GameObject tmp = Object.Instantiate(Resources.Load("res/model/map/torch")) as GameObject;
+            GameObject torch = Object.Instantiate(Resources.Load("res/model/map/torch")) as GameObject;
             // The torch mesh goes under the base root, not the fire's own root, so FireMapObj.Hide
             // does not hide it.
-            tmp.transform.parent = _Parent.transform;
-            tmp.transform.localPosition = Vector3.zero;
-            tmp.transform.localRotation = Quaternion.identity;
-            tmp.renderer.material.color = Color.white;
+            torch.transform.parent = _Parent.transform;
+            torch.transform.localPosition = Vector3.zero;
+            torch.transform.localRotation = Quaternion.identity;
+            torch.renderer.material.color = Color.white;
         }
     }
 }

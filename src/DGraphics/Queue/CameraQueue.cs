@@ -15,7 +15,7 @@ namespace OBTANEX.DGraphics.Queue {
 		public static bool IsAnimation = false;
 
 		float _ZoomStart;
-		float _ZoomEnd;
+		float _ZoomDelta;
 
 		public CameraQueue(OBTANEX.Explore.EfxQueue queue)
 			: base(queue.target) {
@@ -27,11 +27,11 @@ namespace OBTANEX.DGraphics.Queue {
 
 			this._ZoomStart = DCamera.Zoom;
 			if (this.EfxQueue.value >= 0) {
-				// The end zoom is stored as a delta from the current zoom, so the zoom at rate r
+				// The zoom change is stored as a delta from the current zoom, so the zoom at rate r
 				// is start + delta*r; a negative value leaves the zoom unchanged.
-				this._ZoomEnd = this.EfxQueue.value - this._ZoomStart;
+				this._ZoomDelta = this.EfxQueue.value - this._ZoomStart;
 			} else {
-				this._ZoomEnd = 0;
+				this._ZoomDelta = 0;
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace OBTANEX.DGraphics.Queue {
 			
 			DCamera.RootObject.transform.position = Vector3.Lerp(this._StartPos, this._EndPos, rate);
 
-			DCamera.SetZoom(this._ZoomStart + this._ZoomEnd * rate);
+			DCamera.SetZoom(this._ZoomStart + this._ZoomDelta * rate);
 
 		}
 

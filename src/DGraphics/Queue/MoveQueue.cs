@@ -260,7 +260,8 @@ namespace OBTANEX.DGraphics.Queue
             MoveQueue mq = _NextQueue as MoveQueue;
             Target = mq.Target;
             GoalPos = mq.GoalPos;
-            // The start position comes from the next queue's _StartPos, which its _Start sets.
+            // The copied _StartPos is replaced when _Start runs again (base._SetNextQueue clears
+            // _IsStart).
             _StartPos = mq._StartPos;
             RotStart = mq.RotStart;
             RotEnd = mq.RotEnd;

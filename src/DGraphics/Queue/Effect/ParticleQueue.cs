@@ -121,8 +121,7 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 				obj.transform.parent = DisplayObjectController.EffectRoot.transform;
 			}
 
-			// The emitter is added by type name string, because the ellipsoid emitter is added
-			// that way here.
+			// The ellipsoid emitter is added by its type name.
 			this._ParticleEmitter = obj.AddComponent ("EllipsoidParticleEmitter") as ParticleEmitter;
 			var anim = obj.AddComponent<ParticleAnimator>();
 			
@@ -185,7 +184,7 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 				return;
 
 			// The effect keeps emitting while its time is running or while it follows a target.
-			// Once time is over, removal waits for the longest lifetime plus 0.5 s, so live
+			// Once time is over, removal waits for the base lifetime (_Energy) plus 0.5 s, so live
 			// particles can fade out.
 			if (this._Timer < this._CompleteTimer || !this.IsEndProc) {
 				if (this._ParticleEmitter != null) {
@@ -221,8 +220,7 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 
 				offset_pos += this._OffsetPos;
 				pos = this.Target.graphic.GameObject.transform.position;
-				Matrix4x4 matrix;
-				matrix = new Matrix4x4();
+				Matrix4x4 matrix = new Matrix4x4();
 				// Only rotation is used, so the offset turns with the target without scaling
 				// again.
 				matrix.SetTRS(Vector3.zero, this.Target.graphic.GameObject.transform.rotation, Vector3.one);

@@ -157,12 +157,12 @@ namespace OBTANEX.DGraphics.Queue.Effect {
 			if (!this._IsVisible)
 				return;
 			
-			var orig_color = Color.Lerp (this._StartColor, this._EndColor, this._Value);
+			var color = Color.Lerp (this._StartColor, this._EndColor, this._Value);
 			
 			for (int i = 0; i < this._Renderers.Length; i++) {
 				var renderer = this._Renderers[i];
 
-				renderer.material.color = orig_color;
+				renderer.material.color = color;
 			}
 			
 			// While the target is followed, the mesh tracks its position and, by RotType, the
