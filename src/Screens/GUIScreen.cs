@@ -7,7 +7,8 @@ using UnityEngine;
 
 namespace OBTANEX.Screens {
 	/// <summary>ボタン処理のあるGUI表示画面</summary>
-	public class GUIScreen : ScreenBase {		/// <summary>ボタンが押されたフラグ</summary>
+	public class GUIScreen : ScreenBase {
+		/// <summary>ボタンが押されたフラグ</summary>
 		protected bool _IsButtonClick;
 
 		/// <summary>入力処理</summary>
@@ -36,7 +37,7 @@ namespace OBTANEX.Screens {
 		/// so images do not appear in the same frame as the reset.
 		/// </summary>
 		private bool _IsImageShow;
-		private bool _IsImageShow2;
+		private bool _IsImageShowWait;
 
 		public GUIScreen( string back_tex, bool is_back_bt = true ) {
 
@@ -99,7 +100,7 @@ namespace OBTANEX.Screens {
 			this._IsImageShow = false;
 			// Setting the second flag to true means the first Update after the wait only clears
 			// it, and the next one shows the images.
-			this._IsImageShow2 = true;
+			this._IsImageShowWait = true;
 
 			// スクロール
 			this._ScrollTimer = 0;
@@ -252,7 +253,7 @@ namespace OBTANEX.Screens {
 
 		/// <summary>描画</summary>
 		public override void OnGUI() {
-			if ( this.IsRemove == true ) {
+			if ( this.IsRemove ) {
 				return;
 			}
 
@@ -289,7 +290,7 @@ namespace OBTANEX.Screens {
 
 		/// <summary>更新</summary>
 		public override void Update() {
-			if ( this.IsRemove == true ) {
+			if ( this.IsRemove ) {
 				return;
 			}
 
@@ -301,13 +302,12 @@ namespace OBTANEX.Screens {
 
 			if ( !this._IsHide ) {
 				if ( !this._IsImageShow ) {
-					if ( !this._IsImageShow2 ) {
+					if ( !this._IsImageShowWait ) {
 						// 表示を可能にする
 						this._ImageObjController.Show();
 						this._IsImageShow = true;
-						this._IsImageShow2 = true;
 					}
-					this._IsImageShow2 = false;
+					this._IsImageShowWait = false;
 				}
 			}
 
@@ -364,10 +364,9 @@ namespace OBTANEX.Screens {
 				} else {
 					// Ease-out curve: the sine of t times π/2 rises fast at first and levels off
 					// as it reaches 1.
-					time = Mathf.Sin( this._ScrollTimer / SCROLL_TIME * 1.5707963267948966f );
+					time = Mathf.Sin( this._ScrollTimer / SCROLL_TIME * (Mathf.PI / 2) );
 				}
-				var pos = this._ScrollX + this._ScrollNextX * time;
-				this._ImageObjController.Offset.x = pos;
+				this._ImageObjController.Offset.x = this._ScrollX + this._ScrollNextX * time;
 
 			} else {
 				// エスケープキー対応

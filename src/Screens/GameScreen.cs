@@ -17,7 +17,7 @@ namespace OBTANEX.Screens {
 		
 		private InputController _InputController;
 		private bool _IsSelectedMenu;
-		private bool _IsGameManagerInted;
+		private bool _IsGameManagerInited;
 		private MapController _MapController;
 		private Vector3 _GameCameraRot = new Vector3(-70, 45, 0);
 		private float _GameCameraZ = 5.125F; // 5.125
@@ -102,7 +102,7 @@ namespace OBTANEX.Screens {
 			_Button_Right.Label = right_txt;
 			
 			_MapController = new MapController();
-			DisplayObjects = new global::OBTANEX.DGraphics.DisplayObjectController();
+			DisplayObjects = new DisplayObjectController();
 			DisplayObjects.QueueComplete += _DisplayObjectController_QueueComplete;
 			
 			_StayBt = new DGUI.ImageObj(2, new Rect(800, 250, 147, 165), DataManager.GetTexture("stay_bt_up"), DataManager.GetTexture("stay_bt_down"), 1000);
@@ -672,7 +672,7 @@ namespace OBTANEX.Screens {
 					MainBehaviour.Singleton.StartCoroutine(_GameManagerInitAfter());
 					break;
 				case Screens.GameScreenHelpers.GMCallQueue.Types.CreateDisplayObject:
-					DisplayObjects.Add(queue.DisplayObject, _IsGameManagerInted && _MiniMap.IsActive(queue.DisplayObject.pos));
+					DisplayObjects.Add(queue.DisplayObject, _IsGameManagerInited && _MiniMap.IsActive(queue.DisplayObject.pos));
 					if (queue.DisplayObject is Explore.Chr) ChrAI.Add(queue.DisplayObject);
 					break;
 				case Screens.GameScreenHelpers.GMCallQueue.Types.AddEfxQueue:
@@ -760,7 +760,7 @@ namespace OBTANEX.Screens {
 							_MiniMap.Refresh(GameManager.dm.player.pos);
 							_DisplayObjectController_QueueComplete(queue.EfxQueue);
 							break;
-						// This is the only effect type that isn't reported as finished here.
+						// This is the only effect type that is never reported as finished.
 						case Explore.EfxQueue.Types.SoundEffPlay:
 							SoundController.EffPlay(queue.EfxQueue.key, 0, 0);
 							break;
@@ -857,9 +857,9 @@ namespace OBTANEX.Screens {
 				
 				// Widgets for the first floor are made only once. Later floors only move the
 				// loader progress forward.
-				if (!_IsGameManagerInted) {
+				if (!_IsGameManagerInited) {
 					try {
-						_IsGameManagerInted = true;
+						_IsGameManagerInited = true;
 						if (!_IsContinueGame) {
 							// A new game shows the scenario start message. Otherwise the floor
 							// number message is shown.
@@ -1220,17 +1220,18 @@ namespace OBTANEX.Screens {
 			List<DGUI.UIObj> trap_icons = new List<DGUI.UIObj>();
 			
 			int next_exp = Data.DataManager.Scenario.GetNextExp() - Data.DataManager.Scenario.GetCurrentExp();
-			int add_exp_cound = 0;
+			int add_exp_count = 0;
 			bool is_exp_complete = false;
 			// Scenario experience is added one point at a time so the bar animates; the loop ends
 			// when the earned amount is used up, the level cap is reached, or the stored
 			// experience hits Data.CounterStop.sce_exp.
-			while (add_exp_cound < sce_exp && Data.DataManager.Scenario.Exp < Data.CounterStop.sce_exp) {
+			while (add_exp_count < sce_exp && Data.DataManager.Scenario.Exp < Data.CounterStop.sce_exp) {
 				yield return new WaitForSeconds(0.01F);
-				// Step size is 5% of the remaining gap to the next level, at least 1 per frame.
+				// Step size is 5% of GetNextExp() less the points already added in this run, at
+				// least 1 per wait.
 				// For example, with GetNextExp() at 200 and 100 points already added, 5 points are
 				// added per wait.
-				float procNum = (Data.DataManager.Scenario.GetNextExp() - add_exp_cound) * 0.05f;
+				float procNum = (Data.DataManager.Scenario.GetNextExp() - add_exp_count) * 0.05f;
 				if (procNum < 1) procNum = 1;
 				for (int p = 0; p < procNum; p++) {
 					Data.DataManager.Scenario.Exp += 1;
@@ -1239,7 +1240,7 @@ namespace OBTANEX.Screens {
 						Data.DataManager.Scenario.Exp = Data.CounterStop.sce_exp;
 						// Setting the counter to sce_exp makes the check below end the loop, so no
 						// more experience is credited once the cap is hit.
-						add_exp_cound = sce_exp;
+						add_exp_count = sce_exp;
 					}
 					// The bar fills the 672-pixel track by progress inside the current level: (Exp
 					// - GetCurrentExp()) / next_exp, scaled to the screen width.
@@ -1294,8 +1295,8 @@ namespace OBTANEX.Screens {
 							break;
 						}
 					}
-					add_exp_cound += 1;
-					if (add_exp_cound >= sce_exp) {
+					add_exp_count += 1;
+					if (add_exp_count >= sce_exp) {
 						is_exp_complete = true;
 						break;
 					}
@@ -1385,7 +1386,7 @@ namespace OBTANEX.Screens {
 			
 			base.Update();
 
-			if (!_IsGameManagerInted) return;
+			if (!_IsGameManagerInited) return;
 
 			DisplayObjects.Update();
 			

@@ -11,10 +11,6 @@ namespace OBTANEX.Screens{
     /// 探索系Screenの基底クラス
     /// </summary>
 	public class GameScreenBase : X3DScreenBase {
-		/// <summary>
-		/// Shared click handler target; the top image and both action buttons all route here, told
-		/// apart by their ImageObj ID.
-		/// </summary>
 		protected ImageObjController _ImageObjController;
 		protected ImageObj _Button_Right;
 		protected ImageObj _Button_Left;
@@ -35,7 +31,7 @@ namespace OBTANEX.Screens{
             SpriteFont fnt2     = DataManager.GetFont(SpriteFont.Type.Multi_S2);
             // Log line sits inside the 60-pixel top bar, starting at x=60 and one font line tall.
             _LogText = new TextObj(
-                new Rect(60,15,700,(float)fnt.LineHeight),
+                new Rect(60,15,700,fnt.LineHeight),
                 fnt, Color.white, true, 2000
             );
             _ImageObjController.Add(_LogText);
@@ -45,7 +41,7 @@ namespace OBTANEX.Screens{
 			//---------------------------------------------
             _TopImage = new ImageObj(
                 4,
-                new Rect(0,0,960,60),
+                new Rect(0,0,DScreen.BASE_SCREEN_WIDTH,60),
                 DataManager.GetTexture("game_status_up"),
 				null, 0
             );
@@ -59,7 +55,7 @@ namespace OBTANEX.Screens{
 			//---------------------------------------------
 			ImageObj image_bottom = new ImageObj (
 				0,
-				new Rect(0,540,960,100),
+				new Rect(0,540,DScreen.BASE_SCREEN_WIDTH,100),
                 DataManager.GetTexture(bottom_img_key),
 				null,
 				3
@@ -78,10 +74,10 @@ namespace OBTANEX.Screens{
 			// Four material counters in a 2x2 grid; index i must line up with
 			// AG04Lib.ItemMaterialKeyList[i], which _RefreshMaterialLabel relies on.
 			_MatTxtList = new TextObj[]{
-                new TextObj(new Rect(588,561,33,(float)fnt2.LineHeight),fnt2, Color.white,false, 2000),
-                new TextObj(new Rect(656,561,33,(float)fnt2.LineHeight),fnt2, Color.white,false,2000),
-                new TextObj(new Rect(588,597,33,(float)fnt2.LineHeight),fnt2, Color.white,false,2000),
-                new TextObj(new Rect(656,597,33,(float)fnt2.LineHeight),fnt2, Color.white,false,2000),
+                new TextObj(new Rect(588,561,33,fnt2.LineHeight),fnt2, Color.white,false, 2000),
+                new TextObj(new Rect(656,561,33,fnt2.LineHeight),fnt2, Color.white,false,2000),
+                new TextObj(new Rect(588,597,33,fnt2.LineHeight),fnt2, Color.white,false,2000),
+                new TextObj(new Rect(656,597,33,fnt2.LineHeight),fnt2, Color.white,false,2000),
             };
             
 			_ImageObjController.Add(_MatTxtList[ 0 ]);
@@ -144,6 +140,10 @@ namespace OBTANEX.Screens{
         //---------------------------------------------
         // アイテム画像上でのマウスイベント
         //---------------------------------------------
+        /// <summary>
+        /// Shared click handler; the top image and both action buttons all route here, told apart
+        /// by their ImageObj ID.
+        /// </summary>
         protected virtual void _item_bt_Click(ImageObj sender) {}
         
         public override void Show(GUIScreen.ScrollType dir) {

@@ -10,11 +10,11 @@ namespace OBTANEX.Screens
 		//=========================================================================
 		// 定数、列挙型
 		//=========================================================================
+		/// <summary>
+		/// Values are used as keys for GetInstance and screen registration; adding a type also
+		/// needs a matching case in GetInstance or it yields null.
+		/// </summary>
 		public enum ScreenType{
-			/// <summary>
-			/// Values are used as keys for GetInstance and screen registration; adding a type also
-			/// needs a matching case in GetInstance or it yields null.
-			/// </summary>
 			WaitScreen,
 			TitleScreen,
 			GameScreen,
@@ -55,8 +55,7 @@ namespace OBTANEX.Screens
 		protected const float MASK_TIME = 0.15f;
 
 		/// <summary>
-		/// Set by Show and cleared by Hide; Hide sets it to true, which callers read to drop the
-		/// screen.
+		/// Cleared by Show and set by Hide; callers read it to drop the screen.
 		/// </summary>
 		public bool IsRemove;
 		/// <summary>
