@@ -68,7 +68,7 @@ namespace OBTANEX.Screens
         // UIオブジェクト
         private List<UIObj> _UIObjs;
         private TextObj _GoldTxt;
-        private bool _IsFirstEnterCity;
+        private bool _HasEnteredCity;
 
         // コンストラクタ
         public CityScreen()
@@ -130,10 +130,10 @@ namespace OBTANEX.Screens
 
             // ショップ情報を作成
             _ShopInfoList = new ShopInfo[]{
-                new ShopInfo(ScreenBase.ScreenType.HomeScreen,        "home",      new Vector3(0.25f, 0.24f, -0.27f), new Vector3(0.25f, 0f, -0.27f), new Vector3(0.25f, 0.1f, -0.4f),  new Vector3(0f, 0f, 0f), new Vector3(0.3f, SCROLL_TIME, 0.3f), _City),
-                new ShopInfo(ScreenBase.ScreenType.ShopScreen,        "shop",      new Vector3(-0.25f, 0.24f, -0.23f), new Vector3(-0.22f, 0f, -0.23f), new Vector3(-0.33f, 0.1f, -0.4f), new Vector3(0f, 25f, 0f), new Vector3(0.3f, SCROLL_TIME, 0.3f), _City),
-                new ShopInfo(ScreenBase.ScreenType.TutorialScreen,    "tutorial",  new Vector3(-0.25f, MASK_TIME, MASK_TIME), new Vector3(-0.3f, 0f, MASK_TIME), new Vector3(-0.4f, 0.1f, 0.16f),  new Vector3(0f, 0f, 0f), new Vector3(0.4f, SCROLL_TIME, 0.3f), _City),
-                new ShopInfo(ScreenBase.ScreenType.RequestScreen,     "request",   new Vector3(0.32f, MASK_TIME, 0.1f), new Vector3(0.24f, 0f, 0.1f), new Vector3(0.4f, 0.05f, 0.13f),  new Vector3(0f, 0f, 0f), new Vector3(0.3f, 0.1f, 0.3f), _City)
+                new ShopInfo(ScreenBase.ScreenType.HomeScreen,        "home",      new Vector3(0.25f, 0.24f, -0.27f), new Vector3(0.25f, 0f, -0.27f), new Vector3(0.25f, 0.1f, -0.4f),  new Vector3(0f, 0f, 0f), new Vector3(0.3f, 0.2f, 0.3f), _City),
+                new ShopInfo(ScreenBase.ScreenType.ShopScreen,        "shop",      new Vector3(-0.25f, 0.24f, -0.23f), new Vector3(-0.22f, 0f, -0.23f), new Vector3(-0.33f, 0.1f, -0.4f), new Vector3(0f, 25f, 0f), new Vector3(0.3f, 0.2f, 0.3f), _City),
+                new ShopInfo(ScreenBase.ScreenType.TutorialScreen,    "tutorial",  new Vector3(-0.25f, 0.15f, 0.15f), new Vector3(-0.3f, 0f, 0.15f), new Vector3(-0.4f, 0.1f, 0.16f),  new Vector3(0f, 0f, 0f), new Vector3(0.4f, 0.2f, 0.3f), _City),
+                new ShopInfo(ScreenBase.ScreenType.RequestScreen,     "request",   new Vector3(0.32f, 0.15f, 0.1f), new Vector3(0.24f, 0f, 0.1f), new Vector3(0.4f, 0.05f, 0.13f),  new Vector3(0f, 0f, 0f), new Vector3(0.3f, 0.1f, 0.3f), _City)
             };
             // The first entry (home) is selected at start, and the selected label is drawn in
             // green.
@@ -173,14 +173,11 @@ namespace OBTANEX.Screens
 
             foreach (var skin in skins)
             {
-                // The cast is redundant because the array already holds SkinnedMeshRenderers.
-                var s = skin as SkinnedMeshRenderer;
-
-                s.castShadows = false;
-                s.receiveShadows = false;
+                skin.castShadows = false;
+                skin.receiveShadows = false;
                 // Keep skinning updated even when the renderer's bounds leave the view, so parts
                 // of the model do not freeze at the screen edge.
-                s.updateWhenOffscreen = true;
+                skin.updateWhenOffscreen = true;
             }
 
             // 影生成
@@ -258,7 +255,7 @@ namespace OBTANEX.Screens
             p_target.transform.parent = _City.transform;
             dust_dobj.graphic.GameObject = p_target;
 
-            _DustParticle = new ParticleQueue(dust_dobj, fire_pos, fire_pos, null, -1f, 0f, "res/texture/g_ball", new Vector3(0f, 0.5f, 0.5f), new Color(1f, 1f, 1f, SCROLL_TIME), dust_param, "Transparent/Constant", new Vector2(0f, 360f), new Vector2(-60f, 60f), 0.008f, Vector3.zero, 15f);
+            _DustParticle = new ParticleQueue(dust_dobj, fire_pos, fire_pos, null, -1f, 0f, "res/texture/g_ball", new Vector3(0f, 0.5f, 0.5f), new Color(1f, 1f, 1f, 0.2f), dust_param, "Transparent/Constant", new Vector2(0f, 360f), new Vector2(-60f, 60f), 0.008f, Vector3.zero, 15f);
             _DustParticle.IsEndProc = false;
             _DustParticle.GetRender().transform.parent = _City.transform;
 
@@ -290,7 +287,7 @@ namespace OBTANEX.Screens
             var font_s2 = DataManager.GetFont(SpriteFont.Type.Multi_S2);
             // The gold text and the coin icon sit 30 below the top of the name rect, at the left
             // side.
-            _GoldTxt = new TextObj(new Rect(70, rect.y + 30, 270, (float)font_s2.LineHeight), font_s2, Color.white, false, 2000);
+            _GoldTxt = new TextObj(new Rect(70, rect.y + 30, 270, font_s2.LineHeight), font_s2, Color.white, false, 2000);
             _UIObjs.Add(_GoldTxt);
             _UIObjs.Add(new ImageObj(0, new Rect(40, rect.y + 30, 25, 24), OBTANEX.Data.DataManager.GetTexture("ico_gold"), null, 1000));
 
@@ -330,13 +327,13 @@ namespace OBTANEX.Screens
         public override void Show(GUIScreen.ScrollType dir)
         {
             // 最初に入ったかどうか
-            if (_IsFirstEnterCity)
+            if (_HasEnteredCity)
             {
                 _Show(dir);
             }
             else
             {
-                _IsFirstEnterCity = true;
+                _HasEnteredCity = true;
 
                 var tsc = MainBehaviour.GetScreen(ScreenBase.ScreenType.ScripterScreen) as ScripterScreen;
                 var t = "enter_city";

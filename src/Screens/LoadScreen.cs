@@ -15,7 +15,7 @@ namespace OBTANEX.Screens
     /// </summary>
     public class LoadScreen : ScreenBase
     {
-        private const float _TIME = 1;
+        private const float UNLOAD_CHECK_TIME = 1;
         private const int TIPS_COUNT = 4;
         private const int TIPS_TIME = 2500;
 
@@ -49,7 +49,7 @@ namespace OBTANEX.Screens
             _ProgressImg2 = Resources.Load("res/ui/progress_bar2") as Texture;
 
             _Font = DataManager.GetFont(SpriteFont.Type.Multi_M);
-            _TipsTxt = new TextObj(new Rect(0, 350, 900, (int)(_Font.LineHeight * 2)), _Font, Color.white, false, 2000);
+            _TipsTxt = new TextObj(new Rect(0, 350, 900, _Font.LineHeight * 2), _Font, Color.white, false, 2000);
 
             _Stopwatch = new System.Diagnostics.Stopwatch();
         }
@@ -116,7 +116,7 @@ namespace OBTANEX.Screens
 
             Rect rect = _Font.GetRect(tips_str, new Rect(0, 0, 900, 1000));
             // Centres the tip in a 960-unit-wide layout, then scales it to the screen.
-            _TipsTxt.x =  (960 - rect.width) / 2 * DScreen.ScreenScaleX;
+            _TipsTxt.x =  (DScreen.BASE_SCREEN_WIDTH - rect.width) / 2 * DScreen.ScreenScaleX;
             _TipsTxt.SetText(tips_str);
         }
 
@@ -178,7 +178,7 @@ namespace OBTANEX.Screens
             {
                 _Timer += Time.deltaTime;
                 //メモリ削除
-                if (_Timer > _TIME)
+                if (_Timer > UNLOAD_CHECK_TIME)
                 {
                     _Timer = 0;
                     if (_UnloadOperation == null)
@@ -209,7 +209,7 @@ namespace OBTANEX.Screens
             Rect scale_rect = rect;
             // Filled width follows SessionIndex / SessionCount.
             scale_rect.width = rect.width * ((float)(LoaderInfo.SessionIndex) / (float)(LoaderInfo.SessionCount));
-            GUI.color = new Color(1, 1, 1, SCROLL_TIME) * _MaskColor;
+            GUI.color = new Color(1, 1, 1, 0.2f) * _MaskColor;
             GUI.DrawTexture(rect, _ProgressImg2);
             GUI.color = Color.white * _MaskColor;
             GUI.DrawTexture(scale_rect, _ProgressImg2);

@@ -99,7 +99,7 @@ namespace OBTANEX.Screens
         /// <summary>
         /// 開始時点の素材の残数
         /// </summary>
-        private int[] _StarttMatCount = new int[4];
+        private int[] _StartMatCount = new int[4];
 
         /// <summary>
         /// カメラの開始時点のポジション
@@ -223,7 +223,7 @@ namespace OBTANEX.Screens
                     if(DataManager.PlayerData.ContainsItem(key))
                     {
                         var item = DataManager.PlayerData.GetItem(key);
-                        item.stackNum = this._StarttMatCount[i];
+                        item.stackNum = this._StartMatCount[i];
                     }
                 }
                 this.Hide(GUIScreen.ScrollType.None);
@@ -308,7 +308,7 @@ namespace OBTANEX.Screens
             GameObject light = ((GameScreen)MainBehaviour.GetScreen(ScreenBase.ScreenType.GameScreen)).Light;
             // The light is borrowed from the game screen and moved under this camera so it follows
             // panning.
-            light.transform.transform.parent = DCamera.RootObject.transform;
+            light.transform.parent = DCamera.RootObject.transform;
             light.transform.position = DCamera.RootObject.transform.position + new Vector3(0.0f, 0.7f, 0.0f);
             // -- グリッドの表示
             this._Grid.renderer.enabled = true;
@@ -333,7 +333,7 @@ namespace OBTANEX.Screens
 
             // Updates the gauge before the material counts are saved, so the saved counts are the
             // values at entry.
-            this._UpdateTarpGauge();
+            this._UpdateTrapGauge();
 
             // Slots for materials the player does not hold keep their earlier value.
             for(int i = 0; i < AG04Lib.ItemMaterialKeyList.Length; i++)
@@ -342,7 +342,7 @@ namespace OBTANEX.Screens
                 if(DataManager.PlayerData.ContainsItem(key))
                 {
                     var item = DataManager.PlayerData.GetItem(key);
-                    this._StarttMatCount[i] = item.stackNum;
+                    this._StartMatCount[i] = item.stackNum;
                 }
             }
             SoundController.EffPlay("sys_gear");
@@ -351,7 +351,7 @@ namespace OBTANEX.Screens
         /// <summary>
         /// トラップゲージを更新する
         /// </summary>
-        private void _UpdateTarpGauge()
+        private void _UpdateTrapGauge()
         {
             // Pads the current value to three digits, for example 7/150 becomes 007/150. Values of
             // 1000 or more are not padded.
@@ -464,7 +464,7 @@ namespace OBTANEX.Screens
 
             this._ShowTrapBt = null;
 
-            this._StarttMatCount = null;
+            this._StartMatCount = null;
         }
         #region events
 
@@ -771,7 +771,7 @@ namespace OBTANEX.Screens
                                                          Color.red);
                             }
                             // -- トラップゲージの値の増減ここで終わり
-                            this._UpdateTarpGauge();
+                            this._UpdateTrapGauge();
                         }
                     }
                 }
@@ -786,13 +786,13 @@ namespace OBTANEX.Screens
                         if(trap == null)
                         {
                             // -- トラップ変更用に10TPは確保されているはずなので、無いとかありえない
-                            if(this._CheckTrapGaugeValue(10, null))
+                            if(this._CheckTrapGaugeValue(TrapCircleList.DELETE_TRAP_ACT, null))
                             {
                                 // A null trap and maze make this a deletion marker; on confirm it
                                 // becomes a queue entry with no direction.
                                 trap = new TrapItem(this._Parent, pos, null, null);
                                 this._Traps.Add(pos, trap);
-                                this._AddTrapGaugeValue(false, 10, null);
+                                this._AddTrapGaugeValue(false, TrapCircleList.DELETE_TRAP_ACT, null);
                             }
                         }
                         // -- 存在しているか削除用の10TP確保が終わっていたら、
@@ -802,11 +802,11 @@ namespace OBTANEX.Screens
                             if(trap.Next())
                             {
                                 // -- 削除まで行ったら削除する
-                                this._AddTrapGaugeValue(true, 10, null);
+                                this._AddTrapGaugeValue(true, TrapCircleList.DELETE_TRAP_ACT, null);
                                 this._Traps.Remove(pos);
                             }
                             // -- トラップゲージの値の増減ここで終わり
-                            this._UpdateTarpGauge();
+                            this._UpdateTrapGauge();
                         }
                     }
                 }
@@ -982,9 +982,9 @@ namespace OBTANEX.Screens
                             float angle = Mathf.Atan2(this._AnalogStick_R.Value.y, this._AnalogStick_R.Value.x);
                             angle += DCamera.Rotation.y * Mathf.Deg2Rad;
                             var move = new Vector2(Mathf.Cos(angle) * mag, Mathf.Sin(angle) * mag);
-                            DCamera.MovePos(move.x * (TrapScreen.CAM_LENGTH_LIMIT * 1.0f) * Time.deltaTime,
+                            DCamera.MovePos(move.x * TrapScreen.CAM_LENGTH_LIMIT * Time.deltaTime,
                                             0.0f,
-                                            move.y * -(TrapScreen.CAM_LENGTH_LIMIT * 1.0f) * Time.deltaTime);
+                                            move.y * -TrapScreen.CAM_LENGTH_LIMIT * Time.deltaTime);
                             // -- 移動範囲のリミッター
                             Vector3 cam_pos = DCamera.RootObject.transform.position;
                             // When the camera goes past the radius, it is pulled back onto the

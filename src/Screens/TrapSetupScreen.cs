@@ -182,7 +182,7 @@ namespace OBTANEX.Screens
 		/// </summary>
 		private void _SetList ()
 		{
-			int margin_y = 0;
+			int margin_x = 0;
 			int span_y = 110;
 			
 			string bt_name = "list_bt_up3";
@@ -234,19 +234,19 @@ namespace OBTANEX.Screens
 				//アクティブかどうか
 				_EnabledList.Add (is_pressed);
 
-				int mapX = 460 + margin_y;
+				int mapX = 460 + margin_x;
 				int mapY = 25 + span_y * i;
 				//項目作成
-				TextObj name_obj = _ImageObjController.Add (new TextObj (new Rect (mapX, mapY, 300 - margin_y, name_font.LineHeight), trap.getName(), name_font, Color.white)) as TextObj;
+				TextObj name_obj = _ImageObjController.Add (new TextObj (new Rect (mapX, mapY, 300 - margin_x, name_font.LineHeight), trap.getName(), name_font, Color.white)) as TextObj;
 				_UIObjs.Add (name_obj);
 
 				string s = trap.getDescription();
 				s = s.Replace ("\n", string.Empty);
 				s = _DelColorTagReg.Replace (s, string.Empty);
 
-				mapX = 460 + margin_y;
+				mapX = 460 + margin_x;
 				mapY = 70 + span_y * i;
-				TextObj description_obj = _ImageObjController.Add (new TextObj (new Rect (mapX, mapY, 480 - margin_y, description_font.LineHeight), s, description_font, Color.white)) as TextObj;
+				TextObj description_obj = _ImageObjController.Add (new TextObj (new Rect (mapX, mapY, 480 - margin_x, description_font.LineHeight), s, description_font, Color.white)) as TextObj;
 				_UIObjs.Add (description_obj);
 
 				string grade = string.Empty;
@@ -269,7 +269,7 @@ namespace OBTANEX.Screens
 					}
 				}
 
-				mapX = 776 + margin_y;
+				mapX = 776 + margin_x;
 				mapY = 16 + span_y * i;
 				TextObj grade_obj = _ImageObjController.Add (new TextObj (new Rect (mapX, mapY, 160, material_font.LineHeight), grade, material_font, Color.white)) as TextObj;
 				_UIObjs.Add (grade_obj);
@@ -470,14 +470,13 @@ namespace OBTANEX.Screens
 			//スライダー
 			_SliderImg.y = -(-10f + ((posY - SCROLL_TOP * DScreen.ScreenScaleY) / (_ScrollHeight + SCROLL_TOP * DScreen.ScreenScaleY)) * (_SliderHeight - _SliderImg.Rect.height)) + SCROLL_TOP * DScreen.ScreenScaleY;
 			
-			int index = 0;
 			//配置を変更
 			for (int i = 0; i < _UIObjs.Count; i++) {
 				UIObj ui_obj = _UIObjs [i];
 				
 				// Every element is repositioned from its stored original y, so offsets never
 				// accumulate across frames.
-				ui_obj.y = _DefaultRects [index++].y + posY;
+				ui_obj.y = _DefaultRects [i].y + posY;
 			}
 		}
 

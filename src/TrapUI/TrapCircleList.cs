@@ -20,7 +20,7 @@ namespace OBTANEX.TrapUI
 		/// </summary>
 		private List<DGUI.ImageObj> _DTraps;
 		private float _TrapRadius;
-		private float _TrapRadiusTmp;
+		private float _CurrentTrapRadius;
 		private List<TrapInfo> _TrapInfoList;
 		public bool IsShow;
 		private Vector3 _DragStartPos;
@@ -90,7 +90,7 @@ namespace OBTANEX.TrapUI
 		{
 			// Skips drawing while the ring is collapsed, since Update eases the radius toward zero
 			// and it never quite reaches it.
-			if (this._TrapRadiusTmp < 10)
+			if (this._CurrentTrapRadius < 10)
 			{
 				return;
 			}
@@ -123,7 +123,7 @@ namespace OBTANEX.TrapUI
 				// without overshooting.
 				this._Rad = this._Rad + (this._RadNext - this._Rad) * 0.3f;
 			}
-			this._TrapRadiusTmp = this._TrapRadiusTmp + (this._TrapRadius - this._TrapRadiusTmp) * 0.3f;
+			this._CurrentTrapRadius = this._CurrentTrapRadius + (this._TrapRadius - this._CurrentTrapRadius) * 0.3f;
 
 
 			for (int i = 0; i < this._Traps.Count; i++)
@@ -131,11 +131,11 @@ namespace OBTANEX.TrapUI
 				DGUI.ImageObj obj = this._Traps[i];
 				// 6.28 approximates two pi; with 4 icons each is spaced about 1.57 radians apart.
 				float base_rad = this._Rad + (6.28f / this._Traps.Count) * i;
-				obj.x = Mathf.Cos(base_rad) * this._TrapRadiusTmp;
-				obj.y = Mathf.Sin(base_rad) * this._TrapRadiusTmp;
+				obj.x = Mathf.Cos(base_rad) * this._CurrentTrapRadius;
+				obj.y = Mathf.Sin(base_rad) * this._CurrentTrapRadius;
 				// Icons lower on screen (larger y) get smaller and more transparent; the extra 50
 				// keeps the rate above zero at the bottom of the ring.
-				float rate = 1.0f - (obj.Rect.y + this._TrapRadiusTmp) / (this._TrapRadiusTmp * 2 + 50);
+				float rate = 1.0f - (obj.Rect.y + this._CurrentTrapRadius) / (this._CurrentTrapRadius * 2 + 50);
 				obj.Color.a = rate;
 				Rect rect = new Rect(obj.Rect.x, obj.Rect.y, obj.DefaultRect.width * rate, obj.DefaultRect.height * rate);
 				rect.x += Screen.width / 2 - rect.width / 2.0f;
@@ -248,7 +248,7 @@ namespace OBTANEX.TrapUI
 				icon.IsVisible = true;
 			}
 			this._SelectedIndex = -1;
-			this._TrapRadiusTmp = 0;
+			this._CurrentTrapRadius = 0;
 			this.Update();
 		}
 
