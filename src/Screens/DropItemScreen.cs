@@ -26,7 +26,7 @@ namespace OBTANEX.Screens
 			SpriteFont font_m = DataManager.GetFont( SpriteFont.Type.Multi_M );
 			
 			// テキスト
-			_ImageObjController.Add( new TextObj( new Rect( 30, 50, 300f, font_m.LineHeight * 1 ), MsgLib.get( "drop_item/title" ), font_m, Color.white ) );
+			_ImageObjController.Add( new TextObj( new Rect( 30, 50, 300f, font_m.LineHeight ), MsgLib.get( "drop_item/title" ), font_m, Color.white ) );
 			_ImageObjController.Add( new TextObj( new Rect( 30, 145, 300f, font_m.LineHeight * 3 ), MsgLib.get( "drop_item/help1" ), font_m, Color.red ) );
 			
 			// メッセージボックス
@@ -93,7 +93,7 @@ namespace OBTANEX.Screens
 				{
 					continue;	// 装備は表示しない
 				}
-				list.Add( font_m.TrimString( wk_item.getName(), 200 ) + " x " + wk_item.stackNum );
+				list.Add( font_m.TrimString( wk_item.getName(), LIST_LABEL_WIDTH ) + " x " + wk_item.stackNum );
 				this._ItemList.Add( wk_item );
 			}
 			this.SetList( list, "list_bt_up", "list_bt_down", 0 );

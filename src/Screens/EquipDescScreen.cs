@@ -32,7 +32,7 @@ namespace OBTANEX.Screens
         /// </summary>
         public EquipDescScreen() : base(new string[] {Lib.MsgLib.get("select/equip")})
         {
-            var default_font = Data.DataManager.GetFont(global::OBTANEX.DFont.SpriteFont.Type.Multi_M);
+            var default_font = Data.DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
             _Text = _ImageObjController.Add(new TextObj(new Rect(385f, 20f, 550f, 600f), default_font, Color.white, false, 2000)) as TextObj;
             _AttrIconList = new List<ImageObj>();
             _AtkTxt = _ImageObjController.Add(new TextObj(new Rect(50f, 350f, 170f, default_font.LineHeight), default_font, Color.white, false, 2000)) as TextObj;
@@ -51,7 +51,7 @@ namespace OBTANEX.Screens
                 default_color = Color.yellow;
             }
 
-            this._Buttons[0].Label.Color = (default_color);
+            this._Buttons[0].Label.Color = default_color;
             // Icons from the previous Show are removed from the controller and disposed before new
             // ones are built, so icons never pile up across visits.
             for (int i = 0; i < this._AttrIconList.Count; i++)
@@ -74,8 +74,7 @@ namespace OBTANEX.Screens
                 this._Buttons[0].Label.SetText(Lib.MsgLib.get("select/equip"));
             }
 
-            string str = string.Empty;
-            str = str+ this.SelectItem.getName() + "\n\n\n"; 
+            string str = this.SelectItem.getName() + "\n\n\n"; 
             // Zero attack or defence lines are left out of the description text.
             if (this.SelectItem.getAtk() != 0) {
                 str += Lib.MsgLib.get("status/atk") + ":" + this.SelectItem.getAtk() + "\n";
@@ -100,14 +99,14 @@ namespace OBTANEX.Screens
                 for (int i = 0; i < this.SelectItem.enchant.Count; i++)
                 {
                     Explore.ItemEnchant ie = this.SelectItem.enchant[i];
-                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
+                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atkup)
                     {
                         ImageObj io = new ImageObj(0, new Rect(x, 70, size, size), Data.DataManager.GetAttrIcon(ie.val_attr), null, 1000);
-                        io.IsMouseEnabled = (false);
+                        io.IsMouseEnabled = false;
                         this._AttrIconList.Add(io);
                         x += size + 1;
 
-                        if (ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
+                        if (ie.type == Explore.ItemEnchant.Type.atkup)
                         {
                             placeAtkAttrFlag = true;
                         }
@@ -169,20 +168,20 @@ namespace OBTANEX.Screens
 			// A gain is shown green with an explicit "+", a loss red with its own minus sign, and
 			// zero is hidden.
 			if (atk > 0){
-				this._AtkTxt2.Color = (Color.green);
+				this._AtkTxt2.Color = Color.green;
 				this._AtkTxt2.SetText("+" + atk.ToString());
 			}else if (atk != 0){
-				this._AtkTxt2.Color = (Color.red);
+				this._AtkTxt2.Color = Color.red;
 				this._AtkTxt2.SetText(atk.ToString());
 			}else{
 				this._AtkTxt2.IsVisible = false;
 			}
 
             if (def > 0){
-				this._DefTxt2.Color = (def > 0 ? Color.green : Color.green);
+				this._DefTxt2.Color = Color.green;
 				this._DefTxt2.SetText("+" + def.ToString());
 			}else if (def != 0){
-				this._DefTxt2.Color = (def > 0 ? Color.green : Color.red);
+				this._DefTxt2.Color = Color.red;
 				this._DefTxt2.SetText(def.ToString());
 			}else{
 				this._DefTxt2.IsVisible = false;
@@ -237,15 +236,15 @@ namespace OBTANEX.Screens
 					
 					// The trap gauge maximum follows the player's tp boost, so it is refreshed
 					// after equipment changes.
-					Data.DataManager.PlayerData.TrapGaugeMax = (Data.DataManager.PlayerData.Player.getTpBoost());
+					Data.DataManager.PlayerData.TrapGaugeMax = Data.DataManager.PlayerData.Player.getTpBoost();
 					
 		 			var to = ((EquipScreen)MainBehaviour.GetScreen(ScreenType.EquipScreen)).BackScreen;
 					// Returning to the menu goes through GameScreen with an EquipChanged call
 					// queued; any other origin is reopened directly.
 					if (to == ScreenType.MenuScreen){
 		               GameScreen.Singleton.AddShowQueue(
-		                   new global::OBTANEX.Screens.GameScreenHelpers.GMCallQueue(
-		                       global::OBTANEX.Screens.GameScreenHelpers.GMCallQueue.Types.EquipChanged
+		                   new Screens.GameScreenHelpers.GMCallQueue(
+		                       Screens.GameScreenHelpers.GMCallQueue.Types.EquipChanged
 		                   )
 		               );
 						MainBehaviour.AddScreen(ScreenType.GameScreen);

@@ -28,7 +28,7 @@ namespace OBTANEX.Screens
         public EquipListScreen():base()
         {
             int i = 0;
-            DFont.SpriteFont default_font = DataManager.GetFont(global::OBTANEX.DFont.SpriteFont.Type.Multi_M);
+            DFont.SpriteFont default_font = DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
             this._LeftLabel = new TextObj(new Rect(50, 230 + (60 * i++), 200, default_font.LineHeight), default_font, Color.white, false, 2000);
             this._ImageObjController.Add(this._LeftLabel);
 
@@ -39,7 +39,7 @@ namespace OBTANEX.Screens
         public override void Show(GUIScreen.ScrollType scroll_type)
         {
             base.Show(scroll_type);
-            global::OBTANEX.DFont.SpriteFont default_font = Data.DataManager.GetFont(global::OBTANEX.DFont.SpriteFont.Type.Multi_M);
+            DFont.SpriteFont default_font = Data.DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
 
             this._ItemList = new List<Explore.Item>();
             List<string> list_items = new List<string>();
@@ -82,22 +82,22 @@ namespace OBTANEX.Screens
             // A slot outside these four leaves the label text from the previous Show.
             switch (this.EquipType)
             {
-                case global::OBTANEX.Lib.AG04Lib.Equip.weapon:
+                case Lib.AG04Lib.Equip.weapon:
                     this._LeftLabel.SetText(Lib.MsgLib.get("equip/sword"));
                     break;
-                case global::OBTANEX.Lib.AG04Lib.Equip.body:
+                case Lib.AG04Lib.Equip.body:
                     this._LeftLabel.SetText(Lib.MsgLib.get("equip/armor"));
                     break;
-                case global::OBTANEX.Lib.AG04Lib.Equip.arm:
+                case Lib.AG04Lib.Equip.arm:
                     this._LeftLabel.SetText(Lib.MsgLib.get("equip/arm"));
                     break;
-                case global::OBTANEX.Lib.AG04Lib.Equip.amulet:
+                case Lib.AG04Lib.Equip.amulet:
                     this._LeftLabel.SetText(Lib.MsgLib.get("equip/amulet"));
                     break;
             }
 
 
-			global::OBTANEX.Explore.Chr player = Data.DataManager.PlayerData.Player;
+			Explore.Chr player = Data.DataManager.PlayerData.Player;
 			// "\r" separates the stat name from its value in these labels, unlike the ":" used on
 			// the detail screen.
 			_AtkTxt.SetText(Lib.MsgLib.get("status/atk") + "\r" + player.getAtk());

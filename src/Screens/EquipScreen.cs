@@ -50,27 +50,27 @@ namespace OBTANEX.Screens
         public EquipScreen()
             : base("list_back", true)
         {
-            var default_font = DataManager.GetFont(global::OBTANEX.DFont.SpriteFont.Type.Multi_M);
+            var default_font = DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
             _ImageObjController.Add(new TextObj(new Rect(50f, 230f, 180, default_font.LineHeight), Lib.MsgLib.get("menu/equip"), default_font, Color.white, 2000));
 
 			this._AtkTxt = _ImageObjController.Add(new TextObj(new Rect(50f, 300f, 230f, default_font.LineHeight), default_font, Color.red, false, 2000)) as TextObj;
 	        this._DefTxt = _ImageObjController.Add(new TextObj(new Rect(50f, 340f, 230f, default_font.LineHeight), default_font, Color.green, false, 2000)) as TextObj;
 
-            ImageObj i1 = new ImageObj(0, new Rect(398, 15, 20, 28), DataManager.GetTexture("ico_sword"), null, 1000);
-            i1.IsMouseEnabled = (false);
-            this._ImageObjController.Add(i1);
+            ImageObj sword_ico = new ImageObj(0, new Rect(398, 15, 20, 28), DataManager.GetTexture("ico_sword"), null, 1000);
+            sword_ico.IsMouseEnabled = false;
+            this._ImageObjController.Add(sword_ico);
 
-            ImageObj i2 = new ImageObj(0, new Rect(395, 170, 30, 29), DataManager.GetTexture("ico_armor"), null, 1000);
-            i2.IsMouseEnabled = (false);
-            this._ImageObjController.Add(i2);
+            ImageObj armor_ico = new ImageObj(0, new Rect(395, 170, 30, 29), DataManager.GetTexture("ico_armor"), null, 1000);
+            armor_ico.IsMouseEnabled = false;
+            this._ImageObjController.Add(armor_ico);
 
-            ImageObj i3 = new ImageObj(0, new Rect(393, 325, 33, 30), DataManager.GetTexture("ico_arm"), null, 1000);
-            i3.IsMouseEnabled = (false);
-            this._ImageObjController.Add(i3);
+            ImageObj arm_ico = new ImageObj(0, new Rect(393, 325, 33, 30), DataManager.GetTexture("ico_arm"), null, 1000);
+            arm_ico.IsMouseEnabled = false;
+            this._ImageObjController.Add(arm_ico);
 
-            ImageObj i4 = new ImageObj(0, new Rect(398, 478, 30, 32), DataManager.GetTexture("ico_amulet"), null, 1000);
-            i4.IsMouseEnabled = (false);
-            this._ImageObjController.Add(i4);
+            ImageObj amulet_ico = new ImageObj(0, new Rect(398, 478, 30, 32), DataManager.GetTexture("ico_amulet"), null, 1000);
+            amulet_ico.IsMouseEnabled = false;
+            this._ImageObjController.Add(amulet_ico);
 
             this._Buttons = new List<ImageObj>();
             // Each slot has an invisible full-row hit area plus a visible button. Both carry the
@@ -136,7 +136,7 @@ namespace OBTANEX.Screens
                 {
                     Explore.Item item = player.equip[eq_type];
                     button.Label.SetText(item.getName());
-                    button.Label.Color = (Color.white);
+                    button.Label.Color = Color.white;
                     descLabel.SetText(this._GetDesc(item));
 
                     // Icons here run right to left from x=884 at the row's icon line, 122 + 156*i.
@@ -151,14 +151,14 @@ namespace OBTANEX.Screens
                     {
                         foreach (Explore.ItemEnchant ie in item.enchant)
                         {
-                            if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
+                            if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atkup)
                             {
                                 ImageObj io = new ImageObj(0, new Rect(x, 122 + (BT_PADDING * i), size, size), DataManager.GetAttrIcon(ie.val_attr), null, 1000);
-                                io.IsMouseEnabled = (false);
+                                io.IsMouseEnabled = false;
                                 this._AttrIconList.Add(io);
                                 x -= size + 1;
 
-                                if (ie.type == global::OBTANEX.Explore.ItemEnchant.Type.atkup)
+                                if (ie.type == Explore.ItemEnchant.Type.atkup)
                                 {
                                     placeAtkAttrFlag = true;
                                 }
@@ -172,7 +172,7 @@ namespace OBTANEX.Screens
                         // Unlike the enchant icons, this icon takes the slot index as its ID, but
                         // it is not clickable either way.
                         ImageObj io = new ImageObj(i, new Rect(x, 122 + (BT_PADDING * i), size, size), DataManager.GetAttrIcon(item.atk_attr), null, 1000);
-                        io.IsMouseEnabled = (false);
+                        io.IsMouseEnabled = false;
                         this._AttrIconList.Add(io);
                         x -= size + 1;
                     }
@@ -180,7 +180,7 @@ namespace OBTANEX.Screens
                 else
                 {
                     button.Label.SetText(Lib.MsgLib.get("menu/no_equip"));
-                    button.Label.Color = (Color.gray);
+                    button.Label.Color = Color.gray;
                     descLabel.SetText(string.Empty);
                 }
             }

@@ -85,8 +85,9 @@ namespace OBTANEX.Screens {
 			webPost.AddField( "lang", CommonLib.GetLang().ToString() );
 			webPost.AddField( "is_demo", CommonLib.IsDemoVersion().ToString() );
 			webPost.AddField( "platform", Application.platform.ToString() );
-			webPost.AddField( "unityVersion", Application.unityVersion.ToString() );
-			// The setting CRASH_REPORT_URL sends the report to another receiver (a test's, or stubs/ReportReceiver).
+			webPost.AddField( "unityVersion", Application.unityVersion );
+			// The setting CRASH_REPORT_URL, when set, sends the report to that address instead of
+			// SEND_URL.
 			var result = new WWW( System.Environment.GetEnvironmentVariable( "CRASH_REPORT_URL" ) ?? SEND_URL, webPost );
 
 			// The offset grows 0.001 per loop so the shown percent keeps moving even when progress

@@ -45,58 +45,58 @@ namespace OBTANEX.Screens{
             //---------------------------------------------
             DFont.SpriteFont fnt = DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
             _ImageObjController.Add(new DGUI.TextObj(
-                new Rect(445,60,100,(float)fnt.LineHeight),
+                new Rect(445,60,100,fnt.LineHeight),
                 MsgLib.get("city/home"),fnt,Color.yellow
             ));
 
             // Stat rows step down 52 pixels from y=237: Lv 237, HP 289, TP 341, and so on to
-            // scenario exp at 497; i++ gives the order.
+            // scenario exp at 549; i++ gives the order.
             int i = 0;
             int add = 52;
             _PlayerName = new DGUI.TextObj(
-                new Rect(40,174,500,(float)fnt.LineHeight),
+                new Rect(40,174,500,fnt.LineHeight),
                 fnt,Color.white
             );
             _ImageObjController.Add( _PlayerName );
 
             _PlayerLvTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,Color.white
             );
             _ImageObjController.Add( _PlayerLvTxt );
             
             _PlayerHpTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,new Color(1.0f,0.4039216f,0.4039216f)
             );
             _ImageObjController.Add( _PlayerHpTxt );
 
             _PlayerTpTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,new Color(0.4784314f,0.7372549f,1.0f)
             );
             _ImageObjController.Add( _PlayerTpTxt );
 
             _GoldTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,Color.yellow
             );
             _ImageObjController.Add( _GoldTxt );
 
             _ExpTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,Color.white
             );
             _ImageObjController.Add( _ExpTxt );
 
             _SceLvTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,Color.white
             );
             _ImageObjController.Add( _SceLvTxt );
 
             _SceExpTxt = new DGUI.TextObj(
-                new Rect(40,237 + ( add * i++ ),500,(float)fnt.LineHeight),
+                new Rect(40,237 + ( add * i++ ),500,fnt.LineHeight),
                 fnt,Color.white
             );
             _ImageObjController.Add( _SceExpTxt );

@@ -25,12 +25,12 @@ namespace OBTANEX.Screens{
             //---------------------------------------------
             DFont.SpriteFont fnt = DataManager.GetFont(DFont.SpriteFont.Type.Multi_M);
             _ImageObjController.Add(new DGUI.TextObj(
-                new Rect(50,230,200,(float)fnt.LineHeight),
+                new Rect(50,230,200,fnt.LineHeight),
                 MsgLib.get("menu/item"),fnt,Color.white
             ));
 
             _ImageObjController.Add(new DGUI.TextObj(
-                new Rect(50,325,200,(float)fnt.LineHeight),
+                new Rect(50,325,200,fnt.LineHeight),
                 MsgLib.get("menu/material"),fnt,Color.white
             ));
 
@@ -48,10 +48,10 @@ namespace OBTANEX.Screens{
 			// 2x2 material counters over the mat_group image; index i must match
 			// AG04Lib.ItemMaterialKeyList[i].
 			_MatTxtList = new DGUI.TextObj[]{
-                new DGUI.TextObj(new Rect(126,382,45,(float)fnt.LineHeight),fnt, Color.white,false,2000),
-                new DGUI.TextObj(new Rect(254,382,45,(float)fnt.LineHeight),fnt, Color.white,false,2000),
-                new DGUI.TextObj(new Rect(126,436,45,(float)fnt.LineHeight),fnt, Color.white,false,2000),
-                new DGUI.TextObj(new Rect(254,436,45,(float)fnt.LineHeight),fnt, Color.white,false,2000),
+                new DGUI.TextObj(new Rect(126,382,45,fnt.LineHeight),fnt, Color.white,false,2000),
+                new DGUI.TextObj(new Rect(254,382,45,fnt.LineHeight),fnt, Color.white,false,2000),
+                new DGUI.TextObj(new Rect(126,436,45,fnt.LineHeight),fnt, Color.white,false,2000),
+                new DGUI.TextObj(new Rect(254,436,45,fnt.LineHeight),fnt, Color.white,false,2000),
             };
             
 			_ImageObjController.Add(_MatTxtList[ 0 ]);
@@ -91,7 +91,7 @@ namespace OBTANEX.Screens{
                 
                 // Names are cut to 200 pixels before the " x N" count, so the count is never cut
                 // off.
-                string name = fnt.TrimString( item.getName() , 200 );
+                string name = fnt.TrimString( item.getName() , LIST_LABEL_WIDTH );
                 if(item.eq_type == AG04Lib.Equip.none){
                     //消耗品の場合
                     name += " x " + item.stackNum;

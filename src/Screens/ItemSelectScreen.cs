@@ -71,18 +71,19 @@ namespace OBTANEX.Screens
         private void _SetMouseEnabled(bool flag)
         {
             for(int i=0; i<_Buttons.Count; ++i){
-                ImageObj item = _Buttons[i];
+                ImageObj bt = _Buttons[i];
           
-                item.IsMouseEnabled = flag;
-                item.SetDisableColor(false);
-                item.Label.SetDisableColor(false);
+                bt.IsMouseEnabled = flag;
+                bt.SetDisableColor(false);
+                bt.Label.SetDisableColor(false);
      
-                // Important items can never be used, thrown or dropped, whatever the flag says.
+                // Important items can never be thrown or dropped, whatever the flag says; the use
+                // button is set again below.
                 if (SelectItem.important)
                 {
-                    item.IsMouseEnabled = false;
-                    item.SetDisableColor(true);
-                    item.Label.SetDisableColor(true);
+                    bt.IsMouseEnabled = false;
+                    bt.SetDisableColor(true);
+                    bt.Label.SetDisableColor(true);
                 }
             }
 

@@ -52,10 +52,10 @@ namespace OBTANEX.Screens
 			_DefaultRects = new List<Rect>();
 			
 			SpriteFont font = DataManager.GetFont(SpriteFont.Type.Multi_M);
-			_Message = new TextObj(new Rect(520,100,300,(int)(font.LineHeight*2)), font, Color.yellow, false, 2000);
+			_Message = new TextObj(new Rect(520,100,300,font.LineHeight*2), font, Color.yellow, false, 2000);
 			_ImageObjController.Add(_Message);
 			
-			ImageObj obj = new ImageObj(0, new Rect(922,0, 46, 640), DataManager.GetTexture("slider_back"), null, 500);
+			ImageObj obj = new ImageObj(0, new Rect(922,0, 46, DScreen.BASE_SCREEN_HEIGHT), DataManager.GetTexture("slider_back"), null, 500);
 			obj.IsMouseEnabled = false;
 			_ImageObjController.Add(obj);
 			
@@ -224,10 +224,9 @@ namespace OBTANEX.Screens
 			// Maps scroll position onto the slider track, offset by the 10-unit top margin.
 			_SliderImg.y = -(-10+(posY/_ScrollHeight)*(_SliderHeight-_SliderImg.Rect.height));
 			
-			int cnt = 0;
 			for(int i=0; i<_UIObjs.Count; ++i){
 				UIObj uiObj = _UIObjs[i];
-				uiObj.y = _DefaultRects[cnt++].y + posY;
+				uiObj.y = _DefaultRects[i].y + posY;
 			}
 		}
 		

@@ -49,7 +49,7 @@ namespace OBTANEX.Screens
 			_UIObjs = new List<UIObj>();
 			_DefaultRects = new List<Rect>();
 			
-			ImageObj obj = new ImageObj(0, new Rect(922,0, 46, 640), DataManager.GetTexture("slider_back"), null, 500);
+			ImageObj obj = new ImageObj(0, new Rect(922,0, 46, DScreen.BASE_SCREEN_HEIGHT), DataManager.GetTexture("slider_back"), null, 500);
             obj.IsMouseEnabled = false;
 			_ImageObjController.Add(obj);
 			

@@ -27,7 +27,7 @@ namespace OBTANEX.Screens
         private TextObj _PlayerHpTxt;
         private TextObj _PlayerTpTxt;
 
-        private TextObj _PLayerAtkTxt;
+        private TextObj _PlayerAtkTxt;
         private TextObj _PlayerDefTxt;
 
         private TextObj _GoldTxt;
@@ -81,8 +81,8 @@ new string[] {MsgLib.get("menu/item"),MsgLib.get("menu/equip"),MsgLib.get("menu/
             this._PlayerTpTxt = new TextObj(new Rect(40, 283 + (h * i++), 500, f.LineHeight), f, new Color(122.0f / 255.0f, 188.0f / 255.0f, 1));
             this._ImageObjController.Add(this._PlayerTpTxt);
 
-            this._PLayerAtkTxt = new TextObj(new Rect(40, 283 + (h * i++), 500, f.LineHeight), f, Color.white);
-            this._ImageObjController.Add(this._PLayerAtkTxt);
+            this._PlayerAtkTxt = new TextObj(new Rect(40, 283 + (h * i++), 500, f.LineHeight), f, Color.white);
+            this._ImageObjController.Add(this._PlayerAtkTxt);
             this._PlayerDefTxt = new TextObj(new Rect(40, 283 + (h * i++), 500, f.LineHeight), f, Color.white);
             this._ImageObjController.Add(this._PlayerDefTxt);
 
@@ -202,7 +202,7 @@ new string[] {MsgLib.get("menu/item"),MsgLib.get("menu/equip"),MsgLib.get("menu/
             this._PlayerHpTxt.SetText(MsgLib.get("status/hp") + "\r" + player.hp + "/" + player.mhp);
             this._PlayerTpTxt.SetText(MsgLib.get("status/tp") + "\r" + DataManager.PlayerData.TrapGauge);
 
-            this._PLayerAtkTxt.SetText(MsgLib.get("status/attack") + "\r" + player.getAtk());
+            this._PlayerAtkTxt.SetText(MsgLib.get("status/attack") + "\r" + player.getAtk());
             this._PlayerDefTxt.SetText(MsgLib.get("status/defence") + "\r" + player.getDef());
 
             this._GoldTxt.SetText(MsgLib.get("menu/gold") + "\r" + gold);
@@ -310,7 +310,7 @@ new string[] {MsgLib.get("menu/item"),MsgLib.get("menu/equip"),MsgLib.get("menu/
             this._PlayerLvTxt = null;
             this._PlayerHpTxt = null;
             this._PlayerTpTxt = null;
-            this._PLayerAtkTxt = null;
+            this._PlayerAtkTxt = null;
             this._PlayerDefTxt = null;
             this._GoldTxt = null;
             this._TimeTxt = null;

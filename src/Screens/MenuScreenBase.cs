@@ -46,7 +46,7 @@ namespace OBTANEX.Screens
                 this._ImageObjController.Add(iobj);
                 // The label sits inside its button at y 55 + 125 * i, so index 0 is at 55 and
                 // index 1 at 180. It is drawn on layer 2000.
-                TextObj txt = new TextObj(new Rect(662, (57) + 125 * i - 2, 270, f.LineHeight), str, f, Color.white, 2000);
+                TextObj txt = new TextObj(new Rect(662, 55 + 125 * i, 270, f.LineHeight), str, f, Color.white, 2000);
                 this._ImageObjController.Add(txt);
                 // Only real buttons are listed, so the list index can differ from the ID once a
                 // null was skipped. Derived screens test ID, not position.
@@ -240,10 +240,10 @@ namespace OBTANEX.Screens
                 for (int j = 0; j < this._TrapIcons.Count; j++)
                 {
                     UIObj ui_obj = this._TrapIcons[j];
-                    ui_obj.Color.a = alpha * 1.0f;
+                    ui_obj.Color.a = alpha;
                 }
-                this._TrapTitleTxt.Color.a = alpha * 1.0f;
-                this._TrapListBackImg.Color.a = alpha * 1.0f;
+                this._TrapTitleTxt.Color.a = alpha;
+                this._TrapListBackImg.Color.a = alpha;
 
                 yield return new WaitForSeconds(0.001f);
             }

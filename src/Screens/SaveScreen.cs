@@ -73,8 +73,8 @@ namespace OBTANEX.Screens
 			Rect r2 = r;
 			// Progress fills in five steps; SaveProgress 2 of 5 gives a bar 512*0.4 = 204.8 units
 			// wide before scaling.
-			r2.width = r.width * (DataManager.SaveProgress / (float)5);
-			GUI.color = new Color(1,1,1,SCROLL_TIME);
+			r2.width = r.width * (DataManager.SaveProgress / (float)DataManager.SaveProgressTotal);
+			GUI.color = new Color(1,1,1,0.2f);
 			GUI.DrawTexture(r,_ProgressImg2);
 			GUI.color = Color.white;
 			GUI.DrawTexture(r2,_ProgressImg2);
@@ -85,8 +85,8 @@ namespace OBTANEX.Screens
 		{
 			base.Update();
 			// Runs once per completed save or load: _IsComplete latches when SaveProgress reaches
-			// 5 and is reset only by Init, so Init must be called before each Show.
-			if(!_IsComplete && DataManager.SaveProgress == 5 && DataManager.SaveProgress != 0){
+			// SaveProgressTotal and is reset only by Init, so Init must be called before each Show.
+			if(!_IsComplete && DataManager.SaveProgress == DataManager.SaveProgressTotal){
 				_IsComplete = true;
 				if(_Type == Types.Save){
 					// Frees the screen left behind before moving on; Init clears this, so a caller

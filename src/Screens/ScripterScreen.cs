@@ -13,7 +13,7 @@ namespace OBTANEX.Screens
 		public Scripter Script;
 		private ImageObjController _ImageObjController;
 		private List<UIObj> _UIObjList;
-		private Texture _BackTextuer;
+		private Texture _BackTexture;
 		public string StartBlockName;
 		//=========================================================================
 		// 関数
@@ -27,7 +27,7 @@ namespace OBTANEX.Screens
 			Script.Complete += _Script_Complete;
 			TextAsset text = Resources.Load("sys/script/main") as TextAsset;
 			Script.Read(text.text);
-			_BackTextuer = Resources.Load("res/ui/blank_black") as Texture;
+			_BackTexture = Resources.Load("res/ui/blank_black") as Texture;
 		}
 
 		/// <summary>
@@ -112,13 +112,12 @@ namespace OBTANEX.Screens
 				UIObj obj = _UIObjList[i];
 				if(obj is IUpdateUI){
 					IUpdateUI ref_obj = obj as IUpdateUI;
-					bool b = ref_obj.Update();
 					// A true result means the object has finished and is removed now; i-- keeps
 					// the next element from being skipped after the shift.
-					if(b == true){
+					if(ref_obj.Update()){
 						_UIObjList.Remove(obj);
 						if(obj is ImageObj){
-							_ImageObjController.Remove((obj as ImageObj));
+							_ImageObjController.Remove(obj as ImageObj);
 						}else{
 							_ImageObjController.Remove(obj as TextObj);
 						}
@@ -143,7 +142,7 @@ namespace OBTANEX.Screens
 
 		public override void OnGUI()
 		{
-			GUI.DrawTexture(DScreen.Rect,_BackTextuer);
+			GUI.DrawTexture(DScreen.Rect,_BackTexture);
 			_ImageObjController.OnGUI();
 		}
 
@@ -158,7 +157,7 @@ namespace OBTANEX.Screens
 			_ImageObjController = null;
 			_UIObjList.Clear();
 			_UIObjList = null;
-			_BackTextuer = null;
+			_BackTexture = null;
 			StartBlockName = null;
 		}
 	}

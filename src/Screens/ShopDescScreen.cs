@@ -41,12 +41,12 @@ namespace OBTANEX.Screens
 		public ShopDescScreen(): base(new string[1])
 		{		
 			SpriteFont descFont = DataManager.GetFont(SpriteFont.Type.Multi_M);
-			SpriteFont EqbuttonFont = DataManager.GetFont(SpriteFont.Type.Multi_S2);
+			SpriteFont goldFont = DataManager.GetFont(SpriteFont.Type.Multi_S2);
 			_Text = _ImageObjController.Add(
 				new TextObj(new Rect(385,20,550,50*12), descFont, Color.white, false, 2000)) as TextObj;
 			
-			_GoldTxt = _ImageObjController.Add(new TextObj(new Rect(50,400,270,EqbuttonFont.LineHeight),
-				EqbuttonFont, Color.white, false, 2000)) as TextObj;
+			_GoldTxt = _ImageObjController.Add(new TextObj(new Rect(50,400,270,goldFont.LineHeight),
+				goldFont, Color.white, false, 2000)) as TextObj;
 			_ImageObjController.Add(
 				new ImageObj(0, new Rect(20, 400, 25, 24), DataManager.GetTexture("ico_gold"), null, 1000));
 			//数入力ダイアログ
@@ -205,8 +205,7 @@ namespace OBTANEX.Screens
 
 		private void _SetMouseEnabled(bool flag){
 			for(int i=0;i<_Buttons.Count;i++){
-				ImageObj item = _Buttons[i];
-				item.IsMouseEnabled = flag;
+				_Buttons[i].IsMouseEnabled = flag;
 			}
 			_BackButton.IsMouseEnabled = flag;
 		}

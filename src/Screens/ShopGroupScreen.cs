@@ -169,8 +169,8 @@ namespace OBTANEX.Screens {
 				lst_scr.EquipType  = _Equips[sender.ID];
 									// 店の種類を反映
 				lst_scr.Type = Type;
-								// 非表示にする
 				MainBehaviour.AddScreen( ScreenBase.ScreenType.ShopListScreen, GUIScreen.ScrollType.Left );
+								// 非表示にする
 				// The next screen scrolls in from the left, so this one hides without its own
 				// scroll.
 				Hide( ScrollType.None );

@@ -177,7 +177,7 @@ namespace OBTANEX.Screens {
 			if(Type == ShopScreen.Types.Buy ||
 				(Type == ShopScreen.Types.Sell && item.stackNum == 1) ) {
 						// 個数かかれなくする
-				return font.TrimString( item.getName(), 200 ) + "\r" + price + "G";
+				return font.TrimString( item.getName(), LIST_LABEL_WIDTH ) + "\r" + price + "G";
 			}
 			return font.TrimString( item.getName(), 150 ) + "x" + item.stackNum + "\r" + price + "G";
 		}
@@ -187,7 +187,7 @@ namespace OBTANEX.Screens {
 		/// </summary>
 		private void _RefreshMatLabel() {
 			for(int i = 0; i < _MatTxtList.Length; i++) {
-				var txt_obj = (TextObj)_MatTxtList[i];
+				var txt_obj = _MatTxtList[i];
 				// This assumes ItemMaterialKeyList holds at least four keys, one for each label.
 				var mat_id  = AG04Lib.ItemMaterialKeyList[i];
 					// 素材所持していたら

@@ -154,7 +154,7 @@ namespace OBTANEX.Screens {
 				if(EquipType == AG04Lib.Equip.none) {
 									// 装備品ではない場合
 					if(itm.eq_type == AG04Lib.Equip.none) {
-						labels.Add( spr_font_m.TrimString( itm.getName(), 200 ) + " x " + itm.stackNum );	// 表示ラベルを作る
+						labels.Add( spr_font_m.TrimString( itm.getName(), LIST_LABEL_WIDTH ) + " x " + itm.stackNum );	// 表示ラベルを作る
 						_ItemList.Add( itm );	// 表示アイテム追加
 					}
 				}

@@ -42,25 +42,25 @@ namespace OBTANEX.Screens
 			Texture bt_up;
 			Texture bt_down;
 			
-			ImageObj tmp = new ImageObj(0,new Rect(398f,215f,25f,24f),OBTANEX.Data.DataManager.GetTexture("ico_item"),null,2000);
-			tmp.IsMouseEnabled = false;
-			_ImageObjController.Add(tmp);
+			ImageObj ico = new ImageObj(0,new Rect(398f,215f,25f,24f),OBTANEX.Data.DataManager.GetTexture("ico_item"),null,2000);
+			ico.IsMouseEnabled = false;
+			_ImageObjController.Add(ico);
 			
-			tmp = new ImageObj(0,new Rect(400f,300f,20f,28f),OBTANEX.Data.DataManager.GetTexture("ico_sword"),null,2000);
-			tmp.IsMouseEnabled = false;
-			_ImageObjController.Add(tmp);
+			ico = new ImageObj(0,new Rect(400f,300f,20f,28f),OBTANEX.Data.DataManager.GetTexture("ico_sword"),null,2000);
+			ico.IsMouseEnabled = false;
+			_ImageObjController.Add(ico);
 			
-			tmp = new ImageObj(0,new Rect(398f,385f,30f,29f),OBTANEX.Data.DataManager.GetTexture("ico_armor"),null,2000);
-			tmp.IsMouseEnabled = false;
-			_ImageObjController.Add(tmp);
+			ico = new ImageObj(0,new Rect(398f,385f,30f,29f),OBTANEX.Data.DataManager.GetTexture("ico_armor"),null,2000);
+			ico.IsMouseEnabled = false;
+			_ImageObjController.Add(ico);
 			
-			tmp = new ImageObj(0,new Rect(398f,473f,33f,30f),OBTANEX.Data.DataManager.GetTexture("ico_arm"),null,2000);
-			tmp.IsMouseEnabled = false;
-			_ImageObjController.Add(tmp);
+			ico = new ImageObj(0,new Rect(398f,473f,33f,30f),OBTANEX.Data.DataManager.GetTexture("ico_arm"),null,2000);
+			ico.IsMouseEnabled = false;
+			_ImageObjController.Add(ico);
 			
-			tmp = new ImageObj(0,new Rect(398f,555f,30f,32f),OBTANEX.Data.DataManager.GetTexture("ico_amulet"),null,2000);
-			tmp.IsMouseEnabled = false;
-			_ImageObjController.Add(tmp);
+			ico = new ImageObj(0,new Rect(398f,555f,30f,32f),OBTANEX.Data.DataManager.GetTexture("ico_amulet"),null,2000);
+			ico.IsMouseEnabled = false;
+			_ImageObjController.Add(ico);
 			
 			// Labels are indexed by the loop counter, so this array needs exactly five entries in
 			// the same order as _Equips.

@@ -160,7 +160,7 @@ namespace OBTANEX.Screens
 				{
 					if(item.eq_type == AG04Lib.Equip.none)
 					{
-						strs.Add(font.TrimString(item.getName(),200)+" x "+item.stackNum);
+						strs.Add(font.TrimString(item.getName(),LIST_LABEL_WIDTH)+" x "+item.stackNum);
 						_ItemList.Add(item);
 					}
 				}

@@ -113,7 +113,7 @@ namespace OBTANEX.Screens
             _ImageObjController.Add(_LogoImg);
 
             _ImageObjController.Add(new TextObj(new Rect(750, 10, 200, font_s.LineHeight), "\rVersion " + CommonLib.GetBundleVersion(), font_s, Color.white, 2000));
-            _ImageObjController.Add(new TextObj(new Rect(200, 640 - font_s.LineHeight - DEBUG_CLICK_COUNT, 440, font_s.LineHeight), "copyright(c) 2011 Northwind Games. All Rights Reserved.", font_s, Color.white, 2000));
+            _ImageObjController.Add(new TextObj(new Rect(200, DScreen.BASE_SCREEN_HEIGHT - font_s.LineHeight - 10, 440, font_s.LineHeight), "copyright(c) 2011 Northwind Games. All Rights Reserved.", font_s, Color.white, 2000));
             
             _LangTxt = _ImageObjController.Add(new TextObj(new Rect(730, 540, 190, font_s.LineHeight), font_s, Color.white, false, 2000)) as TextObj;
             _Lang_Ja_Img = _ImageObjController.Add(new ImageObj(3, new Rect(718, 562, 126, 78), DataManager.GetTexture("ja_up"), DataManager.GetTexture("ja_down"), 1000)) as ImageObj;

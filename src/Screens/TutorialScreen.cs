@@ -58,7 +58,7 @@ namespace OBTANEX.Screens
 			// 見出し
 			sf = OBTANEX.Data.DataManager.GetFont(SpriteFont.Type.Multi_M);
 			_ImageObjController.Add(
-				(UIObj)new TextObj(new Rect(400,60,230,sf.LineHeight),
+				new TextObj(new Rect(400,60,230,sf.LineHeight),
 					OBTANEX.Lib.MsgLib.get("city/tutorial", null, null, null), 
 					sf, Color.white,2000)
 				);
@@ -82,7 +82,7 @@ namespace OBTANEX.Screens
 
 			_NextBt.Label=
 				_ImageObjController.Add(
-					(UIObj)new TextObj(
+					new TextObj(
 						new Rect(816,160,100,sf.LineHeight),
 						OBTANEX.Lib.MsgLib.get("menu/next", null, null, null),
 						sf, Color.white,2000)) as TextObj;
@@ -99,7 +99,7 @@ namespace OBTANEX.Screens
 
 			_PrevBt.Label=
 				_ImageObjController.Add(
-					(UIObj)new TextObj(
+					new TextObj(
 						new Rect(816,263,100,sf.LineHeight),
 						OBTANEX.Lib.MsgLib.get("menu/prev", null, null, null),
 						sf, Color.white,2000)) as TextObj;
@@ -109,10 +109,10 @@ namespace OBTANEX.Screens
 			_PrevBt.SetDisableColor(true);
 
 
-			Rect descirion_rekt;
+			Rect description_rect;
 			
 			//説明部分を作成する
-			descirion_rekt=new Rect(18,138,735,490);
+			description_rect=new Rect(18,138,735,490);
 
 			_TutorialList=new List<TutorialData>();
 
@@ -155,16 +155,16 @@ namespace OBTANEX.Screens
 					// Each comma-separated entry is "msgkey:size:color:XxY:width"; fewer than five
 					// colon fields throws IndexOutOfRange, and a non-numeric position or width
 					// throws in int.Parse.
-					string[] raw_path_list=raw_line.Split(new char[]{','});
+					string[] raw_entry_list=raw_line.Split(new char[]{','});
 
-					for(int i=0;i<raw_path_list.Length;i++)
+					for(int i=0;i<raw_entry_list.Length;i++)
 					{
-						string[] arr=raw_path_list[i].Split(new char[]{':'});
+						string[] arr=raw_entry_list[i].Split(new char[]{':'});
 
 						string msg=OBTANEX.Lib.MsgLib.get(arr[0],null,null,null);
 						string size_key=arr[1];
 						string color_key=arr[2];
-						string[] rouge_list=arr[3].Split(new char[]{'x'});
+						string[] pos_list=arr[3].Split(new char[]{'x'});
 						string width=arr[4];
 
 						Color color;
@@ -217,16 +217,16 @@ namespace OBTANEX.Screens
 						// Height 1000 is only a tall measuring box; the real height comes from the
 						// laid-out text. Position is relative to the description area, e.g.
 						// "20x30" lands at (38,168).
-						Rect rekt=new Rect(int.Parse(rouge_list[0]),int.Parse(rouge_list[1]),int.Parse(width),1000);
-						rekt.height=font.GetRect(msg,rekt).height;
-						rekt.x+=descirion_rekt.x;
-						rekt.y+=descirion_rekt.y;
+						Rect rect=new Rect(int.Parse(pos_list[0]),int.Parse(pos_list[1]),int.Parse(width),1000);
+						rect.height=font.GetRect(msg,rect).height;
+						rect.x+=description_rect.x;
+						rect.y+=description_rect.y;
 						// The four lists are filled together, so index i in each describes the
 						// same text line; _CreateText relies on them staying the same length.
 						td.FontList.Add(font_type);
 
 						td.MsgList.Add(msg);
-						td.RectList.Add(rekt);
+						td.RectList.Add(rect);
 						td.ColorList.Add(color);
 					}
 				}
@@ -239,7 +239,7 @@ namespace OBTANEX.Screens
 			// _PageIndex is still 0 here, so this loads the first page; an empty tutorial list
 			// throws.
 			_DescImage=_ImageObjController.Add(
-					new ImageObj(2,descirion_rekt,
+					new ImageObj(2,description_rect,
 							Resources.Load(_TutorialList[_PageIndex].TextureKey) as Texture,null,1000))
 				as ImageObj;
 			
@@ -248,7 +248,7 @@ namespace OBTANEX.Screens
 			//ページインデックスを作成する
 			Rect text_rect;
 			_PageIndexTxt=_ImageObjController.Add(
-				(UIObj)new TextObj(
+				new TextObj(
 					new Rect(825,570,40,sf.LineHeight),
 					"01",sf, Color.white,2000))
 				as TextObj;
@@ -258,7 +258,7 @@ namespace OBTANEX.Screens
 			string page_m="/"+_TutorialList.Count;
 			text_rect=sf.GetRect(page_m,OBTANEX.DGUI.DScreen.Rect);
 			_ImageObjController.Add(
-				(UIObj)new TextObj(
+				new TextObj(
 					new Rect(867,570,text_rect.width,sf.LineHeight),
 					page_m,sf, Color.white,2000)
 				);
@@ -313,11 +313,11 @@ namespace OBTANEX.Screens
 			{
 				SpriteFont font=OBTANEX.Data.DataManager.GetFont(td.FontList[i]);
 				string msg=td.MsgList[i];
-				Rect rekt=td.RectList[i];
+				Rect rect=td.RectList[i];
 				Color color=td.ColorList[i];
 				
 				TextObj to=_ImageObjController.Add(
-					(UIObj)new TextObj(rekt,msg,font, color,2000))
+					new TextObj(rect,msg,font, color,2000))
 						as TextObj;
 				_DescTxtList.Add(to);
 			}

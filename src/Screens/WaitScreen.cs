@@ -133,8 +133,8 @@ namespace OBTANEX.Screens
 			
 			// Layout is authored for 960x640 and scaled to the real screen; the bar height scales
 			// by width.
-			float r_w=Screen.width / 960f;
-			float r_h=Screen.height / 640f;
+			float r_w=Screen.width / (float)OBTANEX.DGUI.DScreen.BASE_SCREEN_WIDTH;
+			float r_h=Screen.height / (float)OBTANEX.DGUI.DScreen.BASE_SCREEN_HEIGHT;
 
 
 			
@@ -143,7 +143,7 @@ namespace OBTANEX.Screens
 			float p_w=512f*r_w;
 			float p_h=7f*r_w;
 			
-			Rect rekt=new Rect(
+			Rect rect=new Rect(
 				(Screen.width - img_w) / 2,
 				(Screen.height - img_h) / 2 - 50,
 				img_w,
@@ -153,7 +153,7 @@ namespace OBTANEX.Screens
 			
 			GUI.DrawTexture(new Rect(0,0,Screen.width,Screen.height), _Texture);
 
-			GUI.DrawTexture(rekt, _LogoImg);
+			GUI.DrawTexture(rect, _LogoImg);
 
 
 			int i,max;
@@ -165,32 +165,32 @@ namespace OBTANEX.Screens
 				max=DataManager.CurrentLoadProgressTotal + _LoaderInfo.SessionCount;
 			}
 			
-			Rect bar_rekt=new Rect(
+			Rect bar_rect=new Rect(
 				(Screen.width - p_w) / 2,
-				rekt.y + rekt.height,
+				rect.y + rect.height,
 				p_w,
 				p_h
 				);
 			
-			Rect bar_rekt2=bar_rekt;
+			Rect bar_rect2=bar_rect;
 			// Filled width is i/max of the bar, e.g. 7 of 14 gives half width.
-			bar_rekt2.width=bar_rekt.width *( (float)i /(float)max);
+			bar_rect2.width=bar_rect.width *( (float)i /(float)max);
 			
 			
 			
 			
-			GUI.color=new Color(1,1,1,SCROLL_TIME) * _MaskColor;
+			GUI.color=new Color(1,1,1,0.2f) * _MaskColor;
 
 			
-			GUI.DrawTexture(bar_rekt, _ProgressImg2);
+			GUI.DrawTexture(bar_rect, _ProgressImg2);
 			GUI.color=Color.white * _MaskColor;
 
 			
-			GUI.DrawTexture(bar_rekt2, _ProgressImg2);	
-			GUI.DrawTexture(bar_rekt, _ProgressImg1);	
+			GUI.DrawTexture(bar_rect2, _ProgressImg2);	
+			GUI.DrawTexture(bar_rect, _ProgressImg1);	
 			GUI.Label(new Rect(
 			              (Screen.width - 200)/2,
-			          		bar_rekt.y+bar_rekt.height + 5,
+			          		bar_rect.y+bar_rect.height + 5,
 			          		200,
 			          		50),
 			          "loading... " + i +" / "+max);

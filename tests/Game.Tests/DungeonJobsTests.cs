@@ -424,7 +424,7 @@ public class DungeonJobsTests
 		Assert.Equal(_Gm.dm.sce.getName(), _Text(menu, "_SceTitleTxt"));
 		Assert.EndsWith(player.hp + "/" + player.mhp, _Text(menu, "_PlayerHpTxt"));
 		Assert.EndsWith("\r" + DataManager.PlayerData.TrapGauge, _Text(menu, "_PlayerTpTxt"));
-		Assert.EndsWith("\r" + player.getAtk(), _Text(menu, "_PLayerAtkTxt"));
+		Assert.EndsWith("\r" + player.getAtk(), _Text(menu, "_PlayerAtkTxt"));
 		Assert.EndsWith("\r" + DataManager.PlayerData.GetItem("gold").stackNum, _Text(menu, "_GoldTxt"));
 	}
 
