@@ -267,8 +267,8 @@ namespace OBTANEX.Explore {
 		
 		/// <summary>
 		/// Rolls one random enchantment for an item. Quality is clamped to 0..100. Returns null
-		/// when the rolled enchantment was merged into a matching entry of enchants, so the caller adds
-		/// only a non-null result.
+		/// when the rolled enchantment was merged into a matching entry of enchants, so the caller
+		/// adds only a non-null result.
 		/// </summary>
 		public static ItemEnchant createEnchant(int quality, List<ItemEnchant> enchants, Item target) {
 			if (typeDB == null) {
