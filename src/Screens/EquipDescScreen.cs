@@ -99,14 +99,14 @@ namespace OBTANEX.Screens
                 for (int i = 0; i < this.SelectItem.enchant.Count; i++)
                 {
                     Explore.ItemEnchant ie = this.SelectItem.enchant[i];
-                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atkup)
+                    if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atk_attr)
                     {
                         ImageObj io = new ImageObj(0, new Rect(x, 70, size, size), Data.DataManager.GetAttrIcon(ie.val_attr), null, 1000);
                         io.IsMouseEnabled = false;
                         this._AttrIconList.Add(io);
                         x += size + 1;
 
-                        if (ie.type == Explore.ItemEnchant.Type.atkup)
+                        if (ie.type == Explore.ItemEnchant.Type.atk_attr)
                         {
                             placeAtkAttrFlag = true;
                         }

@@ -151,14 +151,14 @@ namespace OBTANEX.Screens
                     {
                         foreach (Explore.ItemEnchant ie in item.enchant)
                         {
-                            if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atkup)
+                            if (ie.type == Explore.ItemEnchant.Type.resist || ie.type == Explore.ItemEnchant.Type.atk_attr)
                             {
                                 ImageObj io = new ImageObj(0, new Rect(x, 122 + (BT_PADDING * i), size, size), DataManager.GetAttrIcon(ie.val_attr), null, 1000);
                                 io.IsMouseEnabled = false;
                                 this._AttrIconList.Add(io);
                                 x -= size + 1;
 
-                                if (ie.type == Explore.ItemEnchant.Type.atkup)
+                                if (ie.type == Explore.ItemEnchant.Type.atk_attr)
                                 {
                                     placeAtkAttrFlag = true;
                                 }

@@ -460,6 +460,16 @@ public class CityJobsTests
 		}
 		Assert.False(PD.Player.equip.ContainsKey(AG04Lib.Equip.weapon));
 		Assert.Equal("a01", PD.Player.equip[AG04Lib.Equip.amulet].id);
+		// The Power Amulet's attack-up enchant holds no attribute: both screens show it worn.
+		PD.AddItem(AG04Lib.itemDB["a02"].clone(true));
+		Button<HomeScreen, EquipScreen>(0);
+		Button<EquipScreen, EquipListScreen>(3);
+		R.TapButton<EquipListScreen>(1);
+		Wait<EquipDescScreen>();
+		Button<EquipDescScreen, HomeScreen>(0);
+		Button<HomeScreen, EquipScreen>(0);
+		Assert.Equal("a02", PD.Player.equip[AG04Lib.Equip.amulet].id);
+		Assert.Equal(atk + 2, PD.Player.getAtk());
 	}
 
 	/// <summary>Taps the row of trap i of the loadout screen, which must be in view.</summary>
